@@ -1,0 +1,10 @@
+namespace UsersActionSort
+{
+    /// <summary>
+    /// Sort order for the user action list; the only option is by user, ascending.
+    /// </summary>
+    public enum SortOn
+    {
+        User_Asc = 0,
+    }
+}

@@ -1,0 +1,17 @@
+namespace UsersHistorySort
+{
+    /// <summary>
+    /// User history sort order; the descending values are the ascending ones plus four.
+    /// </summary>
+    public enum SortOn
+    {
+        User_Asc = 0,
+        SurfTime_Asc = 1,
+        Usage_Asc = 2,
+        Hits_Asc = 3,
+        User_Desc = 4,
+        SurfTime_Desc = 5,
+        Usage_Desc = 6,
+        Hits_Desc = 7,
+    }
+}

@@ -1,0 +1,7 @@
+namespace LANDETRO.WebMonitor.GUI
+{
+    public partial class TopBlockedCategoriesByHits
+    {
+        protected global::Telerik.Web.UI.RadChart ChartBlockedCats;
+    }
+}

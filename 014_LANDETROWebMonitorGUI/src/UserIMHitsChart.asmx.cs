@@ -1,0 +1,389 @@
+using System;
+using System.Data.SQLite;
+using System.Drawing.Drawing2D;
+using System.IO;
+
+using System.Web;
+using System.Web.SessionState;
+using System.Web.Services;
+
+
+using System.Drawing;
+using System.Drawing.Imaging;
+
+using LANDETRO.WebMonitor.Common;
+
+namespace LANDETRO.WebMonitor.GUI
+{
+    [WebService(Namespace = "http://tempuri.org/")]
+    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
+    public class UserIMHitsChart : GeneralChart, IHttpHandler, IReadOnlySessionState
+    {
+        #region IHttpHandler Members
+        public void ProcessRequest(HttpContext context)
+        {
+            DrawChart(context);
+        }
+
+        public bool IsReusable
+        {
+            get { return false; }
+        }
+        #endregion
+
+        private void DrawChart(HttpContext context)
+        {
+            try
+            {
+                #region getting data
+
+                int[] p_MsnInArray = (int[])context.Session["MsnInChart"];
+                int[] p_MsnOutArray = (int[])context.Session["MsnOutChart"];               
+
+                #endregion
+
+                #region calculate the highest value in the array
+
+                int iMax = 0;
+
+                for (int i = 0; i <= 287; i++)
+                {
+                    if (p_MsnInArray[i] > iMax)
+                        iMax = p_MsnInArray[i];
+
+                    if (p_MsnOutArray[i] > iMax)
+                        iMax = p_MsnOutArray[i];
+                }
+
+                #endregion
+
+                #region building 24hr chart
+
+                // dimensions for 24hr chart;
+                int iChartWidth = 288 * 2;
+                int iChartHeight = 200;
+
+                // the maximum height of a bar representing a value in the chart;
+                int iChartMaxBarHeight = iChartHeight - 10;
+
+                // the maxium number on the Y-axis (Hits Scale);
+                int iYAxixMax = iMax;
+
+                // create a bitmap with dimensions for just the 24hr chart;
+                Bitmap bmpChart = new Bitmap(iChartWidth, iChartHeight);
+                Graphics grfxChart = Graphics.FromImage(bmpChart);
+
+                // clear the canvas with the background colour;
+                grfxChart.Clear(Color.WhiteSmoke);
+
+                //build and draw the bar 24-hr chart background;
+                Rectangle rectBackground = new Rectangle(0, 0, iChartWidth, iChartHeight);
+                LinearGradientBrush gbrsBackground = new LinearGradientBrush(rectBackground, ColorTranslator.FromHtml("#eff4fd"), Color.WhiteSmoke, 90);
+                grfxChart.FillRectangle(gbrsBackground, rectBackground);
+
+                // build and draw the scale bars in the background;
+                BuildScaleBars(iChartWidth, iChartHeight, grfxChart);
+
+                // build and draw the 24hr bar chart                
+                BuildBars(iChartWidth, iChartMaxBarHeight, grfxChart, p_MsnInArray, p_MsnOutArray, iYAxixMax);
+
+                // the chart must be rotated to make it correct way round
+                bmpChart.RotateFlip(RotateFlipType.Rotate180FlipX);
+
+                // the final image of the chart containing all the components (legend, bars, axis, etc.)
+                int iCanvasWidth = iChartWidth + 100;
+                int iCanvasHeight = iChartHeight + 110;
+                Bitmap bmpCanvas = new Bitmap(iCanvasWidth, iCanvasHeight);
+                Graphics grfxCanvas = Graphics.FromImage(bmpCanvas);
+
+                // clear the final chart canvas with a light background colour;
+                grfxCanvas.Clear(ColorTranslator.FromHtml("#f9f9f9"));
+
+                // the chart creation is now in the final canvas;            
+                int iOffsetX = 70;
+                int iOffsetY = 60;
+
+                DrawLegend(grfxCanvas, iChartWidth, iOffsetX);
+
+                // draw the created 24hr chart into the canvas;
+                grfxCanvas.DrawImage(bmpChart, iOffsetX, iOffsetY);
+
+                // draw a square at the end of the 24hr chart;
+                Pen pen = new Pen(Color.Black);
+                grfxCanvas.DrawRectangle(pen, iOffsetX, iOffsetY, iChartWidth - 1, iChartHeight);
+
+                // draw a square border of the canvas;
+                pen = new Pen(ColorTranslator.FromHtml("#c0c0c0"));
+                grfxCanvas.DrawRectangle(pen, 0, 0, iCanvasWidth - 1, iCanvasHeight - 1);
+
+                // write the numbers againt the graph ...;
+                WriteScaleNumbers(iChartHeight, iChartMaxBarHeight, iCanvasWidth, iCanvasHeight, iYAxixMax, iOffsetX, iOffsetY, grfxCanvas);
+
+                int iLegendWidth = 290;
+                GeneralChart.GetWebUsageChartLegend(iLegendWidth, 25, Color.WhiteSmoke);
+
+                MemoryStream oMem = new MemoryStream();
+
+                context.Response.ContentType = "image/png";
+
+                Bitmap resizedImg = GetResizedImage(bmpCanvas, new Rectangle(0, 0, iCanvasWidth, iCanvasHeight), 446, 198);
+
+                resizedImg.Save(oMem, ImageFormat.Png);
+                oMem.WriteTo(context.Response.OutputStream);
+
+                
+                // Clean up the resources we used
+                resizedImg.Dispose();
+                bmpChart.Dispose();
+                bmpCanvas.Dispose();
+                grfxChart.Dispose();
+                grfxCanvas.Dispose();
+                oMem.Close();
+                oMem.Dispose();
+
+                #endregion
+            }
+            catch (Exception exp)
+            {
+                DebugHelper.LogError(exp, "LANDETRO.WebMonitor.GUI");
+            }
+        }
+
+        private void BuildScaleBars(int p_iChartWidth, int p_iChartHeight, Graphics p_Graphics)
+        {
+            try
+            {
+                for (int i = 0; i <= p_iChartWidth - 1; i++)
+                {
+                    if ((i + 1) % 12 == 0)
+                    {
+                        p_Graphics.FillRectangle(Brushes.LightGray, (i * 2) + 1, 0, 1, p_iChartHeight);
+                    }
+                }
+            }
+            catch (Exception exp)
+            {
+                DebugHelper.LogError(exp, "LANDETRO.WebMonitor.GUI");
+            }
+        }
+
+        private void BuildBars(int p_iChartWidth, int p_iChartMaxBarHeight, Graphics p_Graphics, int[] p_DataInArray, int[] p_DataOutArray, int p_iYAxisMax)
+        {
+            try
+            {
+                int k = 0;
+                for (int i = 0; i <= p_iChartWidth - 1; i += 2)
+                {
+                    try
+                    {
+                        if (p_DataInArray[k] >= p_DataOutArray[k])
+                        {
+                            int iValue = p_DataInArray[k]; //data to print
+
+                            if (iValue != 0)
+                            {
+                                decimal trueBarHeight = p_iYAxisMax / (decimal)p_iChartMaxBarHeight;
+                                decimal barHeight = iValue / trueBarHeight;
+                                int roundedBarHeight = (int)Math.Round(barHeight, 0);
+
+                                if (barHeight > 0 && roundedBarHeight == 0)
+                                    roundedBarHeight = roundedBarHeight + 1;
+
+                                if (p_DataInArray[k] == p_DataOutArray[k])
+                                    roundedBarHeight += 4;
+
+                                Bitmap column = new Bitmap(2, p_iChartMaxBarHeight);
+
+                                for (int j = 0; j < roundedBarHeight; j++)
+                                {
+                                    column.SetPixel(0, j, ColorTranslator.FromHtml("#00CC00"));
+                                    column.SetPixel(1, j, ColorTranslator.FromHtml("#00CC00"));
+                                }
+                                p_Graphics.DrawImage(column, i, 0);
+                            }
+
+                            iValue = p_DataOutArray[k];
+
+                            if (iValue != 0)
+                            {
+                                decimal trueBarHeight = p_iYAxisMax / (decimal)p_iChartMaxBarHeight;
+                                decimal barHeight = iValue / trueBarHeight;
+                                int roundedBarHeight = (int)Math.Round(barHeight, 0);
+
+                                if (barHeight > 0 && roundedBarHeight == 0)
+                                    roundedBarHeight = roundedBarHeight + 1;
+
+
+                                Bitmap column = new Bitmap(2, p_iChartMaxBarHeight);
+
+                                for (int j = 0; j < roundedBarHeight; j++)
+                                {
+                                    column.SetPixel(0, j, ColorTranslator.FromHtml("#0000FF"));
+                                    column.SetPixel(1, j, ColorTranslator.FromHtml("#0000FF"));
+                                }
+                                p_Graphics.DrawImage(column, i, 0);
+                            }
+                        }
+                        else
+                        {
+                            int iValue = p_DataOutArray[k]; //data to print
+
+                            if (iValue != 0)
+                            {
+                                decimal trueBarHeight = p_iYAxisMax / (decimal)p_iChartMaxBarHeight;
+                                decimal barHeight = iValue / trueBarHeight;
+                                int roundedBarHeight = (int)Math.Round(barHeight, 0);
+
+                                if (barHeight > 0 && roundedBarHeight == 0)
+                                    roundedBarHeight = roundedBarHeight + 1;
+
+
+                                Bitmap column = new Bitmap(2, p_iChartMaxBarHeight);
+
+                                for (int j = 0; j < roundedBarHeight; j++)
+                                {
+                                    column.SetPixel(0, j, ColorTranslator.FromHtml("#0000FF"));
+                                    column.SetPixel(1, j, ColorTranslator.FromHtml("#0000FF"));
+                                }
+                                p_Graphics.DrawImage(column, i, 0);
+                            }
+
+                            iValue = p_DataInArray[k];
+
+                            if (iValue != 0)
+                            {
+                                decimal trueBarHeight = p_iYAxisMax / (decimal)p_iChartMaxBarHeight;
+                                decimal barHeight = iValue / trueBarHeight;
+                                int roundedBarHeight = (int)Math.Round(barHeight, 0);
+
+                                if (barHeight > 0 && roundedBarHeight == 0)
+                                    roundedBarHeight = roundedBarHeight + 1;
+
+
+                                Bitmap column = new Bitmap(2, p_iChartMaxBarHeight);
+
+                                for (int j = 0; j < roundedBarHeight; j++)
+                                {
+                                    column.SetPixel(0, j, ColorTranslator.FromHtml("#00CC00"));
+                                    column.SetPixel(1, j, ColorTranslator.FromHtml("#00CC00"));
+                                }
+                                p_Graphics.DrawImage(column, i, 0);
+                            }
+                        }
+                        k++;
+                    }
+                    catch (Exception exp)
+                    {
+                        DebugHelper.LogError(exp, "LANDETRO.WebMonitor.GUI");
+                    }
+                }
+            }
+            catch (Exception exp)
+            {
+                DebugHelper.LogError(exp, "LANDETRO.WebMonitor.GUI");
+            }
+        }
+
+        private void WriteScaleNumbers(int p_iChartHeight, int p_iChartMaxBarHeight, int p_iCanvasWidth, int p_iCanvasHeight, int p_iYAxisMax, int p_iOffsetX, int p_iOffsetY, Graphics p_Graphics)
+        {
+            try
+            {
+                Font font = new Font("Courier", 8);
+                int iStartY = p_iOffsetY + p_iChartHeight + 2;
+
+                p_Graphics.DrawString("0", font, Brushes.Black, (float)(p_iOffsetX) - 7, (float)iStartY);
+                p_Graphics.DrawString("3", font, Brushes.Black, (float)(p_iOffsetX + 72) - 7, (float)iStartY);
+                p_Graphics.DrawString("6", font, Brushes.Black, (float)(p_iOffsetX + 144) - 7, (float)iStartY);
+                p_Graphics.DrawString("9", font, Brushes.Black, (float)(p_iOffsetX + 216) - 7, (float)iStartY);
+                p_Graphics.DrawString("12", font, Brushes.Black, (float)(p_iOffsetX + 288) - 10, (float)iStartY);
+                p_Graphics.DrawString("15", font, Brushes.Black, (float)(p_iOffsetX + 360) - 10, (float)iStartY);
+                p_Graphics.DrawString("18", font, Brushes.Black, (float)(p_iOffsetX + 432) - 10, (float)iStartY);
+                p_Graphics.DrawString("21", font, Brushes.Black, (float)(p_iOffsetX + 504) - 10, (float)iStartY);
+                p_Graphics.DrawString("24", font, Brushes.Black, (float)(p_iOffsetX + 576) - 10, (float)iStartY);
+
+                Rectangle rect = new Rectangle(0, p_iOffsetY + p_iChartHeight + 20, p_iCanvasWidth, 20);
+                StringFormat sf = new StringFormat();
+                sf.Alignment = StringAlignment.Center;
+                sf.LineAlignment = StringAlignment.Center;
+                Font font2 = new Font("Verdana", 10, FontStyle.Bold);
+                p_Graphics.DrawString("Time of Day", font2, Brushes.Black, rect, sf);
+
+                //draw lines on y
+                Pen pen = new Pen(Color.Black);
+
+
+                int iLineYLocation = p_iOffsetY + (p_iChartHeight - p_iChartMaxBarHeight);
+                p_Graphics.DrawLine(pen, p_iOffsetX - 5, iLineYLocation, p_iOffsetX, iLineYLocation);
+
+                if (p_iYAxisMax > 0)
+                    p_Graphics.DrawString(string.Format("{0}", p_iYAxisMax), font, Brushes.Black, (float)(p_iOffsetX - 40), (float)(iLineYLocation - 7));
+                else
+                    p_Graphics.DrawString("1", font, Brushes.Black, (float)(p_iOffsetX - 40), (float)(iLineYLocation - 7));
+
+
+                decimal iNewYAxisMax = (decimal)(p_iYAxisMax / 2);
+
+                if (iNewYAxisMax > 0)
+                {
+                    if (p_iYAxisMax % 2 == 0)
+                    {
+                        iLineYLocation = p_iOffsetY + (p_iChartMaxBarHeight / 2) + (p_iChartHeight - p_iChartMaxBarHeight);
+                        p_Graphics.DrawLine(pen, p_iOffsetX - 5, iLineYLocation, p_iOffsetX, iLineYLocation);
+                        p_Graphics.DrawString(string.Format("{0}", iNewYAxisMax), font, Brushes.Black, (float)(p_iOffsetX - 40), (float)(iLineYLocation - 7));
+                    }
+                    else
+                    {
+                        decimal trueBarHeight = p_iYAxisMax / (decimal)p_iChartMaxBarHeight;
+                        decimal barHeight = iNewYAxisMax / trueBarHeight;
+                        int roundedBarHeight = (int)Math.Round(barHeight, 0);
+
+                        int iFixedLineYLocation = p_iOffsetY + (p_iChartHeight - roundedBarHeight);
+                        p_Graphics.DrawLine(pen, p_iOffsetX - 5, iFixedLineYLocation, p_iOffsetX, iFixedLineYLocation);
+                        p_Graphics.DrawString(iNewYAxisMax.ToString(), font, Brushes.Black, (float)(p_iOffsetX - 40), (float)(iFixedLineYLocation - 7));
+ 
+                    }
+                }
+                 
+
+                rect = new Rectangle(0, 0, p_iCanvasHeight, 20);
+                sf = new StringFormat();
+                sf.Alignment = StringAlignment.Center;
+                sf.LineAlignment = StringAlignment.Center;
+                p_Graphics.TranslateTransform(5, p_iCanvasHeight);
+                p_Graphics.RotateTransform(-90);
+                p_Graphics.DrawString("Messages/5min", font2, Brushes.Black, rect, sf);
+
+                p_Graphics.ResetTransform();
+            }
+            catch (Exception exp)
+            {
+                DebugHelper.LogError(exp, "LANDETRO.WebMonitor.GUI");
+            }
+        }
+
+        private void DrawLegend(Graphics p_Graphics, int p_iChartWidth, int p_iOffsetX)
+        {
+            try
+            {
+                Font font = new Font("Verdana", 10, FontStyle.Bold);
+
+                Rectangle rect0 = new Rectangle(p_iOffsetX, 17, p_iChartWidth / 2, 20);
+                StringFormat sf0 = new StringFormat();
+                sf0.Alignment = StringAlignment.Center;
+                sf0.LineAlignment = StringAlignment.Center;
+
+                SolidBrush brush0 = new SolidBrush(ColorTranslator.FromHtml("#00CC00"));
+                p_Graphics.DrawString("MSN Messages Recieved", font, brush0, rect0, sf0);
+
+
+                Rectangle rect1 = new Rectangle((p_iChartWidth / 2) + p_iOffsetX, 17, p_iChartWidth / 2, 20);
+                SolidBrush brush1 = new SolidBrush(ColorTranslator.FromHtml("#0000FF"));
+                p_Graphics.DrawString("MSN Messages Sent", font, brush1, rect1, sf0);
+            }
+            catch (Exception exp)
+            {
+                DebugHelper.LogError(exp, "LANDETRO.WebMonitor.GUI");
+            }
+        }
+    }
+}
