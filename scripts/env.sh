@@ -3,3 +3,10 @@ ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$ROOT/run/registry}"
 mkdir -p "$MONO_REGISTRY_PATH"
+# FirebirdClient's embedded mode loads a library named fbembed: point it at Debian's libfbclient.
+FBCLIENT="$(ldconfig -p 2>/dev/null | awk '/libfbclient\.so\.2 /{print $NF; exit}')"
+if [ -n "$FBCLIENT" ]; then
+  mkdir -p "$ROOT/run/lib"
+  ln -sf "$FBCLIENT" "$ROOT/run/lib/libfbembed.so"
+  export LD_LIBRARY_PATH="$ROOT/run/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+fi
