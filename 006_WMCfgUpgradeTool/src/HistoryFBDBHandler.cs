@@ -22,6 +22,7 @@ namespace WMCfgUpgradeTool
             // The log is recreated on each construction, so errors from an earlier run are
             // overwritten.
             sw = File.CreateText(Path.GetTempPath() + "upgradetoolFB.log");
+            sw.AutoFlush = true;
             try
             {
                 string dbFilePath = dataPath + @"\Interface\App_Data\WMonHistory.fdb";
@@ -53,19 +54,19 @@ namespace WMCfgUpgradeTool
                     throw new Exception("SQL in Resource MISSING");
                 }
                 StreamReader sr = new StreamReader(strm);
-                FbScript script = new FbScript(sr);
+                FbScript script = new FbScript(sr.ReadToEnd());
                 script.Parse();
                 fbConn.Open();
                 FbTransaction transaction = fbConn.BeginTransaction();
                 // All statements share one transaction, so a failing statement is logged and
                 // skipped while the rest still commit together.
-                foreach (string sql in (List<string>)script.Results)
+                foreach (FbStatement sql in script.Results)
                 {
 
                     try
                     {
                         FbCommand cmd = new FbCommand();
-                        cmd.CommandText = sql;
+                        cmd.CommandText = sql.Text;
                         cmd.Connection = fbConn;
                         cmd.Transaction = transaction;
                         cmd.ExecuteNonQuery();

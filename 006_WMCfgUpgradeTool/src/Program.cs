@@ -55,6 +55,7 @@ namespace WMCfgUpgradeTool
             {
                 split = s.Split('=');
                 arg = split[0];
+                strValue = "";
                 if (split.Length > 1) strValue = split[1];
                 switch (arg.ToLower().Trim())
                 {
@@ -133,6 +134,8 @@ namespace WMCfgUpgradeTool
                 if (!Directory.Exists(netTempPath))
                     Directory.CreateDirectory(netTempPath);
             }
+            // Creates the Firebird history database when it is absent, on a full run as with /fbdbonly.
+            new HistoryFBDBHandler(installpath);
         }
     }
 }
