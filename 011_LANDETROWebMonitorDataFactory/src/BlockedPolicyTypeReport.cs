@@ -121,10 +121,12 @@ namespace LANDETRO.WebMonitor.DataFactory
                             // There is no separate policy name column in this report, so the
                             // policy name sorts order by type instead.
                             case BlockedSortOn.PolicyNameAsc:
+                            case BlockedSortOn.PolicyTypeAsc:
                                 sbReport.Append("ORDER BY ENGINENAME ASC;");
                                 break;
 
                             case BlockedSortOn.PolicyNameDesc:
+                            case BlockedSortOn.PolicyTypeDesc:
                                 sbReport.Append("ORDER BY ENGINENAME DESC;");
                                 break;
 

@@ -309,7 +309,35 @@ namespace LANDETRO.WebMonitor.DataFactory.Base
     {
         Name_Asc = 0,     Name_Dsc = 1,      Time_Asc = 2,       Time_Dsc = 3,       Download_Asc = 4,   
         Download_Dsc = 5, Upload_Asc = 6,    Upload_Dsc = 7,     Hits_Asc = 8,       Hits_Dsc = 9, 
-        NumOfSites_Asc = 10, NumOfSites_Dsc = 11, NumOfUsers_Asc = 12, NumOfUsers_Dsc = 13
+        NumOfSites_Asc = 10, NumOfSites_Dsc = 11, NumOfUsers_Asc = 12, NumOfUsers_Dsc = 13,
+
+        // Names used by the report classes and the report pages, each an alias of the member above
+        // with the same column and direction.
+        NameAsc = Name_Asc, NAME_ASC = Name_Asc, NAMEASC = Name_Asc, SiteNameAsc = Name_Asc, DomainAsc = Name_Asc,
+        SortByUserID = Name_Asc, CategoryName = Name_Asc,
+        NameDesc = Name_Dsc, NAME_DESC = Name_Dsc, NAMEDES = Name_Dsc, SiteNameDesc = Name_Dsc, DomainDesc = Name_Dsc,
+        SortByUserID_Reverse = Name_Dsc, Descending_CategoryName = Name_Dsc,
+        MinutesAsc = Time_Asc, SURFTIME_ASC = Time_Asc, TIMEASC = Time_Asc, SurftimeAsc = Time_Asc, SurfTimeAsc = Time_Asc,
+        SortBySurfTime = Time_Asc, SurfTime = Time_Asc,
+        MinutesDesc = Time_Dsc, SURFTIME_DESC = Time_Dsc, TIMEDES = Time_Dsc, SurftimeDesc = Time_Dsc, SurfTimeDesc = Time_Dsc,
+        SortBySurfTime_Reverse = Time_Dsc, Descending_SurfTime = Time_Dsc,
+        BytesInAsc = Download_Asc, BandwidthInAsc = Download_Asc, SITEDOWNLOAD_ASC = Download_Asc, BANDWIDTHASC = Download_Asc,
+        DownloadAsc = Download_Asc, SortByDownload = Download_Asc, Download = Download_Asc,
+        BytesInDesc = Download_Dsc, BandwidthInDesc = Download_Dsc, SITEDOWNLOAD_DESC = Download_Dsc, BANDWIDTHDES = Download_Dsc,
+        DownloadDesc = Download_Dsc, SortByDownload_Reverse = Download_Dsc, Descending_Download = Download_Dsc,
+        BytesOutAsc = Upload_Asc, BandwidthOutAsc = Upload_Asc, UPLOAD_ASC = Upload_Asc, TOTALBANDWIDTHASC = Upload_Asc,
+        UploadAsc = Upload_Asc, SortByUpload = Upload_Asc, Upload = Upload_Asc,
+        BytesOutDesc = Upload_Dsc, BandwidthOutDesc = Upload_Dsc, UPLOAD_DESC = Upload_Dsc, TOTALBANDWIDTHDES = Upload_Dsc,
+        UploadDesc = Upload_Dsc, SortByUpload_Reverse = Upload_Dsc, Descending_Upload = Upload_Dsc,
+        HitsAsc = Hits_Asc, HITS_ASC = Hits_Asc, HITSASC = Hits_Asc, SortByHitsCount = Hits_Asc, Hits = Hits_Asc,
+        HitsDesc = Hits_Dsc, HITS_DESC = Hits_Dsc, HITSDES = Hits_Dsc, SortByHistCount_Reverse = Hits_Dsc, Descending_Hits = Hits_Dsc,
+        NoOfSitesAsc = NumOfSites_Asc, NOOFSITEASC = NumOfSites_Asc, NumberOfSitesAsc = NumOfSites_Asc,
+        SortByNoOfSites = NumOfSites_Asc, NumberOfSites = NumOfSites_Asc,
+        NoOfSitesDesc = NumOfSites_Dsc, NOOFSITEDES = NumOfSites_Dsc, NumberOfSitesDesc = NumOfSites_Dsc,
+        SortByNoOfSites_Reverse = NumOfSites_Dsc, Descending_NumberOfSites = NumOfSites_Dsc,
+        NoOfUsersAsc = NumOfUsers_Asc, NOOFUSERS_ASC = NumOfUsers_Asc, NumberOfUsersAsc = NumOfUsers_Asc, NumberOfUsers = NumOfUsers_Asc,
+        NoOfUsersDesc = NumOfUsers_Dsc, NOOFUSERS_DESC = NumOfUsers_Dsc, NumberOfUsersDesc = NumOfUsers_Dsc,
+        Descending_NumberOfUsers = NumOfUsers_Dsc
     }
 
     /// <summary>
@@ -320,7 +348,40 @@ namespace LANDETRO.WebMonitor.DataFactory.Base
         Name_Asc = 0, Name_Dsc = 1, NumOfUsers_Asc = 2, NumOfUsers_Dsc = 3,
         NumOfSites_Asc = 4, NumOfSites_Dsc = 5, NumOfPolicies_Asc = 6, NumOfPolicies_Dsc = 7, NumOfBreaches_Asc = 8,
         NumOfBreaches_Dsc = 9, PolicyType_Asc = 10, PolicyType_Dsc = 11,
-        BlockedOn_Asc = 12, BlockedOn_Dsc = 13, Policy_Asc = 14, Policy_Dsc = 15, Url_Asc = 16, Url_Dsc = 17
+        BlockedOn_Asc = 12, BlockedOn_Dsc = 13, Policy_Asc = 14, Policy_Dsc = 15, Url_Asc = 16, Url_Dsc = 17,
+
+        // Names used by the blocked report classes and pages, each an alias of the member above with
+        // the same column and direction.
+        CATEGORYNAME_A = Name_Asc, UserNameAsc = Name_Asc, UserName = Name_Asc, CategoryNameAsc = Name_Asc,
+        BlockedUserNameAlphabetical = Name_Asc, SortOnUserAsc = Name_Asc,
+        CATEGORYNAME_D = Name_Dsc, UserNameDesc = Name_Dsc, CategoryName = Name_Dsc,
+        BlockedUserNameAlphabeticalDescending = Name_Dsc, SortOnUserDesc = Name_Dsc,
+        USERS_A = NumOfUsers_Asc, countAsc = NumOfUsers_Asc, USERS = NumOfUsers_Asc, NumberOfUsersAsc = NumOfUsers_Asc,
+        noOfUsersAscending = NumOfUsers_Asc,
+        USERS_D = NumOfUsers_Dsc, countDesc = NumOfUsers_Dsc, UsersDescending = NumOfUsers_Dsc, NumberOfUsers = NumOfUsers_Dsc,
+        noOfUsersDescending = NumOfUsers_Dsc,
+        SITES_A = NumOfSites_Asc, NoOfSitesAsc = NumOfSites_Asc, Sites = NumOfSites_Asc, NumberOfSitesAsc = NumOfSites_Asc,
+        NumberOfSitesAscending = NumOfSites_Asc, noOfSitesAscending = NumOfSites_Asc,
+        SITES_D = NumOfSites_Dsc, NoOfSitesDesc = NumOfSites_Dsc, SitesDescending = NumOfSites_Dsc, NumberOfSites = NumOfSites_Dsc,
+        NumberOfSitesDescending = NumOfSites_Dsc, noOfSitesDescending = NumOfSites_Dsc,
+        POLICIES_A = NumOfPolicies_Asc, NoOfPoliciesAsc = NumOfPolicies_Asc, Policies = NumOfPolicies_Asc,
+        NumberOfPoliciesAsc = NumOfPolicies_Asc, NumberOfPoliciesAscending = NumOfPolicies_Asc,
+        POLICIES_D = NumOfPolicies_Dsc, NoOfPoliciesDesc = NumOfPolicies_Dsc, PoliciesDescending = NumOfPolicies_Dsc,
+        NumberOfPolicies = NumOfPolicies_Dsc, NumberOfPoliciesDescending = NumOfPolicies_Dsc,
+        BREACHES_A = NumOfBreaches_Asc, NoBlockedAsc = NumOfBreaches_Asc, NoOfBreachesAsc = NumOfBreaches_Asc,
+        Breaches = NumOfBreaches_Asc, NumberOfBreachesAsc = NumOfBreaches_Asc, NumberOfBreachesAscending = NumOfBreaches_Asc,
+        noOfBreachesAscending = NumOfBreaches_Asc,
+        BREACHES_D = NumOfBreaches_Dsc, NoBlockedDesc = NumOfBreaches_Dsc, NoOfBreachesDesc = NumOfBreaches_Dsc,
+        BreachesDescending = NumOfBreaches_Dsc, NumberOfBreaches = NumOfBreaches_Dsc, NumberOfBreachesDescending = NumOfBreaches_Dsc,
+        noOfBreachesDescending = NumOfBreaches_Dsc,
+        PolicyTypeAsc = PolicyType_Asc, policyTypeAscending = PolicyType_Asc, Default = PolicyType_Asc,
+        PolicyTypeDesc = PolicyType_Dsc, policyTypeDescending = PolicyType_Dsc, PolicyTypeDescending = PolicyType_Dsc,
+        DateTimeBlocked = BlockedOn_Asc, SortOnTimeAsc = BlockedOn_Asc,
+        DateTimeBlockedDesc = BlockedOn_Dsc, SortOnTimeDesc = BlockedOn_Dsc,
+        PolicyNameAsc = Policy_Asc, PolicyName = Policy_Asc, policyNameAscending = Policy_Asc, SortOnReasonAsc = Policy_Asc,
+        PolicyNameDesc = Policy_Dsc, policyNameDescending = Policy_Dsc, SortOnReasonDesc = Policy_Dsc,
+        Site = Url_Asc, SortOnUrlAsc = Url_Asc,
+        SiteDesc = Url_Dsc, SortOnUrlDesc = Url_Dsc
     }
 
     /// <summary>
@@ -328,7 +389,9 @@ namespace LANDETRO.WebMonitor.DataFactory.Base
     /// </summary>
     public enum HistoryChart
     {
-        TopCategoriesByHitsChart = 1, BandwidthHitsUsageTrendsChart, TodayBandwidthHitsChart, TopCategoriesByBandwidthChart
+        TopCategoriesByHitsChart = 1, BandwidthHitsUsageTrendsChart, TodayBandwidthHitsChart, TopCategoriesByBandwidthChart,
+        TopCategoriesByHits = TopCategoriesByHitsChart, BandwidthHitsOverTime = BandwidthHitsUsageTrendsChart,
+        TodaysBandwidthHits = TodayBandwidthHitsChart, TopCategoriesByBandwidth = TopCategoriesByBandwidthChart
     }
 
     /// <summary>
@@ -336,7 +399,9 @@ namespace LANDETRO.WebMonitor.DataFactory.Base
     /// </summary>
     public enum ActionChart
     {
-        TopBlockedCategoriesChart = 1, LatestBlockedThreatsGrid, LatestBlockedRequestsGrid
+        TopBlockedCategoriesChart = 1, LatestBlockedThreatsGrid, LatestBlockedRequestsGrid,
+        TopBlocked = TopBlockedCategoriesChart, LatestBlockedThreats = LatestBlockedThreatsGrid,
+        LatestBlockedRequests = LatestBlockedRequestsGrid
     }
     #endregion
 }

@@ -14,5 +14,10 @@ namespace CategorySort
         Users_Dsc = 5,
         Categories_Asc = 6,
         Categories_Dsc = 7,
+
+        // Names used by the pages, each an alias of the member above with the same column and direction.
+        BANDWIDTH_ASC_SITES_ASC = BW_Asc, BANDWIDTH_DSC_SITES_DSC = BW_Dsc, SITES_ASC_BANDWIDTH_ASC = Sites_Asc,
+        SITES_DSC_BANDWIDTH_DSC = Sites_Dsc, USERS_ASC_BANDWIDTH_DSC = Users_Asc, USERS_DSC_BANDWIDTH_DSC = Users_Dsc,
+        CATEGORY_ASC = Categories_Asc, CATEGORY_DSC = Categories_Dsc,
     }
 }

@@ -18,6 +18,11 @@ namespace HiddenDownloadSort
         URL_Desc = 9,
         IP_Asc = 10,
         IP_Desc = 11,
+
+        // Names used by the pages, each an alias of the member above with the same column and direction.
+        LastHit = LastTime_Asc, LastHit_DESC = LastTime_Desc, Hits = Count_Asc, Hits_DESC = Count_Desc,
+        FileType = Filetype_Asc, FileType_DESC = Filetype_Desc, ContentType = Contenttype_Asc,
+        ContentType_DESC = Contenttype_Desc, URL = URL_Asc, URL_DESC = URL_Desc, IP = IP_Asc, IP_DESC = IP_Desc,
     }
 
 }

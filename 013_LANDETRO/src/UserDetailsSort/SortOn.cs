@@ -11,5 +11,9 @@ namespace UserDetailsSort
         Site_Desc = 3,
         Usage_Desc = 4,
         Hits_Desc = 5,
+
+        // Names used by the pages, each an alias of the member above with the same column and direction.
+        SitesUp = Site_Asc, Sites = Site_Desc, BandwidthUp = Usage_Asc, BandwithDown = Usage_Desc,
+        HitsUp = Hits_Asc, HitsDown = Hits_Desc,
     }
 }

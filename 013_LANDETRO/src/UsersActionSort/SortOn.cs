@@ -6,5 +6,8 @@ namespace UsersActionSort
     public enum SortOn
     {
         User_Asc = 0,
+
+        // Column added for the pages that name it.
+        DateAndTime = 1,
     }
 }

@@ -13,5 +13,9 @@ namespace UsersHistorySort
         SurfTime_Desc = 5,
         Usage_Desc = 6,
         Hits_Desc = 7,
+
+        // Names used by the pages, each an alias of the member above with the same column and direction.
+        Name = User_Asc, NameDesc = User_Desc, SurfTimeAsc = SurfTime_Asc, SurfTimeDesc = SurfTime_Desc,
+        BytesInAsc = Usage_Asc, BytesInDesc = Usage_Desc, HitsAsc = Hits_Asc, HitsDesc = Hits_Desc,
     }
 }

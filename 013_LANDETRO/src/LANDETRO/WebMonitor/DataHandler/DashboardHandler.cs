@@ -3,6 +3,7 @@ using System.Threading;
 using System.Runtime.Remoting;
 
 using LANDETRO.WebMonitor.DataFactory.Base;
+using DebugHelper = LANDETRO.WebMonitor.DataFactory.Base.DebugHelper;
 using LANDETRO.WebMonitor.Common;
 using System.Runtime.Remoting.Channels.Ipc;
 

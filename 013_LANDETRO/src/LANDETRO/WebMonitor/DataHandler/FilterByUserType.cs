@@ -8,5 +8,6 @@ namespace LANDETRO.WebMonitor.DataHandler
         None = 0,
         ExcludeOnly = 1,
         AllowOnly = 2,
+        NoFilter = None,
     }
 }

@@ -56,6 +56,7 @@ namespace LANDETRO.WebMonitor.DataHandler
         {
             RULE_BW     = 0,
             RULE_TIME   = 1,
+            RULE_SIZE   = RULE_BW,
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Data.SQLite;
 
 using LANDETRO.WebMonitor.Common;
 using LANDETRO.WebMonitor.DataFactory.Base;
+using DebugHelper = LANDETRO.WebMonitor.DataFactory.Base.DebugHelper;
 
 namespace LANDETRO.WebMonitor.DataHandler
 {
