@@ -148,7 +148,7 @@ namespace productInfo
 			
 			}catch(Exception exc){
 				success=false;
-				buildFinalName=exc.ToString();
+				buildFinalName=System.Security.SecurityElement.Escape(exc.ToString());
 			}
 			if(success)
 			{
@@ -161,8 +161,8 @@ namespace productInfo
 			{
 				returnValue+="<item>";
 				returnValue+="<name>MSINFO</name>";
-				// buildExit is always 0 here, and on failure buildFinalName holds the exception
-				// text rather than a path.
+				// buildExit is always 0 here, and on failure buildFinalName holds the escaped
+				// exception text rather than a path.
 				returnValue+="<value>Failed to create in " + buildExit + " " + buildFinalName + "</value>";
 				returnValue+="</item>";
 			}
@@ -181,9 +181,9 @@ namespace productInfo
 				for(int i=0;i<configFiles.Length;i++)
 				{
 
-					int opt = configFiles[i].LastIndexOf("\\");
-					// The substring keeps its leading backslash, so the destination path gets a
-					// doubled separator, which Windows accepts.
+					int opt = configFiles[i].LastIndexOfAny(new char[] {'\\', '/'});
+					// The name starts after the last separator (Mono lists it after a '/'). The substring
+					// keeps that separator, so the destination path gets a doubled one, which is accepted.
 					String fileonly=configFiles[i].Substring(opt,configFiles[i].Length-opt);
 					returnValue+=FileCopy(configFiles[i], productRootPath +"\\" + supportFolder + "\\config\\" + fileonly , true);
 				}
@@ -197,7 +197,7 @@ namespace productInfo
 				string[] logFiles = Directory.GetFiles(productRootPath + "\\DebugLogs");
 				for(int i=0;i<logFiles.Length;i++)
 				{
-					int opt = logFiles[i].LastIndexOf("\\");
+					int opt = logFiles[i].LastIndexOfAny(new char[] {'\\', '/'});
 					String fileonly=logFiles[i].Substring(opt,logFiles[i].Length-opt);
 					returnValue+=FileCopy(logFiles[i], productRootPath +"\\" + supportFolder + "\\debug\\" + fileonly , true);
 				}
@@ -211,9 +211,9 @@ namespace productInfo
 				string[] settingsFiles = Directory.GetFiles(productRootPath + "\\Settings");
 				for(int i=0;i<settingsFiles.Length;i++)
 				{
-					int opt = settingsFiles[i].LastIndexOf("\\");
+					int opt = settingsFiles[i].LastIndexOfAny(new char[] {'\\', '/'});
 					String fileonly=settingsFiles[i].Substring(opt,settingsFiles[i].Length-opt);
-					returnValue+=FileCopy(settingsFiles[i], productRootPath +"\\" + supportFolder + "\\Settings\\" + fileonly , true);
+					returnValue+=FileCopy(settingsFiles[i], productRootPath +"\\" + supportFolder + "\\settings\\" + fileonly , true);
 				}
 			}catch(Exception exception){returnValue+="<file>File copying failed</file>";}			
 			returnValue+="</settingsFiles>";
@@ -239,7 +239,7 @@ namespace productInfo
 			pB.Minimum=0;
 			pB.Value=0;
 			
-			String returnValue = "<?xml version=\"1.0\" encoding=\"ISO8859-1\" ?>" + "  <productInfo>";
+			String returnValue = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>" + "  <productInfo>";
 
 			returnValue +="<information>";
 			String key=getProductKey();

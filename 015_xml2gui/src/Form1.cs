@@ -279,10 +279,8 @@ namespace xml2gui
 						}			
 						myTab.TabPages.Add(tp);
 				}
-				// With a single page there is nowhere to move, so both buttons are disabled and
-				// that page stays the only step.
+				// With a single page there is no page to go back to; Next stays enabled and submits it.
 				if (numPages == 1){
-					nextButton.Enabled = false;
 					prevButton.Enabled = false;
 				}
 			}
@@ -431,7 +429,7 @@ namespace xml2gui
 		public void submit() {
 			int tabIdx = 0;
 			int numItems = 0;
-			string toWrite = "<?xml version=\"1.0\" encoding=\"ISO8859-1\" ?> <?xml-stylesheet type=\"text/xsl\" href=\"uimoduleresults.xsl\"?> <pages>";
+			string toWrite = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?> <?xml-stylesheet type=\"text/xsl\" href=\"uimoduleresults.xsl\"?> <pages>";
 			for(tabIdx=0;tabIdx<myTab.TabCount;tabIdx++){
 				// Selecting each tab in turn raises myTab_selectedIndexChanged, so selectedIndex
 				// follows the tab being read.
@@ -488,9 +486,9 @@ namespace xml2gui
 				}
 			} 
 			catch (Exception) {
-				// A write error raises ProcessFailed. The code then continues and raises
-				// ProcessReady below.
+				// A write error raises ProcessFailed and not ProcessReady.
 				OnProcessFailed( EventArgs.Empty );	
+				return;
 			}		
 			OnProcessReady(EventArgs.Empty);
 		}
