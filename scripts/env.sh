@@ -10,3 +10,13 @@ if [ -n "$FBCLIENT" ]; then
   ln -sf "$FBCLIENT" "$ROOT/run/lib/libfbembed.so"
   export LD_LIBRARY_PATH="$ROOT/run/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 fi
+# Embedded Firebird in its default ServerMode (Super) lets one process at a time open a database;
+# a Firebird root of the run with ServerMode = SuperClassic lets several processes (data service,
+# web console, upgrade tool, tests) share the history DB.
+FBROOT="$(dirname "$(realpath "${FBCLIENT:-/nonexistent}")")/firebird/3.0"
+if [ -n "$FBCLIENT" ] && [ -d "$FBROOT" ]; then
+  mkdir -p "$ROOT/run/firebird"
+  for f in "$FBROOT"/*; do [ "${f##*/}" = firebird.conf ] || ln -sfn "$f" "$ROOT/run/firebird/"; done
+  echo "ServerMode = SuperClassic" > "$ROOT/run/firebird/firebird.conf"
+  export FIREBIRD="$ROOT/run/firebird"
+fi
