@@ -582,9 +582,9 @@ namespace DBCore
                                     htProps.Add("Site", fbReader[iSiteOrdinal]);
                                     htProps.Add("Username", fbReader[iUserNameOrdinal]);
                                     htProps.Add("Category", fbReader[iCategoryNameOrdinal]);
-                                    htProps.Add("FromIp", fbReader[iFromIpOrdinal]);
+                                    htProps.Add("FromIP", fbReader[iFromIpOrdinal]);
                                     htProps.Add("Action", fbReader[iBlockActionOrdinal]);
-                                    htProps.Add("AVReason", fbReader[iAVReasonOrdinal]);
+                                    htProps.Add("AvReason", fbReader[iAVReasonOrdinal]);
                                     htProps.Add("MimeType", fbReader[iMimeTypeOrdinal]);
                                     htProps.Add("RealType", fbReader[iRealTypeOrdinal]);
                                     htProps.Add("Date", fbReader[iDateBlockedOrdinal]);

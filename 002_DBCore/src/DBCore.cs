@@ -158,9 +158,9 @@ namespace DBCore
                     Process proc = new Process();
 
                     proc.StartInfo.Arguments = @"/fbdbonly=1";
-                    // Unlike Path.Combine above, this concatenation expects the registry path to
-                    // end in a separator.
-                    proc.StartInfo.FileName = String.Format(@"{0}interface\bin\WMCfgUpgradeTool.exe", path);
+                    // Joined with the system separator: Mono takes the tool's folder, where its
+                    // libraries are, from this name.
+                    proc.StartInfo.FileName = Path.Combine(path, "interface", "bin", "WMCfgUpgradeTool.exe");
                     proc.StartInfo.CreateNoWindow = true;
 
                     proc.Start();

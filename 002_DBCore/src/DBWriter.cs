@@ -1,4 +1,5 @@
 using System;
+using static DBCore.DBCore;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;

@@ -1,4 +1,5 @@
 using System;
+using static DBCore.DBCore;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
@@ -1339,7 +1340,7 @@ namespace DBCore
                 sqlCommInsertBlocked.Parameters[14].Value = Convert.ToByte(htPropBag["DowloadControl"]);
                 sqlCommInsertBlocked.Parameters[15].Value = Convert.ToByte(htPropBag["Webgrade"]);
                 sqlCommInsertBlocked.Parameters[16].Value = Convert.ToByte(htPropBag["Phishing"]);
-                sqlCommInsertBlocked.Parameters[17].Value = Convert.ToString(htPropBag["FromIp"]);
+                sqlCommInsertBlocked.Parameters[17].Value = Convert.ToString(htPropBag["FromIP"]);
 
                 /// executing the statement
                 sqlCommInsertBlocked.ExecuteNonQuery();

@@ -123,7 +123,7 @@ namespace DBCore
                 htProps.Add("Username", request.UserName);
                 htProps.Add("AccessFlag", 1);
 
-                using (DBCore.DBWriter dbWriter = new DBWriter(htProps))
+                using (DBWriter dbWriter = new DBWriter(htProps))
                 {
                     if (dbWriter.WritePropBagToDB() == false)
                     {

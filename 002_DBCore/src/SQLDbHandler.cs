@@ -1,4 +1,5 @@
 using System;
+using static DBCore.DBCore;
 using System.Data.SqlClient;
 using System.Data.Sql;
 using System.IO;

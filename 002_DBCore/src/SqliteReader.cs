@@ -208,8 +208,8 @@ namespace DBCore
             htPropsForAccess.Add("NonRef", htProps["nonreferral"]);
             htPropsForAccess.Add("ServiceTypeIn", htProps["servicetypein"]);
             htPropsForAccess.Add("ServiceTypeOut", htProps["servicetypeout"]);
-            htPropsForAccess.Add("PayLoadTypeIn", htProps["payloadtypein"]);
-            htPropsForAccess.Add("PayLoadTypeOut", htProps["payloadtypeout"]);
+            htPropsForAccess.Add("PayloadTypeIn", htProps["payloadtypein"]);
+            htPropsForAccess.Add("PayloadTypeOut", htProps["payloadtypeout"]);
             htPropsForAccess.Add("Category", htProps["siteinfo"]);
             htPropsForAccess.Add("AccessDate", dt.ToShortDateString());
             htPropsForAccess.Add("BytesIn", htProps["bytesin"]);
@@ -375,7 +375,9 @@ namespace DBCore
             // value longer than six digits or with out-of-range parts throws here and drops the
             // row.
             object date = new DateTime(dt.Year, dt.Month, dt.Day, Convert.ToInt32(timeInDay.Substring(0, 2)), Convert.ToInt32(timeInDay.Substring(2, 2)), Convert.ToInt32(timeInDay.Substring(4, 2)));
-            object policyType = "";
+            // A row flagged by none of the four filters gets a type no engine maps to, so it is
+            // stored without an engine row instead of failing its whole batch.
+            object policyType = -1;
             object policyName = "";
             object avReason =  "";
             object bitDefender = 0;
