@@ -567,8 +567,8 @@ namespace WMCfgUpgradeTool
             sqlString = "INSERT INTO [tb_DownloadControlPoliciesFileTypes] ([parent_id], [filetype_id], [action]) VALUES ('A661C127-84AB-4b1d-9C6B-F2179BB0DA16', 31, 0)";
             insCommand = new SQLiteCommand(sqlString, conn);
             insCommand.ExecuteNonQuery();
-            // Ids 44–47 are seeded here for the IM / Social policy. Its GROUP BY query still
-            // matches this policy, so it later inserts 44–47 again.
+            // Ids 44–47 are seeded here for the IM / Social policy. UpdateSocialControlEntries
+            // later skips the types a policy already holds.
             sqlString = "INSERT INTO [tb_DownloadControlPoliciesFileTypes] ([parent_id], [filetype_id], [action]) VALUES ('A661C127-84AB-4b1d-9C6B-F2179BB0DA16', 44, 0)";
             insCommand = new SQLiteCommand(sqlString, conn);
             insCommand.ExecuteNonQuery();
@@ -2190,8 +2190,9 @@ namespace WMCfgUpgradeTool
                             {
                                 using (SQLiteCommand insertCommand = connection.CreateCommand())
                                 {
-                                    insertCommand.CommandText = @"INSERT INTO [tb_DownloadControlPoliciesFileTypes] ([parent_id], [filetype_id], [action]) VALUES (@ParentId, " + i + ", 0)";
+                                    insertCommand.CommandText = @"INSERT INTO [tb_DownloadControlPoliciesFileTypes] ([parent_id], [filetype_id], [action]) SELECT @ParentId, @FileTypeId, 0 WHERE NOT EXISTS (SELECT 1 FROM [tb_DownloadControlPoliciesFileTypes] WHERE [parent_id] = @ParentId AND [filetype_id] = @FileTypeId)";
                                     insertCommand.Parameters.AddWithValue("@ParentId", parent);
+                                    insertCommand.Parameters.AddWithValue("@FileTypeId", i);
                                     insertCommand.Transaction = transaction;
                                     insertCommand.ExecuteNonQuery();
                                 }    
