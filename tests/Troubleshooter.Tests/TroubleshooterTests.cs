@@ -43,19 +43,18 @@ namespace Troubleshooter.Tests
             return panel;
         }
 
-        /// <summary>Clicks Next while closing the warning box that a failed page check shows.</summary>
-        private static void ClickNextDismissingWarning(Form1 panel)
+        /// <summary>Runs the action, closing the warning box that a failed page check shows; asserts it showed.</summary>
+        private static void DismissingWarning(Action action)
         {
             bool warned = false;
-            Timer timer = new Timer();
-            timer.Interval = 100;
+            Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     if (f.GetType().Name == "MessageBoxForm") { warned = true; f.Close(); }
             };
             timer.Start();
-            panel.nextButton.PerformClick();
+            action();
             timer.Stop();
             Assert.True(warned);
         }
@@ -109,27 +108,17 @@ namespace Troubleshooter.Tests
             bool ready = false;
             panel.ProcessReady += delegate { ready = true; };
 
-            ClickNextDismissingWarning(panel);
+            DismissingWarning(() => panel.nextButton.PerformClick());
             Assert.Equal(0, panel.selectedIndex);
 
             // A click on the next tab is turned back the same way.
-            bool warned = false;
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f.GetType().Name == "MessageBoxForm") { warned = true; f.Close(); }
-            };
-            timer.Start();
-            panel.myTab.SelectedIndex = 1;
-            timer.Stop();
-            Assert.True(warned);
+            DismissingWarning(() => panel.myTab.SelectedIndex = 1);
             Assert.Equal(0, panel.myTab.SelectedIndex);
 
             // The last page's required box is checked before the answers are saved.
             Find<TextBox>(panel, "ContactName").Text = "x";
             panel.nextButton.PerformClick();
-            ClickNextDismissingWarning(panel);
+            DismissingWarning(() => panel.nextButton.PerformClick());
             Assert.False(ready);
             Assert.False(File.Exists(Path.Combine(root, "Support", "uimoduleresults.xml")));
             host.Close();
