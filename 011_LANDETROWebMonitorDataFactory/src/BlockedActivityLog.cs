@@ -32,8 +32,7 @@ namespace LANDETRO.WebMonitor.DataFactory
 
         /// <summary>
         /// A pageNumber of -1 skips the count query and loads every matching row. Any other value
-        /// only gates the load on a non-zero count, because no paging clause is built here and
-        /// totalPages is never set.
+        /// loads that page (counting from 1) of recordsPerPage rows.
         /// </summary>
         public BlockedActivityLog(string userFilter, string categoryFilter, string policyFilter, string policyTypeFilter, DateTime dtFrom,
                 DateTime dtTo, int pageNumber, int recordsPerPage)
@@ -86,7 +85,7 @@ namespace LANDETRO.WebMonitor.DataFactory
                         }
                         else
                         {
-                            hitsFilter += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='Bitdefender')"
+                            hitsFilter += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='BitDefender')"
                             + "AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ";
                         }
                     }
@@ -99,6 +98,8 @@ namespace LANDETRO.WebMonitor.DataFactory
                         comm.Parameters.Add("@USERNAME", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar).Value = userFilter;
                     }
                     totalRecords = 0;
+                    comm.Parameters.Add("@ACCESSDATEFROM", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtFrom;
+                    comm.Parameters.Add("@ACCESSDATETO", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         StringBuilder sbQuery = new StringBuilder();
@@ -108,8 +109,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         sbQuery.Append(String.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", fromTables));
                         sbQuery.Append(hitsFilter);
 
-                        comm.Parameters.Add("@ACCESSDATEFROM", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtFrom;
-                        comm.Parameters.Add("@ACCESSDATETO", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtTo;
 
                         comm.CommandText = sbQuery.ToString();
                         totalRecords = Convert.ToInt64(comm.ExecuteScalar());
@@ -117,17 +116,19 @@ namespace LANDETRO.WebMonitor.DataFactory
 
                     if (totalRecords > 0 || pageNumber == -1)
                     {
+                        totalPages = Common.GetTotalPages(totalRecords, recordsPerPage);
+                        string firstSkip = "";
+                        if (pageNumber != -1)
+                        {
+                            firstSkip = String.Format("FIRST {0} SKIP {1} ", recordsPerPage, recordsPerPage * (pageNumber - 1));
+                        }
                         StringBuilder sbQuery = new StringBuilder();
 
-                        sbQuery.Append("SELECT DISTINCT BLOCKED.BLOCKEDID, USERS.USERNAME, BLOCKED.POLICYNAME, BLOCKED.TIMEBLOCKED, ");
+                        sbQuery.Append("SELECT " + firstSkip + "DISTINCT BLOCKED.BLOCKEDID, USERS.USERNAME, BLOCKED.POLICYNAME, BLOCKED.TIMEBLOCKED, ");
                         sbQuery.Append("BLOCKED.DATEBLOCKED, BLOCKED.FULLSITE AS SITE ");
                         sbQuery.Append(String.Format("FROM {0} WHERE USERS.USERID = BLOCKED.USERID ", tableName));
                         sbQuery.Append("AND BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ");
 
-                        // The date parameters are added again after the count query already added
-                        // them, so the command holds two of each name when pageNumber is not -1.
-                        comm.Parameters.Add("@ACCESSDATEFROM", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtFrom;
-                        comm.Parameters.Add("@ACCESSDATETO", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtTo;
 
                         sbQuery.Append(hitsFilter);
 

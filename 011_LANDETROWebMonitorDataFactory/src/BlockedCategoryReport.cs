@@ -76,13 +76,15 @@ namespace LANDETRO.WebMonitor.DataFactory
                         }
                         else
                         {
-                            hitsFilter += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='Bitdefender')"
+                            hitsFilter += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='BitDefender')"
                             + "AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ";
                         }
                     }
 
 
                     totalRecords = 0;
+                    comm.Parameters.Add("@ACCESSDATEFROM", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtFrom;
+                    comm.Parameters.Add("@ACCESSDATETO", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         StringBuilder sbQuery = new StringBuilder();
@@ -97,8 +99,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         sbQuery.Append(String.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", fromTables));
                         sbQuery.Append(hitsFilter);
 
-                        comm.Parameters.Add("@ACCESSDATEFROM", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtFrom;
-                        comm.Parameters.Add("@ACCESSDATETO", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtTo;
 
                         comm.CommandText = sbQuery.ToString();
                         totalRecords = Convert.ToInt64(comm.ExecuteScalar());
@@ -125,10 +125,6 @@ namespace LANDETRO.WebMonitor.DataFactory
 
                         sbQuery.Append(String.Format("FROM {0} WHERE CATEGORIES.CATEGORYID = BLOCKED.CATEGORYID ", tableName) +
                                     "AND BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ");
-                        // These date parameters repeat the ones added for the count query whenever
-                        // a page is requested.
-                        comm.Parameters.Add("@ACCESSDATEFROM", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtFrom;
-                        comm.Parameters.Add("@ACCESSDATETO", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = dtTo; ;
 
                         sbQuery.Append(hitsFilter);
 

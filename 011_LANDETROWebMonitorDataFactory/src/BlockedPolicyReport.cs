@@ -97,13 +97,15 @@ namespace LANDETRO.WebMonitor.DataFactory
                         }
                         else
                         {
-                            blockedFilter += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='Bitdefender') ";
+                            blockedFilter += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='BitDefender') ";
                             refineQuery = " AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ";
                         }
                     }
 
                     long itemsCount = 0;
                     // A page number of -1 skips counting and paging and returns every row.
+                    myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
+                    myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         StringBuilder sbPages = new StringBuilder();
@@ -113,10 +115,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         sbPages.Append(refineQuery);
                         sbPages.Append(blockedFilter);
 
-                        // The date parameters are added to the same command that the report query
-                        // reuses.
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                         myCommand.CommandText = sbPages.ToString();
 
                         itemsCount = Convert.ToInt64(myCommand.ExecuteScalar());
@@ -141,12 +139,10 @@ namespace LANDETRO.WebMonitor.DataFactory
                         // The three antivirus engines are reported as one "AntiVirus" type.
                         // Grouping by this alias merges their rows within a policy.
                         sbReport.Append(string.Format("SELECT {0} IIF(ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='BitDefender', 'AntiVirus', ENGINES.ENGINENAME) AS ENGINENAME, ", firstSkip));
-                        sbReport.Append("BLOCKED.POLICYNAME, COUNT(DISTINCT BLOCKED.USERID) AS NOOFUSERS, ");
+                        sbReport.Append("BLOCKED.POLICYNAME, COUNT(DISTINCT BLOCKED.POLICYNAME) AS NOOFPOLICIES, COUNT(DISTINCT BLOCKED.USERID) AS NOOFUSERS, ");
                         sbReport.Append("COUNT(DISTINCT BLOCKED.SITEID) AS NOOFSITES, COUNT(DISTINCT BLOCKED.BLOCKEDID) AS NOOFBREACHES ");
                         sbReport.Append(string.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", tables));
                         sbReport.Append(" AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ");
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
 
                         sbReport.Append(blockedFilter);
 

@@ -66,6 +66,8 @@ namespace LANDETRO.WebMonitor.DataFactory
 
                     long itemsCount = 0;
                     // A page number of -1 means an unpaged report with no count query.
+                    myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
+                    myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         StringBuilder sbPages = new StringBuilder();
@@ -77,10 +79,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         sbPages.Append("AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ");
                         sbPages.Append(blockedFilter);
 
-                        // The date parameters stay on the command and are reused by the report
-                        // query.
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                         myCommand.CommandText = sbPages.ToString();
 
                         itemsCount = Convert.ToInt64(myCommand.ExecuteScalar());
@@ -108,8 +106,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         sbReport.Append("COUNT(DISTINCT BLOCKED.SITEID) AS NOOFSITES, COUNT(DISTINCT BLOCKED.BLOCKEDID) AS NOOFBREACHES, COUNT(DISTINCT BLOCKED.POLICYNAME) AS NOOFPOLICIES ");
                         sbReport.Append(string.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", tables));
                         sbReport.Append("AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ");
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
 
                         sbReport.Append(blockedFilter);
 

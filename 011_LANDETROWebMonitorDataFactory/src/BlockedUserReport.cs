@@ -89,7 +89,7 @@ namespace LANDETRO.WebMonitor.DataFactory
                         }
                         else
                         {
-                            filters += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='Bitdefender')" +
+                            filters += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='BitDefender')" +
                                        "AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ";
                         }
                     }
@@ -97,6 +97,8 @@ namespace LANDETRO.WebMonitor.DataFactory
                     Int64 totalRecords = 0;
 
                     //if specified a specific page then get number of records else return everything
+                    myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
+                    myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         StringBuilder sbCountQuery = new StringBuilder();
@@ -108,11 +110,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         string countFromTable = fromTable.Replace("USERS,", "");
                         sbCountQuery.Append(String.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", countFromTable));
                         sbCountQuery.Append(filters);
-                        // The date parameters are added here for the count and then added again
-                        // before the main query, so on a paged call the command holds each name
-                        // twice.
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
 
                         myCommand.CommandText = sbCountQuery.ToString();
                         totalRecords = Convert.ToInt64(myCommand.ExecuteScalar());
@@ -140,8 +137,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         sbQuery.Append(String.Format("SELECT {0} USERS.USERNAME, COUNT(DISTINCT BLOCKED.POLICYNAME) AS NOOFPOLICIES, ", top));
                         sbQuery.Append("COUNT(DISTINCT BLOCKED.SITEID) AS NOOFSITES, COUNT(DISTINCT BLOCKED.BLOCKEDID) AS NOOFBREACHES ");
                         sbQuery.Append(String.Format("FROM {0} WHERE USERS.USERID = BLOCKED.USERID AND BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", fromTable));
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                         sbQuery.Append(filters);
 
                         sbQuery.Append("GROUP BY USERS.USERNAME ");

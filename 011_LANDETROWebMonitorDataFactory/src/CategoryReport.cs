@@ -99,6 +99,8 @@ namespace LANDETRO.WebMonitor.DataFactory
                     Int64 totalRecords = 0;
 
                     //if specified a specific page then get number of records else return everything
+                    myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
+                    myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         StringBuilder sbCountQuery = new StringBuilder();
@@ -110,10 +112,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         string countFromTable = fromTable.Replace("CATEGORIES,", "");
                         sbCountQuery.Append(String.Format("FROM {0} WHERE ACCESS.ACCESSDATE >= @ACCESSDATEFROM AND ACCESS.ACCESSDATE <= @ACCESSDATETO ", countFromTable));
                         sbCountQuery.Append(filters);
-                        // The date parameters are added again before the main query, so a paged
-                        // call sends each name twice.
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
 
                         myCommand.CommandText = sbCountQuery.ToString();
                         totalRecords = Convert.ToInt64(myCommand.ExecuteScalar());
@@ -140,8 +138,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         sbQuery.Append(String.Format("SELECT {0} CATEGORIES.CATEGORYNAME, SUM(HITS) AS TOTALHITS, SUM(TOTALTIME) as TOTALMINUTES, ", top));
                         sbQuery.Append("COUNT(DISTINCT ACCESS.USERID) AS NOOFUSERS, COUNT(DISTINCT ACCESS.SITEID) AS NOOFSITES, SUM(BYTESIN) AS TOTALBYTESIN, SUM(BYTESOUT) AS TOTALBYTESOUT ");
                         sbQuery.Append(String.Format("FROM {0} WHERE CATEGORIES.CATEGORYID = ACCESS.CATEGORYID AND ACCESS.ACCESSDATE >= @ACCESSDATEFROM AND ACCESS.ACCESSDATE <= @ACCESSDATETO ", fromTable));
-                        myCommand.Parameters.Add("@ACCESSDATEFROM", FbDbType.TimeStamp).Value = dtFrom;
-                        myCommand.Parameters.Add("@ACCESSDATETO", FbDbType.TimeStamp).Value = dtTo;
                         sbQuery.Append(filters);
 
                         // Grouping is by name, so two category IDs that share one name merge into

@@ -113,6 +113,8 @@ namespace LANDETRO.WebMonitor.DataFactory
 
                     // The count uses DISTINCT DOMAINNAME because the data query groups by domain,
                     // so both agree on the row count used for paging.
+                    fbComm.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
+                    fbComm.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         StringBuilder cmdText = new StringBuilder();
@@ -120,10 +122,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         cmdText.Append(string.Format("FROM {0} WHERE SITES.SITEID = ACCESS.SITEID AND ACCESS.ACCESSDATE >= @ACCESSDATEFROM AND ACCESS.ACCESSDATE <= @ACCESSDATETO ", from));
                         cmdText.Append(where);
 
-                        // The count and data queries share one command, so the date parameters
-                        // added here are added again below under the same names.
-                        fbComm.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
-                        fbComm.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
                         fbComm.CommandText = cmdText.ToString();
                         TotalRecords = (System.Convert.ToInt64(fbComm.ExecuteScalar()));
 
@@ -147,8 +145,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         cmd.Append("COUNT(DISTINCT ACCESS.USERID) AS NOOFUSERS, COUNT(DISTINCT ACCESS.SITEID) AS NOOFSITES, SUM(BYTESIN) AS TOTALBYTESIN, SUM(BYTESOUT) AS TOTALBYTESOUT ");
                         cmd.Append( string.Format("FROM {0} WHERE SITES.SITEID = ACCESS.SITEID AND ACCESS.ACCESSDATE >= @ACCESSDATEFROM AND ACCESS.ACCESSDATE <= @ACCESSDATETO ", from));
 
-                        fbComm.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
-                        fbComm.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
 
                         cmd.Append(where);
                         // Only the domain is grouped, so each row adds up all sites and users

@@ -203,8 +203,7 @@ namespace LANDETRO.WebMonitor.DataFactory
         }
 
         /// <summary>
-        /// Counts distinct domains. The site filter compares SITES.DOMAIN exactly, while the count
-        /// uses SITES.DOMAINNAME.
+        /// Counts distinct domains. The site filter compares SITES.DOMAINNAME exactly.
         /// </summary>
         public bool DomainSearchResultsFound(string userFilter, string siteFilter,string categoryFilter, DateTime dtFrom,
             DateTime dtTo, bool nonRefOnly)
@@ -228,7 +227,7 @@ namespace LANDETRO.WebMonitor.DataFactory
                         // base table list.
                         if (siteFilter.Trim() != "")
                         {
-                            filter += " AND SITES.SITEID=ACCESS.SITEID AND SITES.DOMAIN=@DOMNAME ";
+                            filter += " AND SITES.SITEID=ACCESS.SITEID AND SITES.DOMAINNAME=@DOMNAME ";
                             cmd.Parameters.Add("@DOMNAME", FbDbType.VarChar).Value = siteFilter;
 
                         }

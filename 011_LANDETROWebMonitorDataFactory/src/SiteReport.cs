@@ -100,6 +100,8 @@ namespace LANDETRO.WebMonitor.DataFactory
                     Int64 numRecords = 0;
 
                     //skip count for top n list
+                    fbComm.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
+                    fbComm.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
                     if (pageNumber != -1)
                     {
                         //First count the number of available records
@@ -121,8 +123,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         SQLCount.Append(filter);
 
 
-                        fbComm.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
-                        fbComm.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
 
                         fbComm.CommandText = SQLCount.ToString();
                         numRecords = Convert.ToInt64(fbComm.ExecuteScalar());
@@ -151,11 +151,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         // TableSites always starts with "SITES, ACCESS", and this WHERE clause
                         // supplies the SITES join when no domain filter added one.
                         SQL.Append(string.Format("FROM {0} WHERE SITES.SITEID = ACCESS.SITEID AND ACCESS.ACCESSDATE >= @ACCESSDATEFROM AND ACCESS.ACCESSDATE <= @ACCESSDATETO ", TableSites));
-                        // These names were already added for the count query. On a paged call the
-                        // command therefore carries each date parameter twice, so any change to
-                        // parameter handling must account for both.
-                        fbComm.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
-                        fbComm.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
                         SQL.Append(filter);
 
                         SQL.Append("GROUP BY SITES.SITE ");
@@ -200,7 +195,7 @@ namespace LANDETRO.WebMonitor.DataFactory
                                 SQL.Append("ORDER BY TOTALBYTESOUT DESC;");
                                 break;
                             default:
-                                SQL.Append("ORDER BY SITENAME ASC;");
+                                SQL.Append("ORDER BY SITE ASC;");
                                 break;
                             //Sort End
                         }

@@ -105,6 +105,8 @@ namespace LANDETRO.WebMonitor.DataFactory
                         long recordCount = 0;
                         // The count only feeds TotalPages. With -1 it stays 0 and the main query
                         // still runs.
+                        cmd.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
+                        cmd.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
                         if (pageNumber != -1)
                         {
                             StringBuilder sbCount = new StringBuilder();
@@ -120,8 +122,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                             sbCount.Append(catFilter);
 
 
-                            cmd.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
-                            cmd.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
                             cmd.CommandText = sbCount.ToString();
 
                             
@@ -169,8 +169,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                             // than access rows.
                             sb.Append("GROUP BY USERS.USERNAME, ACCESS.TIMESLOT, ACCESS.ACCESSDATE) ");
                             sb.Append("GROUP BY USERNAME ");
-                            cmd.Parameters.Add("@ACCESSDATEFROM", FbDbType.Date).Value = dtFrom;
-                            cmd.Parameters.Add("@ACCESSDATETO", FbDbType.Date).Value = dtTo;
                             // The sort comes only from this fixed set of clauses, never from
                             // caller text. Any value not listed falls back to name ascending.
                             switch (sortField)

@@ -266,6 +266,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     DebugHelper.LogError(exc1, "LANDETRO.WebMonitor.DataHandler");
                     errorCount++;
                     System.Threading.Thread.Sleep(100);
+                    dtUsers.Reset();
                     PopulateURLDetails();
                 }
                 else

@@ -385,7 +385,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     this.errorCount++;
                     Thread.Sleep(100);
 
-                    this.PopulateURLHistoryGrouped();
+                    this.PopulateURLHistroyGroupedForCSV();
                 }
                 else
                 {
@@ -765,7 +765,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     this.errorCount++;
                     Thread.Sleep(100);
 
-                    this.NewPopulateURLHistoryNonRef();
+                    this.NewPopulateURLHistoryNonRefForCSV();
                 }
                 else
                 {

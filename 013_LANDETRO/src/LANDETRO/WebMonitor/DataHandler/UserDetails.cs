@@ -230,6 +230,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
                     errorCount++;
                     Thread.Sleep(100);
+                    dtSites.Reset();
                     PopulateUserDetails();
                 }
                 else
@@ -436,6 +437,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
                     errorCount++;
                     Thread.Sleep(100);
+                    dtSites.Reset();
                     PopulateUserDetailsWithSites();
                 }
                 else
@@ -572,6 +574,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
                     errorCount++;
                     Thread.Sleep(100);
+                    dtSites.Reset();
                     PopulateUserDetailsWithCategory();
                 }
                 else
