@@ -32,7 +32,11 @@ namespace LANDETRO.Common
             Install = 2,
             LicenseKeyChange = 4,
             Uninstall = 3,
-            BuyNow = 5
+            BuyNow = 5,
+            // Names the web console uses: a key change (Licensing) and its two Buy Now reports.
+            CallHomeForLicensing = LicenseKeyChange,
+            CallHomeForAutocheck = BuyNow,
+            WmonServer = BuyNow
         }
     }
 }

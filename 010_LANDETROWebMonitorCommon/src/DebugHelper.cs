@@ -12,6 +12,11 @@ namespace LANDETRO.WebMonitor.Common
     public static class DebugHelper
     {
         /// <summary>
+        /// Trace category of the web console (the same text as its Constants.LANDETRO_WEBMONITOR_GUI).
+        /// </summary>
+        public const string CATEGORY_WEBMONITORGUI = "LANDETRO.WebMonitor.GUI";
+
+        /// <summary>
         /// Null means the registry has not been read yet. Once set, it is reused until changed, so
         /// a registry edit takes effect only after a restart or a reset to null.
         /// </summary>

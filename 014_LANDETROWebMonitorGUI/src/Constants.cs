@@ -44,6 +44,8 @@ namespace LANDETRO.WebMonitor.GUI
         public const int WEBFILTERING = 4;
         public const int ANTIPHISHING = 5;
 
+        public const string GlobalPolicyID = "{A661C127-84AB-4b1d-9C6B-F2179BB0DA16}";
+
 		public const string PRODUCT_CODE = "WEBMON5";
     }
 }

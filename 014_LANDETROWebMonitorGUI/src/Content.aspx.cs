@@ -15,8 +15,6 @@ using LANDETRO.WebMonitor.GUI.Helpers;
 using LANDETRO.WebMonitor.Common;
 using System.Diagnostics;
 
-using CertificateManager;
-using LANDETRO.WebMonitor.DataClasses;
 using Telerik.Web.UI;
 
 namespace LANDETRO.WebMonitor.GUI

@@ -11,7 +11,6 @@ using LANDETRO.WebMonitor.GUI.Helpers;
 using System.Runtime.InteropServices;
 using LANDETRO.WebMonitor.DataHandler;
 using LANDETRO.WebMonitor.ActiveDirectory;
-using LANDETRO.WebMonitor.ActiveDirectory.Classes;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;

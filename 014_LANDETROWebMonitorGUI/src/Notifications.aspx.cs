@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 using LANDETRO.WebMonitor.Common;
 using System.Collections.Generic;
-using DataHandler;
 
 namespace LANDETRO.WebMonitor.GUI
 {

@@ -6,9 +6,7 @@ using LANDETRO.WebMonitor.Common;
 using Telerik.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using LANDETRO.WebMonitor.BusinessLogic;
 using Telerik.Charting;
-using LANDETRO.WebMonitor.GUI.Resources.usercontrols;
 using System.IO;
 using System.Data;
 

@@ -9,7 +9,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Xml.Linq;
 using System.Threading;
 using LANDETRO.WebMonitor.Common;
-using LANDETRO.WebMonitor.Common.CustomErrorHandler;
 
 using LANDETRO.WebMonitor.DataHandler;
 

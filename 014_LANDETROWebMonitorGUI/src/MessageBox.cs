@@ -1,0 +1,21 @@
+namespace LANDETRO.WebMonitor.GUI
+{
+    using System.Web;
+    using System.Web.UI;
+
+    /// <summary>
+    /// A message shown to the user of the current page: an alert script registered on the page
+    /// being rendered. Quotes and line breaks are escaped; backslashes are left to the caller.
+    /// </summary>
+    public static class MessageBox
+    {
+        public static void Show(string message)
+        {
+            Page page = HttpContext.Current == null ? null : HttpContext.Current.Handler as Page;
+            if (page == null)
+                return;
+            string text = message.Replace("'", "\\'").Replace("\r", "").Replace("\n", "\\n");
+            page.ClientScript.RegisterStartupScript(typeof(MessageBox), "MessageBox" + text.GetHashCode(), "alert('" + text + "');", true);
+        }
+    }
+}
