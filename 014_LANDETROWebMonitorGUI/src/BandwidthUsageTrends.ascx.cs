@@ -9,6 +9,7 @@ using System.Drawing;
 using Telerik.Charting;
 using LANDETRO.WebMonitor.Common;
 using LANDETRO.WebMonitor.DataFactory.Base;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

@@ -113,7 +113,7 @@ namespace LANDETRO.WebMonitor.GUI
             // must not reset it here.
             if (!IsPostBack && !IsCallback)
             {
-                recordsPerPage = LANDETRO.WebMonitor.DataHandler.ConfigurationHelper.GetRecordsPerPage(LANDETRO.WebMonitor.GUI.Helpers.DBHelper.GetConfigurationDBPath(Request));
+                recordsPerPage = LANDETRO.WebMonitor.GUI.ConfigurationHelper.GetRecordsPerPage(LANDETRO.WebMonitor.GUI.DBHelper.GetConfigurationDBPath(Request));
                 SortField = BlockedSortOn.BlockedUserNameAlphabetical;
                 ddlRange.SelectedIndex = (int)ReportsRange.RangeType;
                 dtDateFrom.SelectedDate = ReportsRange.StartDate;

@@ -5,6 +5,7 @@ using LANDETRO.WebMonitor.Common;
 using System;
 using System.IO;
 using LANDETRO.WebMonitor.DataHandler;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

@@ -9,6 +9,7 @@ using System.Web.UI.HtmlControls;
 using LANDETRO.WebMonitor.DataHandler;
 using LANDETRO.WebMonitor.DataFactory.Base;
 using LANDETRO.WebMonitor.Common;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

@@ -8,6 +8,7 @@ using System.Web.UI.HtmlControls;
 using Telerik.Charting;
 using LANDETRO.WebMonitor.Common;
 using LANDETRO.WebMonitor.DataFactory.Base;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

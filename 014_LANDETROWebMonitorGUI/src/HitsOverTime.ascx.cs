@@ -12,6 +12,7 @@ using Telerik.Charting;
 using Telerik.Charting.Styles;
 using LANDETRO.WebMonitor.Common;
 using LANDETRO.WebMonitor.DataFactory.Base;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

@@ -10,6 +10,7 @@ using Telerik.Web.UI;
 using LANDETRO.WebMonitor.DataFactory.Base;
 using Telerik.Charting.Styles;
 using LANDETRO.WebMonitor.Common;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

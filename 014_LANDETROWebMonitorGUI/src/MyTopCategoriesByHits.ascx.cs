@@ -12,6 +12,7 @@ using Telerik.Web.UI;
 
 using LANDETRO.WebMonitor.DataFactory.Base;
 using LANDETRO.WebMonitor.Common;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

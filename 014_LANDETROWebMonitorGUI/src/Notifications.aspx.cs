@@ -275,7 +275,7 @@ namespace LANDETRO.WebMonitor.GUI
                 // The stale list is cleared first. If the load fails partway, a later save then
                 // writes an empty recipient list rather than the old one.
                 Session["AlertingList"] = null;
-                string sdbPath = LANDETRO.WebMonitor.GUI.Helpers.DBHelper.GetConfigurationDBPath(Request);
+                string sdbPath = LANDETRO.WebMonitor.GUI.DBHelper.GetConfigurationDBPath(Request);
                 ConfigSettings cfg = new ConfigSettings(sdbPath, "Config", "Notifications_Email_Address");
                 txtFrom.Text = cfg.GetOptionValue("");
 
@@ -357,7 +357,7 @@ namespace LANDETRO.WebMonitor.GUI
                 // The port was already validated as non-zero. An unparsable value would be stored
                 // as "0".
                 int.TryParse(txtSMTPPort.Text.Trim(), out iSMTPPort);
-                string sDBPath = LANDETRO.WebMonitor.GUI.Helpers.DBHelper.GetConfigurationDBPath(Request);
+                string sDBPath = LANDETRO.WebMonitor.GUI.DBHelper.GetConfigurationDBPath(Request);
                 ConfigSettings cfg = new ConfigSettings(sDBPath, "Config", "Notifications_Email_Address");
                 cfg.UpdateOptionValue(txtFrom.Text.Trim());
 

@@ -10,6 +10,7 @@ using Telerik.Web.UI;
 using LANDETRO.WebMonitor.Common;
 using LANDETRO.WebMonitor.DataFactory.Base;
 using LANDETRO.WebMonitor.DataHandler;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

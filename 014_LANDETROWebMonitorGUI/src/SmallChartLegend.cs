@@ -9,6 +9,7 @@ using LANDETRO.WebMonitor.Common;
 using LANDETRO.WebMonitor.DataHandler;
 using LANDETRO.WebMonitor.DataFactory.Base;
 using System.Drawing.Imaging;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

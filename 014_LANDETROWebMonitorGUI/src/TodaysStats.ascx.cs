@@ -106,7 +106,7 @@ namespace LANDETRO.WebMonitor.GUI
                 #region QuarantinedItems
 
                 int iCountQue = 0;
-                Quarantine objQuar = new Quarantine();
+                DataHandler.Quarantine objQuar = new DataHandler.Quarantine();
 
                 string strDBQPath = DBHelper.GetQuarDBPath(Request);
                 // The totals from the three queues are added to give the single quarantined

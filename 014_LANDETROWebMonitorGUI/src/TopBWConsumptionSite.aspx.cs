@@ -199,7 +199,7 @@ namespace LANDETRO.WebMonitor.GUI
 
                     if (File.Exists(sDBPath))
                     {
-                        URLHistory urlHistoryDataSet = new URLHistory(sDBPath, p_SortField, p_iPageNumber, this.chkShowCharts.Checked, nonReferralsOnly,DBHelper.GetConfigurationDBPath(Request));
+                        DataHandler.URLHistory urlHistoryDataSet = new DataHandler.URLHistory(sDBPath, p_SortField, p_iPageNumber, this.chkShowCharts.Checked, nonReferralsOnly,DBHelper.GetConfigurationDBPath(Request));
 
                         //set visibility for no referrals
                         bool ifNewDB = urlHistoryDataSet.IsNewDBFormat(sDBPath);
@@ -605,7 +605,7 @@ namespace LANDETRO.WebMonitor.GUI
             try
             {
                 //Set  current page to first page and then repopulate gird
-                URLHistory urlHistory = Session["DataHandler.URLHistory"] as URLHistory;
+                DataHandler.URLHistory urlHistory = Session["DataHandler.URLHistory"] as DataHandler.URLHistory;
                 urlHistory.PageNumber = 1;
                 string snapshotPath = Session["SnapshotDBPath"] as string;
 
@@ -625,7 +625,7 @@ namespace LANDETRO.WebMonitor.GUI
         {
             try
             {
-                URLHistory urlHistory = Session["DataHandler.URLHistory"] as URLHistory;
+                DataHandler.URLHistory urlHistory = Session["DataHandler.URLHistory"] as DataHandler.URLHistory;
 
                 //Decrease page number only if current page number is greater than 1
                 if (urlHistory.PageNumber > 1)
@@ -653,7 +653,7 @@ namespace LANDETRO.WebMonitor.GUI
         {
             try
             {
-                URLHistory urlHistory = Session["DataHandler.URLHistory"] as URLHistory;
+                DataHandler.URLHistory urlHistory = Session["DataHandler.URLHistory"] as DataHandler.URLHistory;
 
                 //Increase page number only ifcurrent page number is lesser than total pages
                 if (urlHistory.PageNumber < urlHistory.TotalPages)
@@ -683,7 +683,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 //Set  current page to last page and then repopulate gird
                 string snapshotPath = Session["SnapshotDBPath"] as string;
-                URLHistory urlHistory = Session["DataHandler.URLHistory"] as URLHistory;
+                DataHandler.URLHistory urlHistory = Session["DataHandler.URLHistory"] as DataHandler.URLHistory;
 
                 urlHistory.PageNumber = urlHistory.TotalPages;
                 
@@ -706,7 +706,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 int iGoToPageNumber = 0;
                 Int32.TryParse(this.txtCurrentPage.Text.Trim(), out iGoToPageNumber);
-                URLHistory urlHistory = Session["DataHandler.URLHistory"] as URLHistory;
+                DataHandler.URLHistory urlHistory = Session["DataHandler.URLHistory"] as DataHandler.URLHistory;
                 // The typed page number is clamped into 1..TotalPages; text that is not a number
                 // parses to 0 and becomes page 1. If TotalPages is 0 the result is still 1.
                 if (iGoToPageNumber > urlHistory.TotalPages)
@@ -794,7 +794,7 @@ namespace LANDETRO.WebMonitor.GUI
             
                 // Detail rows of the grouped grid are built from the data set saved in session,
                 // keyed by the parent row's Sites value.
-                URLHistory urlHistoryDataSet = (URLHistory)Session["DataHandler.URLHistory"];
+                DataHandler.URLHistory urlHistoryDataSet = (DataHandler.URLHistory)Session["DataHandler.URLHistory"];
 
                 GridDataItem parentItem = e.DetailTableView.ParentItem;
                 e.DetailTableView.DataSource = urlHistoryDataSet.PopulateURLBWHistoryDetailsTable(parentItem.GetDataKeyValue("Sites").ToString());
@@ -842,7 +842,7 @@ namespace LANDETRO.WebMonitor.GUI
                     // Export always builds a fresh data set sorted on nothing from page 1, using
                     // the CSV variants of the populate calls, and replaces the session data set
                     // used by paging.
-                    URLHistory urlHistoryDataSet = new URLHistory(sDBPath, URLHistorySort.SortOn.SortOnNothing, 1, this.chkShowCharts.Checked, nonReferrals, DBHelper.GetConfigurationDBPath(Request));
+                    DataHandler.URLHistory urlHistoryDataSet = new DataHandler.URLHistory(sDBPath, URLHistorySort.SortOn.SortOnNothing, 1, this.chkShowCharts.Checked, nonReferrals, DBHelper.GetConfigurationDBPath(Request));
 
                     //set visibility for no referrals
                     bool ifNewDB = urlHistoryDataSet.IsNewDBFormat(sDBPath);

@@ -56,7 +56,7 @@ namespace LANDETRO.WebMonitor.GUI
 
                     using (SQLiteCommand scom = new SQLiteCommand(strSql, sconn))
                     {
-                        using (SQLiteParameter param = new SQLiteParameter("Site"))
+                        SQLiteParameter param = new SQLiteParameter("Site");
                         {
                             param.Value = strSite;
                             scom.Parameters.Add(param);

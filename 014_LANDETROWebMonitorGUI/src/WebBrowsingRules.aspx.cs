@@ -586,7 +586,7 @@ namespace LANDETRO.WebMonitor.GUI
                     //we need the name of the rule, in order to call our starter methods, to start our worker process to reset
                     //the users under this policy
                     HyperLink hNameControl = (dataItem["rule"].Controls[0] as HyperLink);
-                    WebBrowsingSearch wbs = new WebBrowsingSearch();
+                    DataHandler.WebBrowsingSearch wbs = new DataHandler.WebBrowsingSearch();
                     wbs.SetUserCount(hNameControl.Text, "all_BCE4BB7A11904d58B5D47BB8C38320F5");
                     ShowSaveSuccessfulNote(string.Format("The threshold for all users under the policy {0} has been reset.", hNameControl.Text));
                 }

@@ -9,6 +9,7 @@ using LANDETRO.WebMonitor.DataHandler;
 using LANDETRO.WebMonitor.DataFactory.Base;
 using System.Drawing.Imaging;
 using System.Drawing;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

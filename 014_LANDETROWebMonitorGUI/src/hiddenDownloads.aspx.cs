@@ -13,6 +13,7 @@ using System.IO;
 using LANDETRO.WebMonitor.Common;
 using LANDETRO.WebMonitor.DataFactory.Base;
 using LANDETRO.WebMonitor.DataHandler;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {

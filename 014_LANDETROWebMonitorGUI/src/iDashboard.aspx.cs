@@ -17,6 +17,7 @@ using System.Runtime.InteropServices;
 using LANDETRO.WebMonitor.ActiveDirectory;
 using System.Web.Caching;
 using LANDETRO.WebMonitor.Common;
+using DebugHelper = LANDETRO.WebMonitor.Common.DebugHelper;
 
 namespace LANDETRO.WebMonitor.GUI
 {
