@@ -1,0 +1,47 @@
+// Stand-in for Microsoft SQL Server (the reporting database of 001 DataLogger and 002 DBCore).
+// A small TDS 7.4 server for Mono's System.Data.SqlClient: it listens on 127.0.0.1 only, takes
+// SQL logins, and hands the T-SQL the project sends to SQLite (one file per database in the data
+// folder). Start: mono SqlServer.exe PORT DATADIR [USER:PASSWORD ...]
+// With logins given, only those are accepted; with none, any SQL login is accepted.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace SqlServerStandIn
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("usage: SqlServer.exe PORT DATADIR [USER:PASSWORD ...]");
+                return 2;
+            }
+            int port = int.Parse(args[0]);
+            string dataDir = Path.GetFullPath(args[1]);
+            Directory.CreateDirectory(dataDir);
+            Dictionary<string, string> logins = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 2; i < args.Length; i++)
+            {
+                int c = args[i].IndexOf(':');
+                if (c > 0)
+                    logins[args[i].Substring(0, c)] = args[i].Substring(c + 1);
+            }
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Console.WriteLine("SqlServer stand-in listening on 127.0.0.1," + ((IPEndPoint)listener.LocalEndpoint).Port + " data " + dataDir);
+            while (true)
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                TdsSession session = new TdsSession(client, dataDir, logins);
+                Thread t = new Thread(session.Run);
+                t.IsBackground = true;
+                t.Start();
+            }
+        }
+    }
+}
