@@ -155,7 +155,7 @@ namespace Telerik.Web.UI
 	}
 
 	/// <summary>A panel with a title bar and command links; its content goes into ContentContainer.</summary>
-	public class RadDock : WebControl, IPostBackEventHandler
+	public class RadDock : WebControl, INamingContainer, IPostBackEventHandler
 	{
 		private readonly DockCommandCollection _commands = new DockCommandCollection();
 		private Panel _contentContainer;

@@ -157,6 +157,10 @@ namespace Telerik.Web.UI
 			{
 				cell.MergeStyle(_headerStyle);
 			}
+			if (cell.HasControls())
+			{
+				return;
+			}
 			RadGrid grid = owner.OwnerGrid;
 			string text = HeaderText.Length == 0 ? "&nbsp;" : HttpUtility.HtmlEncode(HeaderText);
 			if (grid != null && grid.AllowSorting && SortExpression.Length > 0)
@@ -469,12 +473,6 @@ namespace Telerik.Web.UI
 		{
 			get { return (string)ViewState["Target"] ?? string.Empty; }
 			set { ViewState["Target"] = value; }
-		}
-
-		public override string SortExpression
-		{
-			get { return ViewState["SortExpression"] != null ? base.SortExpression : DataTextField; }
-			set { base.SortExpression = value; }
 		}
 
 		public override void InitializeCell(TableCell cell, GridDataItem item)
@@ -995,7 +993,12 @@ namespace Telerik.Web.UI
 			{
 				_autoColumns = AutoColumns(data, rows);
 			}
-			AddHeader();
+			GridHeaderItem header = AddHeader();
+			header.DataBind();
+			if (_ownerGrid != null)
+			{
+				_ownerGrid.RaiseItemDataBound(new GridItemEventArgs(header));
+			}
 			for (int i = 0; i < rows.Count; i++)
 			{
 				GridDataItem item = CreateDataItem(i, null);
@@ -1046,19 +1049,35 @@ namespace Telerik.Web.UI
 			return columns;
 		}
 
-		private void AddHeader()
+		private GridHeaderItem AddHeader()
 		{
 			GridHeaderItem header = new GridHeaderItem(this);
+			header.ID = "H";
 			Controls.Add(header);
-			for (int i = 0; i < RenderColumns.Count + 2; i++)
+			header.Cells.Add(new TableHeaderCell());
+			header.Cells.Add(new TableHeaderCell());
+			foreach (GridColumn column in RenderColumns)
 			{
-				header.Cells.Add(new TableHeaderCell());
+				TableHeaderCell cell = new TableHeaderCell();
+				header.Cells.Add(cell);
+				GridTemplateColumn template = column as GridTemplateColumn;
+				if (template != null && template.HeaderTemplate != null)
+				{
+					template.HeaderTemplate.InstantiateIn(cell);
+				}
 			}
+			if (_ownerGrid != null)
+			{
+				_ownerGrid.RaiseItemCreated(new GridItemEventArgs(header));
+			}
+			return header;
 		}
 
 		private GridDataItem CreateDataItem(int index, string savedID)
 		{
+			// fixed IDs, so that rows keep their names when a detail row is put in between
 			GridDataItem item = new GridDataItem(this, index);
+			item.ID = "R" + index.ToString(CultureInfo.InvariantCulture);
 			Controls.Add(item);
 			_items.Add(item);
 			GridTableCell expand = new GridTableCell();
@@ -1125,6 +1144,7 @@ namespace Telerik.Web.UI
 		private GridTableView AddNestedView(GridDataItem item, int index)
 		{
 			GridNestedViewItem nested = new GridNestedViewItem(this, item.ItemIndex);
+			nested.ID = "N" + item.ItemIndex.ToString(CultureInfo.InvariantCulture);
 			Controls.AddAt(index + 1, nested);
 			TableCell cell = new TableCell();
 			nested.Cells.Add(cell);
