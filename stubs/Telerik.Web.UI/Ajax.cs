@@ -134,26 +134,10 @@ namespace Telerik.Web.UI
 			set { ViewState["NavigateUrl"] = value; }
 		}
 
-		public string Title
-		{
-			get { return (string)ViewState["Title"] ?? string.Empty; }
-			set { ViewState["Title"] = value; }
-		}
-
-		public bool VisibleOnPageLoad
-		{
-			get { return ViewState["VisibleOnPageLoad"] != null && (bool)ViewState["VisibleOnPageLoad"]; }
-			set { ViewState["VisibleOnPageLoad"] = value; }
-		}
-
 		protected override void AddAttributesToRender(HtmlTextWriter writer)
 		{
 			base.AddAttributesToRender(writer);
-			if (!VisibleOnPageLoad)
-			{
-				writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
-			}
-			writer.AddAttribute("title", Title);
+			writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
 		}
 
 		protected override void RenderContents(HtmlTextWriter writer)
@@ -214,19 +198,12 @@ namespace Telerik.Web.UI
 			set { ViewState["TargetControlID"] = value; }
 		}
 
-		public string Text
-		{
-			get { return (string)ViewState["Text"] ?? string.Empty; }
-			set { ViewState["Text"] = value; }
-		}
-
 		protected override void Render(HtmlTextWriter writer)
 		{
 			// The content stays hidden; the client script copies it into the target's title.
 			writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
 			writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
 			writer.RenderBeginTag(HtmlTextWriterTag.Span);
-			writer.Write(Text);
 			RenderChildren(writer);
 			writer.RenderEndTag();
 			Control target = TargetControlID.Length == 0 ? null : NamingContainer.FindControl(TargetControlID);

@@ -294,7 +294,7 @@ namespace Telerik.Web.UI
 			}
 		}
 
-		public DockState GetState()
+		internal DockState GetState()
 		{
 			DockState state = new DockState();
 			state.UniqueName = UniqueName;

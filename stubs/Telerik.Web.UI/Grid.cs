@@ -331,12 +331,6 @@ namespace Telerik.Web.UI
 			set { ViewState["CommandName"] = value; }
 		}
 
-		public string CommandArgument
-		{
-			get { return (string)ViewState["CommandArgument"] ?? string.Empty; }
-			set { ViewState["CommandArgument"] = value; }
-		}
-
 		public string Text
 		{
 			get { return (string)ViewState["Text"] ?? string.Empty; }
@@ -349,60 +343,41 @@ namespace Telerik.Web.UI
 			set { ViewState["DataTextField"] = value; }
 		}
 
-		public string DataTextFormatString
-		{
-			get { return (string)ViewState["DataTextFormatString"] ?? string.Empty; }
-			set { ViewState["DataTextFormatString"] = value; }
-		}
-
 		public GridButtonColumnType ButtonType
 		{
 			get { return ViewState["ButtonType"] == null ? GridButtonColumnType.LinkButton : (GridButtonColumnType)ViewState["ButtonType"]; }
 			set { ViewState["ButtonType"] = value; }
 		}
 
+		/// <summary>The image of an ImageButton column.</summary>
 		public string ImageUrl
 		{
 			get { return (string)ViewState["ImageUrl"] ?? string.Empty; }
 			set { ViewState["ImageUrl"] = value; }
 		}
 
-		public string ConfirmText
-		{
-			get { return (string)ViewState["ConfirmText"] ?? string.Empty; }
-			set { ViewState["ConfirmText"] = value; }
-		}
-
 		public override void InitializeCell(TableCell cell, GridDataItem item)
 		{
-			string confirm = ConfirmText.Length == 0 ? null
-				: "if (!confirm('" + HttpUtility.JavaScriptStringEncode(ConfirmText) + "')) return false;";
 			switch (ButtonType)
 			{
 				case GridButtonColumnType.ImageButton:
 					ImageButton image = new ImageButton();
 					cell.Controls.Add(image);
 					image.CommandName = CommandName;
-					image.CommandArgument = CommandArgument;
 					image.ImageUrl = ImageUrl;
 					image.AlternateText = Text;
-					image.OnClientClick = confirm;
 					break;
 				case GridButtonColumnType.PushButton:
 					Button button = new Button();
 					cell.Controls.Add(button);
 					button.CommandName = CommandName;
-					button.CommandArgument = CommandArgument;
 					button.Text = Text;
-					button.OnClientClick = confirm;
 					break;
 				default:
 					LinkButton link = new LinkButton();
 					cell.Controls.Add(link);
 					link.CommandName = CommandName;
-					link.CommandArgument = CommandArgument;
 					link.Text = Text;
-					link.OnClientClick = confirm;
 					break;
 			}
 		}
@@ -413,7 +388,7 @@ namespace Telerik.Web.UI
 			{
 				return;
 			}
-			string text = Format(Eval(dataItem, DataTextField), DataTextFormatString);
+			string text = Format(Eval(dataItem, DataTextField), null);
 			if (cell.Controls[0] is LinkButton)
 			{
 				((LinkButton)cell.Controls[0]).Text = text;
@@ -444,12 +419,6 @@ namespace Telerik.Web.UI
 			set { ViewState["DataTextField"] = value; }
 		}
 
-		public string DataTextFormatString
-		{
-			get { return (string)ViewState["DataTextFormatString"] ?? string.Empty; }
-			set { ViewState["DataTextFormatString"] = value; }
-		}
-
 		public string NavigateUrl
 		{
 			get { return (string)ViewState["NavigateUrl"] ?? string.Empty; }
@@ -469,19 +438,12 @@ namespace Telerik.Web.UI
 			set { ViewState["DataNavigateUrlFormatString"] = value; }
 		}
 
-		public string Target
-		{
-			get { return (string)ViewState["Target"] ?? string.Empty; }
-			set { ViewState["Target"] = value; }
-		}
-
 		public override void InitializeCell(TableCell cell, GridDataItem item)
 		{
 			HyperLink link = new HyperLink();
 			cell.Controls.Add(link);
 			link.Text = Text;
 			link.NavigateUrl = NavigateUrl;
-			link.Target = Target;
 		}
 
 		public override void BindCell(TableCell cell, GridDataItem item, object dataItem)
@@ -489,7 +451,7 @@ namespace Telerik.Web.UI
 			HyperLink link = (HyperLink)cell.Controls[0];
 			if (DataTextField.Length > 0)
 			{
-				link.Text = Format(Eval(dataItem, DataTextField), DataTextFormatString);
+				link.Text = Format(Eval(dataItem, DataTextField), null);
 			}
 			string[] fields = DataNavigateUrlFields;
 			if (fields.Length > 0)
@@ -631,7 +593,7 @@ namespace Telerik.Web.UI
 			}
 		}
 
-		public bool Expanded { get; internal set; }
+		internal bool Expanded { get; set; }
 
 		internal Dictionary<string, object> Keys
 		{
@@ -677,6 +639,12 @@ namespace Telerik.Web.UI
 
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
+			int span = 1;
+			foreach (GridColumn column in OwnerTableView.RenderColumns)
+			{
+				span += column.Visible ? 1 : 0;
+			}
+			Cells[0].ColumnSpan = span;
 			RenderChildren(writer);
 		}
 	}
@@ -751,11 +719,6 @@ namespace Telerik.Web.UI
 		public string SortExpression
 		{
 			get { return _sortExpression; }
-		}
-
-		public GridSortOrder OldSortOrder
-		{
-			get { return _oldSortOrder; }
 		}
 
 		public GridSortOrder NewSortOrder
@@ -878,8 +841,6 @@ namespace Telerik.Web.UI
 
 		public string Name { get; set; }
 
-		public string NoRecordsText { get; set; }
-
 		[Browsable(false)]
 		public object DataSource { get; set; }
 
@@ -924,7 +885,6 @@ namespace Telerik.Web.UI
 			instance._detailTables = _detailTables;
 			instance.DataKeyNames = DataKeyNames;
 			instance.Name = Name;
-			instance.NoRecordsText = NoRecordsText;
 			instance.CssClass = CssClass;
 			instance.Width = Width;
 			instance.ParentItem = parentItem;
@@ -1148,7 +1108,6 @@ namespace Telerik.Web.UI
 			Controls.AddAt(index + 1, nested);
 			TableCell cell = new TableCell();
 			nested.Cells.Add(cell);
-			cell.ColumnSpan = RenderColumns.Count + 1;
 			GridTableView detail = _detailTables[0].CreateDetailInstance(item);
 			cell.Controls.Add(detail);
 			return detail;
@@ -1345,7 +1304,7 @@ namespace Telerik.Web.UI
 				writer.RenderBeginTag(HtmlTextWriterTag.Tr);
 				writer.AddAttribute(HtmlTextWriterAttribute.Colspan, Math.Max(span, 1).ToString(CultureInfo.InvariantCulture));
 				writer.RenderBeginTag(HtmlTextWriterTag.Td);
-				writer.WriteEncodedText(string.IsNullOrEmpty(NoRecordsText) ? "No records to display." : NoRecordsText);
+				writer.WriteEncodedText("No records to display.");
 				writer.RenderEndTag();
 				writer.RenderEndTag();
 			}

@@ -109,26 +109,8 @@ namespace Telerik.Web.UI
 			set { ViewState["Text"] = value; }
 		}
 
-		public string DataTextField
-		{
-			get { return (string)ViewState["DataTextField"] ?? string.Empty; }
-			set { ViewState["DataTextField"] = value; }
-		}
-
-		public string DataValueField
-		{
-			get { return (string)ViewState["DataValueField"] ?? string.Empty; }
-			set { ViewState["DataValueField"] = value; }
-		}
-
 		[Browsable(false)]
 		public object DataSource { get; set; }
-
-		public string EmptyMessage
-		{
-			get { return (string)ViewState["EmptyMessage"] ?? string.Empty; }
-			set { ViewState["EmptyMessage"] = value; }
-		}
 
 		private string RequestedText
 		{
@@ -136,7 +118,7 @@ namespace Telerik.Web.UI
 			set { ViewState["RequestedText"] = value; }
 		}
 
-		/// <summary>Fills Items from DataSource (one item per entry; DataTextField/DataValueField pick the fields).</summary>
+		/// <summary>Fills Items from DataSource, one item per entry.</summary>
 		public override void DataBind()
 		{
 			OnDataBinding(EventArgs.Empty);
@@ -148,10 +130,8 @@ namespace Telerik.Web.UI
 			IEnumerable data = DataSource is IListSource ? ((IListSource)DataSource).GetList() : (IEnumerable)DataSource;
 			foreach (object entry in data)
 			{
-				string text = DataTextField.Length == 0 ? Convert.ToString(entry, CultureInfo.CurrentCulture)
-					: Convert.ToString(DataBinder.GetPropertyValue(entry, DataTextField), CultureInfo.CurrentCulture);
-				string value = DataValueField.Length == 0 ? text
-					: Convert.ToString(DataBinder.GetPropertyValue(entry, DataValueField), CultureInfo.CurrentCulture);
+				string text = Convert.ToString(entry, CultureInfo.CurrentCulture);
+				string value = text;
 				_items.Add(new RadComboBoxItem(text, value));
 			}
 		}
@@ -200,10 +180,6 @@ namespace Telerik.Web.UI
 			writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);
 			writer.AddAttribute("list", listID);
 			writer.AddAttribute("autocomplete", "off");
-			if (EmptyMessage.Length > 0)
-			{
-				writer.AddAttribute("placeholder", EmptyMessage);
-			}
 			if (!IsEnabled)
 			{
 				writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
@@ -352,16 +328,6 @@ namespace Telerik.Web.UI
 		public string FileName
 		{
 			get { return _file.FileName; }
-		}
-
-		public int ContentLength
-		{
-			get { return _file.ContentLength; }
-		}
-
-		public Stream InputStream
-		{
-			get { return _file.InputStream; }
 		}
 
 		public void SaveAs(string fileName)
