@@ -6,6 +6,7 @@
 #                       /version= /build= /ipuser=]
 #
 # INSTALL_DIR defaults to run/install. An earlier layout there is removed first. Afterwards:
+#   INSTALL_DIR/interface/            the web console's web root (014 src/ without code, with bin/), if built
 #   INSTALL_DIR/interface/bin/        WMCfgUpgradeTool.exe and its libraries
 #   INSTALL_DIR/interface/App_Data/   configuration.db, quarantine.db, proxyconfig.xml, WMONHISTORY.fdb
 #   INSTALL_DIR/Proc/, INSTALL_DIR/MiddleQueue/
@@ -30,6 +31,11 @@ TOOL_OUT="$ROOT/006_WMCfgUpgradeTool/bin/Debug"
 if [ -f "$INSTALL/interface/bin/WMCfgUpgradeTool.exe" ]; then rm -rf "$INSTALL"; fi
 mkdir -p "$INSTALL/interface/App_Data" "$INSTALL/interface/bin" "$INSTALL/Proc" "$INSTALL/MiddleQueue"
 cp -r "$TOOL_OUT/." "$INSTALL/interface/bin/"
+# The web console (014), when built: its web root's files (markup, web.config, script, style, images) and bin/.
+GUI_ROOT="$ROOT/014_LANDETROWebMonitorGUI/src"
+if [ -f "$GUI_ROOT/bin/LANDETRO.WebMonitor.GUI.dll" ]; then
+  tar -C "$GUI_ROOT" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$INSTALL/interface" -xf -
+fi
 ln -sfn interface "$INSTALL/Interface"
 ln -sfn proxyconfig.xml "$INSTALL/interface/App_Data/ProxyConfig.xml"
 ln -sfn "interface/App_Data/WMONHISTORY.fdb" "$INSTALL/Interface\\App_Data\\WMONHISTORY.fdb"
