@@ -46,6 +46,12 @@ namespace Telerik.Web.UI
 			get { return _responseScripts; }
 		}
 
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+			Page.PreRenderComplete += Page_PreRenderComplete;
+		}
+
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
@@ -53,7 +59,7 @@ namespace Telerik.Web.UI
 			Page.ClientScript.GetPostBackEventReference(this, string.Empty);
 		}
 
-		protected override void Render(HtmlTextWriter writer)
+		private void Page_PreRenderComplete(object sender, EventArgs e)
 		{
 			StringBuilder script = new StringBuilder();
 			script.Append("window['").Append(ClientID).Append("'] = { ajaxRequest: function (arg) { __doPostBack('")
@@ -62,8 +68,12 @@ namespace Telerik.Web.UI
 			{
 				script.Append(line).Append('\n');
 			}
-			// Rendered inside the form, so the block lands at the end of the form after every control.
-			Page.ClientScript.RegisterStartupScript(typeof(RadAjaxManager), UniqueID, script.ToString(), true);
+			// A startup script lands at the end of the form (also in an UpdatePanel's partial response).
+			ScriptManager.RegisterStartupScript(Page, typeof(RadAjaxManager), UniqueID, script.ToString(), true);
+		}
+
+		protected override void Render(HtmlTextWriter writer)
+		{
 		}
 
 		protected virtual void OnAjaxRequest(AjaxRequestEventArgs e)
