@@ -1464,7 +1464,7 @@ namespace Telerik.Web.UI
 			}
 		}
 
-		/// <summary>Raises SortCommand for a header click; unless cancelled the table's sort expression takes the new order.</summary>
+		/// <summary>Raises SortCommand for a header click; unless cancelled the table's sort expression takes the new order (the page binds the sorted data).</summary>
 		internal void RaiseSort(GridTableView table, string sortExpression)
 		{
 			GridSortExpression current = table.SortExpressions.Find(sortExpression);
@@ -1482,7 +1482,6 @@ namespace Telerik.Web.UI
 				expression.SortOrder = newOrder;
 				table.SortExpressions.Clear();
 				table.SortExpressions.AddSortExpression(expression);
-				table.Rebind();
 			}
 		}
 
