@@ -31,16 +31,57 @@ namespace SqlServerStandIn
                 if (c > 0)
                     logins[args[i].Substring(0, c)] = args[i].Substring(c + 1);
             }
-            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            TcpListener listener = Start(port, dataDir, logins);
             Console.WriteLine("SqlServer stand-in listening on 127.0.0.1," + ((IPEndPoint)listener.LocalEndpoint).Port + " data " + dataDir);
-            while (true)
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        /// <summary>Listens on 127.0.0.1 (port 0: any free port) and serves each client on its own thread.</summary>
+        public static TcpListener Start(int port, string dataDir, Dictionary<string, string> logins)
+        {
+            return new Server(port, dataDir, logins).Listener;
+        }
+    }
+
+    /// <summary>A running stand-in; Dispose stops listening and drops every client connection.</summary>
+    public class Server : IDisposable
+    {
+        public readonly TcpListener Listener;
+        private readonly List<TcpClient> clients = new List<TcpClient>();
+
+        public Server(int port, string dataDir, Dictionary<string, string> logins)
+        {
+            Listener = new TcpListener(IPAddress.Loopback, port);
+            Listener.Start();
+            Thread accept = new Thread(() =>
             {
-                TcpClient client = listener.AcceptTcpClient();
-                TdsSession session = new TdsSession(client, dataDir, logins);
-                Thread t = new Thread(session.Run);
-                t.IsBackground = true;
-                t.Start();
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = Listener.AcceptTcpClient(); }
+                    catch (Exception) { return; }
+                    lock (clients) clients.Add(client);
+                    TdsSession session = new TdsSession(client, dataDir, logins);
+                    Thread t = new Thread(session.Run);
+                    t.IsBackground = true;
+                    t.Start();
+                }
+            });
+            accept.IsBackground = true;
+            accept.Start();
+        }
+
+        public int Port { get { return ((IPEndPoint)Listener.LocalEndpoint).Port; } }
+
+        public void Dispose()
+        {
+            Listener.Stop();
+            lock (clients)
+            {
+                foreach (TcpClient c in clients)
+                    c.Close();
+                clients.Clear();
             }
         }
     }

@@ -88,7 +88,7 @@ namespace SqlServerStandIn
             }
             catch (Exception e)
             {
-                if (!(e is IOException))
+                if (!(e is IOException || e is ObjectDisposedException))
                     Console.Error.WriteLine("session: " + e);
             }
             finally

@@ -1,0 +1,5 @@
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'Settings')
+CREATE TABLE [Settings] (
+	[Name] nvarchar(50) NOT NULL PRIMARY KEY,
+	[Value] nvarchar(50) NULL
+);
