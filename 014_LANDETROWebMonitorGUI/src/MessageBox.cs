@@ -5,7 +5,8 @@ namespace LANDETRO.WebMonitor.GUI
 
     /// <summary>
     /// A message shown to the user of the current page: an alert script registered on the page
-    /// being rendered. Quotes and line breaks are escaped; backslashes are left to the caller.
+    /// being rendered, also in an AJAX partial response. Quotes and line breaks are escaped;
+    /// backslashes are left to the caller.
     /// </summary>
     public static class MessageBox
     {
@@ -15,7 +16,7 @@ namespace LANDETRO.WebMonitor.GUI
             if (page == null)
                 return;
             string text = message.Replace("'", "\\'").Replace("\r", "").Replace("\n", "\\n");
-            page.ClientScript.RegisterStartupScript(typeof(MessageBox), "MessageBox" + text.GetHashCode(), "alert('" + text + "');", true);
+            ScriptManager.RegisterStartupScript(page, typeof(MessageBox), "MessageBox" + text.GetHashCode(), "alert('" + text + "');", true);
         }
     }
 }
