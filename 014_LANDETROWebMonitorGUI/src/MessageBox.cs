@@ -16,7 +16,12 @@ namespace LANDETRO.WebMonitor.GUI
             if (page == null)
                 return;
             string text = message.Replace("'", "\\'").Replace("\r", "").Replace("\n", "\\n");
-            ScriptManager.RegisterStartupScript(page, typeof(MessageBox), "MessageBox" + text.GetHashCode(), "alert('" + text + "');", true);
+            string key = "MessageBox" + text.GetHashCode(), script = "alert('" + text + "');";
+            // A page with a ScriptManager may answer an AJAX request: the manager carries the script.
+            if (ScriptManager.GetCurrent(page) != null)
+                ScriptManager.RegisterStartupScript(page, typeof(MessageBox), key, script, true);
+            else
+                page.ClientScript.RegisterStartupScript(typeof(MessageBox), key, script, true);
         }
     }
 }
