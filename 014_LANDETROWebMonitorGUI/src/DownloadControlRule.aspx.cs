@@ -1896,9 +1896,8 @@ namespace LANDETRO.WebMonitor.GUI
                     }
 
                     ordArr.Sort();
-                    // If no policy has an order below 10000, ordArr is empty and indexing Count -
-                    // 1 throws. The outer catch then shows the error note and nothing is written.
-                    order = Convert.ToInt32(ordArr[ordArr.Count - 1]) + 1;
+                    // If no policy has an order below 10000, the new policy is the first one: 1.
+                    order = ordArr.Count == 0 ? 1 : Convert.ToInt32(ordArr[ordArr.Count - 1]) + 1;
                 }
 
                 if (retCode)

@@ -1012,9 +1012,9 @@ namespace LANDETRO.WebMonitor.GUI
                             polRules.TableName = "tb_DownloadControlPoliciesUsers";
                             polRules.DeletePolicyUsers(r.RuleID);
 
-                            // Remove the rule categories
-                            polRules.TableName = "tb_DownloadControlPoliciesCategories";
-                            polRules.DeletePolicyCategories(r.RuleID);
+                            // Remove the rule file types (imControlRule writes them there)
+                            polRules.TableName = "tb_DownloadControlPoliciesFileTypes";
+                            polRules.DeletePolicyFileTypes(r.RuleID);
 
                                        // Remove the rule Notifications
                             polRules.TableName = "tb_DownloadControlPoliciesNotifications";

@@ -27,6 +27,9 @@
                     <telerik:GridBoundColumn UniqueName="Status" DataField="Status" HeaderText="Status" />
                     <telerik:GridBoundColumn UniqueName="Page" DataField="Page" Visible="false" />
                     <telerik:GridBoundColumn UniqueName="ID" DataField="ID" Visible="false" />
+                    <telerik:GridTemplateColumn UniqueName="Edit">
+                        <ItemTemplate><asp:ImageButton ID="imgEdit" runat="server" CommandName="Edit" ImageUrl="images/editsettings16.gif" AlternateText="Edit" /></ItemTemplate>
+                    </telerik:GridTemplateColumn>
                 </Columns>
             </MasterTableView>
         </telerik:RadGrid>

@@ -231,6 +231,8 @@ namespace LANDETRO.WebMonitor.GUI
                     {
                         case "db1":
                             nAVState = GetAVState(4);
+                            // its settings are the ones on this page
+                            drWeb["Page"] = "WebFilteringDBs.aspx";
                             break;
                     }
                     // States 0 and 1 both read as Licensed; any other value leaves Status empty.
