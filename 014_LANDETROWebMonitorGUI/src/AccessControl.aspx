@@ -19,10 +19,10 @@
         <div>
             <asp:DropDownList ID="cboUserTypes" runat="server" AutoPostBack="true" OnSelectedIndexChanged="cboUserTypes_SelectedIndexChanged" />
             <div id="UsersDiv" runat="server" style="display:inline">
-                <telerik:RadComboBox ID="cboUser" runat="server" OnItemsRequested="cboUser_ItemsRequested" />
-                <asp:TextBox ID="txtGroup" runat="server" />
+                <telerik:RadComboBox ID="cboUser" runat="server" Visible="false" OnItemsRequested="cboUser_ItemsRequested" />
+                <asp:TextBox ID="txtGroup" runat="server" Visible="false" />
                 <asp:TextBox ID="txtIP" runat="server" />
-                <asp:Panel ID="pnlIPRange" runat="server" style="display:inline">
+                <asp:Panel ID="pnlIPRange" runat="server" Visible="false" style="display:inline">
                     <asp:TextBox ID="txtIPFrom" runat="server" />
                     <asp:Label ID="lblIPRange" runat="server" Text=" - " />
                     <asp:TextBox ID="txtIPTo" runat="server" />

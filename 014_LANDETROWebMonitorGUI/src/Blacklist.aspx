@@ -19,8 +19,8 @@
         <div>
             <asp:DropDownList ID="cboUserTypes" runat="server" AutoPostBack="true" OnSelectedIndexChanged="cboUserTypes_SelectedIndexChanged" />
             <div id="UsersDiv" runat="server" style="display:inline">
-                <telerik:RadComboBox ID="cboUsersUser" runat="server" OnItemsRequested="cboUsersUser_ItemsRequested" />
-                <asp:TextBox ID="txtUsersIP" runat="server" />
+                <telerik:RadComboBox ID="cboUsersUser" runat="server" Visible="false" OnItemsRequested="cboUsersUser_ItemsRequested" />
+                <asp:TextBox ID="txtUsersIP" runat="server" Visible="false" />
                 <asp:TextBox ID="txtUsersSite" runat="server" />
             </div>
             <asp:Button ID="btnUsersAdd" runat="server" CssClass="button" Text="Add" OnClick="btnUsersAdd_Click" />

@@ -27,8 +27,8 @@
                 <div>
                     <asp:DropDownList ID="cboUserTypes" runat="server" AutoPostBack="true" OnSelectedIndexChanged="cboUserTypes_SelectedIndexChanged" />
                     <div id="UsersDiv" runat="server" style="display:inline">
-                        <telerik:RadComboBox ID="cboUsersUser" runat="server" OnItemsRequested="cboUsersUser_ItemsRequested" />
-                        <asp:TextBox ID="txtUsersIP" runat="server" />
+                        <telerik:RadComboBox ID="cboUsersUser" runat="server" Visible="false" OnItemsRequested="cboUsersUser_ItemsRequested" />
+                        <asp:TextBox ID="txtUsersIP" runat="server" Visible="false" />
                         <asp:TextBox ID="txtUsersSite" runat="server" />
                     </div>
                     <asp:Button ID="btnUsersAdd" runat="server" CssClass="button" Text="Add" OnClick="btnUsersAdd_Click" />
@@ -70,7 +70,7 @@
                             <td><asp:DropDownList ID="cboTempUser" runat="server" AutoPostBack="true" OnSelectedIndexChanged="cboTempUser_SelectedIndexChanged" />
                                 <div id="TempUsersDiv" runat="server" style="display:inline">
                                     <telerik:RadComboBox ID="cboUser" runat="server" OnItemsRequested="cboUser_ItemsRequested" />
-                                    <asp:TextBox ID="txtTempIP" runat="server" />
+                                    <asp:TextBox ID="txtTempIP" runat="server" Visible="false" />
                                 </div></td></tr>
                         <tr><td><asp:Label ID="Label5" runat="server" Text="Access to:" /></td><td><asp:TextBox ID="txtTempAccessTo" runat="server" /></td></tr>
                         <tr><td><asp:Label ID="Label6" runat="server" Text="For:" /></td><td><asp:TextBox ID="txtTempHours" runat="server" Columns="4" /><asp:Label ID="Label7" runat="server" Text="hours" /></td></tr>
