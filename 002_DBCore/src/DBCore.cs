@@ -360,8 +360,8 @@ namespace DBCore
 
 
         /// <summary>
-        /// Writes one row of the Config table; a missing row is not inserted, so the update does
-        /// nothing. Failures are logged and rethrown as a generic exception.
+        /// Writes one row of the Config table, adding it when missing. Failures are logged and
+        /// rethrown as a generic exception.
         /// </summary>
         public static void UpdateOptionValue(string optionName, string optionValue)
         {
@@ -389,7 +389,12 @@ namespace DBCore
                         command.Parameters.Add(parameter);
 
                         sqlConn.Open();
-                        command.ExecuteNonQuery();
+                        if (command.ExecuteNonQuery() == 0)
+                        {
+                            // A row the installer never wrote (LastDataRetentionCheck) is added.
+                            command.CommandText = "INSERT INTO [Config] ([Item], [Value]) VALUES (@Name, @Value)";
+                            command.ExecuteNonQuery();
+                        }
                     }
                 }
                 catch (System.Exception x)

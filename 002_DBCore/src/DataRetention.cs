@@ -84,20 +84,20 @@ namespace DBCore
                         DebugHelper.LogInfo("Starting Retention cleanup for BACKTRACKACCESS Table...", "DBCore");
                         command.ExecuteNonQuery();
 
-                        // The command object is reused, so each new statement adds another
-                        // parameter of the same name to the collection.
+                        // The command object is reused, so each new statement sets the one
+                        // parameter again.
                         command.CommandText = "DELETE FROM BACKTRACKBLOCKED WHERE BACKTRACKBLOCKED.DATEBLOCKED < @RETENTIONDATE;";
-                        command.Parameters.Add("@RETENTIONDATE", FbDbType.Date).Value = DateTime.Now.AddDays(-DBCore.settings.RetentionDaysThreshold);
+                        command.Parameters["@RETENTIONDATE"].Value = DateTime.Now.AddDays(-DBCore.settings.RetentionDaysThreshold);
                         DebugHelper.LogInfo("Starting Retention cleanup for BACKTRACKBLOCKED Table...", "DBCore");
                         command.ExecuteNonQuery();
 
                         command.CommandText = "DELETE FROM ACCESS WHERE ACCESS.ACCESSDATE < @RETENTIONDATE;";
-                        command.Parameters.Add("@RETENTIONDATE", FbDbType.Date).Value = DateTime.Now.AddDays(-DBCore.settings.RetentionDaysThreshold);
+                        command.Parameters["@RETENTIONDATE"].Value = DateTime.Now.AddDays(-DBCore.settings.RetentionDaysThreshold);
                         DebugHelper.LogInfo("Starting Retention cleanup for Access Table...", "DBCore");
                         command.ExecuteNonQuery();
 
                         command.CommandText = "DELETE FROM BLOCKED WHERE BLOCKED.DATEBLOCKED < @RETENTIONDATE;";
-                        command.Parameters.Add("@RETENTIONDATE", FbDbType.Date).Value = DateTime.Now.AddDays(-DBCore.settings.RetentionDaysThreshold);
+                        command.Parameters["@RETENTIONDATE"].Value = DateTime.Now.AddDays(-DBCore.settings.RetentionDaysThreshold);
                         DebugHelper.LogInfo("Starting Retention cleanup for Blocked Table...", "DBCore");
                         command.ExecuteNonQuery();
 

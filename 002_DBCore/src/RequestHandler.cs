@@ -39,7 +39,8 @@ namespace DBCore
                 req = requestList.Values[i];
                 lock (requestList)
                 {
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(WriteRequestGroupToDB), req);
+                    // Written here, not on a pool thread, so the host can end once this returns.
+                    WriteRequestGroupToDB(req);
                     requestList.RemoveAt(i);
                 }
             }

@@ -1,14 +1,14 @@
 // Stand-in for the product's service host (ML.Remoting), doing the host's part for DBCore and no
 // more: it runs in the install folder (the Firebird path is relative), traces to the console,
 // opens the IPC channel "WMonDataService", initialises DBCore and publishes it as "DBCore"
-// (ipc://WMonDataService/DBCore) until Ctrl+C or SIGINT, then calls UnInit.
+// (ipc://WMonDataService/DBCore) until a line or the end of its standard input, then calls UnInit.
+// (Embedded Firebird takes over SIGINT and SIGTERM, so the host does not stop on those.)
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
-using System.Threading;
 using Microsoft.Win32;
 
 namespace DBCoreHost
@@ -29,18 +29,15 @@ namespace DBCoreHost
             Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
             Trace.AutoFlush = true;
 
-            ManualResetEvent stopped = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stopped.Set(); };
-
             IpcServerChannel channel = new IpcServerChannel("WMonDataService");
             ChannelServices.RegisterChannel(channel, false);
 
             DBCore.DBCore core = new DBCore.DBCore();
             core.Init(installPath);
             RemotingServices.Marshal(core, "DBCore");
-            Console.WriteLine("DBCore published on ipc://WMonDataService/DBCore");
+            Console.WriteLine("DBCore published on ipc://WMonDataService/DBCore; Enter or end of input stops it");
 
-            stopped.WaitOne();
+            Console.In.ReadLine();
 
             RemotingServices.Disconnect(core);
             core.UnInit();
