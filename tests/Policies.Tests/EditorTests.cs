@@ -5,7 +5,13 @@ using Xunit;
 
 namespace Policies.Tests
 {
-	public class EditorTests : IClassFixture<PoliciesFixture>
+	[CollectionDefinition("Policies web")]
+	public class PoliciesCollection : ICollectionFixture<PoliciesFixture>
+	{
+	}
+
+	[Collection("Policies web")]
+	public class EditorTests
 	{
 		private readonly PoliciesFixture _web;
 
@@ -14,17 +20,13 @@ namespace Policies.Tests
 			_web = web;
 		}
 
-		/// <summary>A new policy: name, one user, save; opened again for edit it shows what was saved.</summary>
-		[Theory]
-		[InlineData("DownloadControlRule.aspx", "2", "tb_DownloadControlPolicies")]
-		[InlineData("VirusScanningRule.aspx", "2", "tb_VirusScanningPolicies")]
-		[InlineData("imControlRule.aspx", "2", "tb_DownloadControlPolicies")]
-		[InlineData("SiteCategoryAccessRule.aspx", "3", "tb_WebFilteringPolicies")]
-		[InlineData("WebBrowsingRule.aspx", "3", "tb_BrowsingPolicies")]
-		public void EditorSavesANewPolicyAndOpensItAgain(string page, string usersTab, string table)
+		/// <summary>
+		/// Creates a policy through its editor as a user would: name and description, one user on the Users
+		/// tab, Save. Returns the saved policy's row (id, description) in its table.
+		/// </summary>
+		internal static DataRow SaveNewPolicy(PoliciesFixture web, string page, string usersTab, string table, string name)
 		{
-			string name = "Policy of " + page;
-			Browser browser = new Browser(_web.Host);
+			Browser browser = new Browser(web.Host);
 			Assert.Equal(200, browser.Open(page).Status);
 			Dictionary<string, string> general = new Dictionary<string, string> { { "txtName", name }, { "txtDescription", "from the test" } };
 			if (page == "WebBrowsingRule.aspx")
@@ -38,17 +40,30 @@ namespace Policies.Tests
 			browser.Post(general, "tabMain", usersTab);
 			WebResult added = browser.Post(new Dictionary<string, string> { { "cboUsersUser", "alice" }, { "btnUsersAdd", "Add" } });
 			Assert.Contains(">alice<", added.Body);
+
+			browser.Post(new Dictionary<string, string> { { "btnSave", "Save" } });
+
+			DataTable rows = web.Query("select id, description from [" + table + "] where name = @p0", name);
+			Assert.Equal(1, rows.Rows.Count);
+			return rows.Rows[0];
+		}
+
+		[Theory]
+		[InlineData("DownloadControlRule.aspx", "2", "tb_DownloadControlPolicies")]
+		[InlineData("VirusScanningRule.aspx", "2", "tb_VirusScanningPolicies")]
+		[InlineData("imControlRule.aspx", "2", "tb_DownloadControlPolicies")]
+		[InlineData("SiteCategoryAccessRule.aspx", "3", "tb_WebFilteringPolicies")]
+		[InlineData("WebBrowsingRule.aspx", "3", "tb_BrowsingPolicies")]
+		public void EditorSavesANewPolicyAndOpensItAgain(string page, string usersTab, string table)
+		{
+			string name = "Policy of " + page;
 			int changes = _web.Log("configchanged.log").Length;
 
-			WebResult saved = browser.Post(new Dictionary<string, string> { { "btnSave", "Save" } });
+			DataRow saved = SaveNewPolicy(_web, page, usersTab, table, name);
 
-			DataTable rows = _web.Query("select id, description from [" + table + "] where name = @p0", name);
-			Assert.Equal(1, rows.Rows.Count);
-			Assert.Equal("from the test", rows.Rows[0]["description"]);
+			Assert.Equal("from the test", saved["description"]);
 			Assert.True(_web.Log("configchanged.log").Length > changes);
-
-			string id = rows.Rows[0]["id"].ToString();
-			WebResult opened = new Browser(_web.Host).Open(page + "?ID=" + id + "&Edit=true");
+			WebResult opened = new Browser(_web.Host).Open(page + "?ID=" + saved["id"] + "&Edit=true");
 			Assert.Contains("value=\"" + name + "\"", opened.Body);
 		}
 	}
