@@ -469,10 +469,9 @@ namespace LANDETRO.WebMonitor.GUI
 
                 int iPageID = 0; // This is the page ID matches the page ID given in the aspx recordview file.
                 iPageID = GetPageID();
-                // The grid's sort direction is mapped to the data layer's sort values. For bytes
-                // and hits, grid Ascending maps to the plain value and Descending to the Asc
-                // value, the reverse of surf time; sorting by name or category uses
-                // SortOnNothing/Referrer and Client/SiteCategory.
+                // The grid's sort direction is mapped to the data layer's sort values: Ascending
+                // to the ascending value of the column, Descending to the descending one; sorting
+                // by name or category uses SortOnNothing/Referrer and SiteCategory/Client.
                 switch (e.CommandArgument.ToString().ToLower())
                 {
                     case "name":
@@ -489,21 +488,21 @@ namespace LANDETRO.WebMonitor.GUI
                     break;
                     case "sitebytesin":
                             if (e.NewSortOrder == GridSortOrder.Ascending)
-                                Session["GridSortOn"] = URLHistorySort.SortOn.BytesIn;
-                            else
                                 Session["GridSortOn"] = URLHistorySort.SortOn.BytesInAsc;
+                            else
+                                Session["GridSortOn"] = URLHistorySort.SortOn.BytesIn;
                     break;
                     case "hits":
                             if (e.NewSortOrder == GridSortOrder.Ascending)
-                                Session["GridSortOn"] = URLHistorySort.SortOn.Hits;
+                                Session["GridSortOn"] = URLHistorySort.SortOn.HitsAsc;
                             else
-                            Session["GridSortOn"] = URLHistorySort.SortOn.HitsAsc;
+                            Session["GridSortOn"] = URLHistorySort.SortOn.Hits;
                     break;
                     case "sitecategory":
                             if (e.NewSortOrder == GridSortOrder.Ascending)
-                                Session["GridSortOn"] = URLHistorySort.SortOn.Client;
+                                Session["GridSortOn"] = URLHistorySort.SortOn.SiteCategory;
                             else
-                            Session["GridSortOn"] = URLHistorySort.SortOn.SiteCategory;
+                            Session["GridSortOn"] = URLHistorySort.SortOn.Client;
                     break;
                 }
 

@@ -96,9 +96,8 @@ namespace LANDETRO.WebMonitor.GUI
                     Session["UsersHistorySelectedDate"] = dt;
                     
                     string dbPath = null;
-                    // dtDate must already hold a value on the first request. If it is empty,
-                    // .Value throws and the catch only logs it.
-                    if (dtDate.SelectedDate.Value.Equals(DateTime.Today))
+                    // Today's data is read from a snapshot.
+                    if (dt.Equals(DateTime.Today))
                     {
                         lblSnapshot.Text = "Snapshot taken at " + DateTime.Now.ToLongTimeString();
 
@@ -385,9 +384,9 @@ namespace LANDETRO.WebMonitor.GUI
                 Session["UsersHistorySelectedDate"] = p_Date;
                 Session["URLHistorySelectedDate"] = p_Date;
 
-                // This throws if the session key was never set; the catch below then logs it and
-                // the grid stays unbound. Page IDs 2 and 3 hide column 1 and the traffic chart.
-                int iPageID = (int)Session["SiteHistoryPageID"];
+                // A key never set in the session reads as 0. Page IDs 2 and 3 hide column 1 and the
+                // traffic chart.
+                int iPageID = Convert.ToInt32(Session["SiteHistoryPageID"]);
                 switch (iPageID)
                 {
                     case 2:

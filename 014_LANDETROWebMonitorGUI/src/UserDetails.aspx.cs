@@ -66,10 +66,8 @@ namespace LANDETRO.WebMonitor.GUI
                     string SnapshotDBPath = null;
                     Session["URLHistorySelectedDate"] = date;
 
-                    // The snapshot is decided from the date picker, while the data date comes from
-                    // the session value above; the two can differ if the picker was not set to the
-                    // session date.
-                    if (dtDate.SelectedDate.Value.Equals(DateTime.Today))
+                    // The snapshot is decided from the session date, the date the page shows.
+                    if (date.Equals(DateTime.Today))
                     {
                         lblSnapshot.Text = "Snapshot taken at " + DateTime.Now.ToLongTimeString();
                         // Only today's data is live, so it is read from a fresh copy instead of
@@ -375,9 +373,8 @@ namespace LANDETRO.WebMonitor.GUI
                 Session["UsersHistorySelectedDate"] = p_Date;
                 Session["URLHistorySelectedDate"] = p_Date;
 
-                // Throws if UserHistoryPageID was never set in the session; the catch below logs
-                // it and leaves the grid unbound.
-                int pageID = (int)Session["UserHistoryPageID"];
+                // A page ID never set in the session (the category pages set none) reads as 0.
+                int pageID = Convert.ToInt32(Session["UserHistoryPageID"]);
                 switch (pageID)
                 {
                     case (int)PageID.TRAFFIC:
@@ -644,7 +641,7 @@ namespace LANDETRO.WebMonitor.GUI
 
                 Session["URLHistorySelectedDate"] = p_Date;
 
-                int pageID = (int)Session["UserHistoryPageID"];
+                int pageID = Convert.ToInt32(Session["UserHistoryPageID"]);
                 switch (pageID)
                 {
                     case (int)PageID.TRAFFIC:

@@ -421,8 +421,7 @@ public class UsersHistory : ParentPage
 
 
     /// <summary>
-    /// For surf time, bytes and hits, the grid's Ascending is mapped to the Desc sort, so the first
-    /// click ranks the highest values first. Name keeps its natural order.
+    /// The grid's Ascending is mapped to the column's Asc sort and Descending to its Desc sort.
     /// </summary>
     protected void RadGrid_SortCommand(object source, GridSortCommandEventArgs e)
     {
@@ -442,23 +441,23 @@ public class UsersHistory : ParentPage
 
                 case "surftime":
                     if (e.NewSortOrder == GridSortOrder.Ascending)
-                        Session["GridSortOn"] = UsersHistorySort.SortOn.SurfTimeDesc;
-                    else
                         Session["GridSortOn"] = UsersHistorySort.SortOn.SurfTimeAsc;
+                    else
+                        Session["GridSortOn"] = UsersHistorySort.SortOn.SurfTimeDesc;
                     break;
 
                 case "userbytesin":
                     if (e.NewSortOrder == GridSortOrder.Ascending)
-                        Session["GridSortOn"] = UsersHistorySort.SortOn.BytesInDesc;
-                    else
                         Session["GridSortOn"] = UsersHistorySort.SortOn.BytesInAsc;
+                    else
+                        Session["GridSortOn"] = UsersHistorySort.SortOn.BytesInDesc;
                     break;
 
                 case "hits":
                     if (e.NewSortOrder == GridSortOrder.Ascending)
-                        Session["GridSortOn"] = UsersHistorySort.SortOn.HitsDesc;
-                    else
                         Session["GridSortOn"] = UsersHistorySort.SortOn.HitsAsc;
+                    else
+                        Session["GridSortOn"] = UsersHistorySort.SortOn.HitsDesc;
                     break;
             }
 

@@ -61,3 +61,16 @@ function HidePopup(mask, shadow, popupWindow, name) {
 function DisplayNagDIV(mask, shadow, popupWindow) {
 	DisplayPopup(mask, shadow, popupWindow);
 }
+
+// Shows or hides a chart block of the history detail pages (the chart check boxes).
+function ShowHideChart(show, id) {
+	SetDisplay([id], show ? '' : 'none');
+}
+
+// With anonymization on, the hashed user and IP links of the hidden downloads page filter nothing: they are made plain text.
+function changeHref() {
+	var links = document.querySelectorAll('.disabledColumns a');
+	for (var i = 0; i < links.length; i++) {
+		links[i].removeAttribute('href');
+	}
+}

@@ -189,6 +189,9 @@ namespace LANDETRO.WebMonitor.GUI
                 }
 
                 DebugHelper.LogInfo("DB being used: " + sDBPath, "LANDETRO.WebMonitor.GUI");
+                // The user and site pages linked from the grid read the day under their own keys.
+                Session["UsersHistorySelectedDate"] = p_Date;
+                Session["URLHistorySelectedDate"] = p_Date;
 
                 if (System.IO.File.Exists(sDBPath))
                 {

@@ -18,6 +18,8 @@ namespace Web.Tests
 		public int Status;
 		public string Body = string.Empty;
 		public string Location;
+		/// <summary>The body as sent (images and files).</summary>
+		public byte[] Bytes;
 		public Dictionary<string, string> Cookies = new Dictionary<string, string>();
 
 		/// <summary>The value of a hidden field (__VIEWSTATE ...) in the body, or null.</summary>
@@ -94,6 +96,7 @@ namespace Web.Tests
 			HttpRuntime.ProcessRequest(request);
 			request.Done.WaitOne(60000);
 			request.Result.Body = output.ToString();
+			request.Result.Bytes = request.Sent.ToArray();
 			return request.Result;
 		}
 
@@ -104,6 +107,7 @@ namespace Web.Tests
 			private readonly string _cookie;
 			public readonly WebResult Result = new WebResult { Status = 200 };
 			public readonly System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
+			public readonly MemoryStream Sent = new MemoryStream();
 
 			public Request(string page, string query, TextWriter output, string verb, byte[] body, string cookie)
 				: base(page, query, output)
@@ -140,6 +144,12 @@ namespace Web.Tests
 						return _cookie;
 				}
 				return base.GetKnownRequestHeader(index);
+			}
+
+			public override void SendResponseFromMemory(byte[] data, int length)
+			{
+				Sent.Write(data, 0, length);
+				base.SendResponseFromMemory(data, length);
 			}
 
 			public override void SendStatus(int statusCode, string statusDescription)

@@ -1,0 +1,48 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="LANDETRO.WebMonitor.GUI.WebMonitorActivity" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server">
+    <title>LANDETRO WebMonitor</title>
+    <link href="WebMonitor.css" rel="stylesheet" type="text/css" />
+    <script type="text/javascript" src="WebMonitor.js"></script>
+</head>
+<body>
+    <form id="form1" runat="server">
+        <telerik:RadScriptManager ID="RadScriptManager1" runat="server" />
+        <asp:Image ID="imgTitle" runat="server" ImageUrl="images/logbook16.gif" AlternateText="" />
+        <asp:Label ID="Label2" runat="server" CssClass="title" Text="Activity Log" />
+        <asp:Label ID="lblSnapshot" runat="server" />
+        <asp:ImageButton ID="btnRefresh" runat="server" ImageUrl="images/refresh.gif" AlternateText="Refresh" OnClick="btnRefresh_Click" />
+        <asp:Panel ID="pnlError" runat="server" Visible="false" CssClass="error"><asp:Label ID="lblError" runat="server" /></asp:Panel>
+        <p>
+            <asp:Label ID="lblViewDataFor" runat="server" Text="View data for:" />
+            <telerik:RadDatePicker ID="dtDate" runat="server" />
+            <asp:Button ID="btnGo" runat="server" Text="Go" OnClick="btnGo_Click" />
+            <asp:Button ID="btnPrevious" runat="server" Text="&lt; Previous" OnClick="btnPrevious_Click" />
+            <asp:Button ID="btnNext" runat="server" Text="Next &gt;" OnClick="btnNext_Click" />
+        </p>
+        <telerik:RadGrid ID="RadGrid" runat="server" AutoGenerateColumns="false">
+            <MasterTableView>
+                <Columns>
+                    <telerik:GridBoundColumn UniqueName="Time" HeaderText="Time" DataField="time" />
+                    <telerik:GridBoundColumn UniqueName="User" HeaderText="User" DataField="user" />
+                    <telerik:GridBoundColumn UniqueName="URL" HeaderText="URL" DataField="url" />
+                    <telerik:GridBoundColumn UniqueName="Description" HeaderText="Action" DataField="description" />
+                </Columns>
+            </MasterTableView>
+        </telerik:RadGrid>
+        <asp:Panel ID="pnlPaging" runat="server" CssClass="paging">
+            <asp:LinkButton ID="btnFirst_DC" runat="server" Text="First" OnClick="btnFirst_DC_Click" />
+            <asp:LinkButton ID="btnPrevious_DC" runat="server" Text="Previous" OnClick="btnPrevious_DC_Click" />
+            <asp:Label ID="Label1" runat="server" Text="Page" />
+            <asp:Label ID="lblCurrentPage" runat="server" />
+            <asp:Label ID="Label3" runat="server" Text="of" />
+            <asp:Label ID="lblTotalPages" runat="server" />
+            <asp:LinkButton ID="btnNext_DC" runat="server" Text="Next" OnClick="btnNext_DC_Click" />
+            <asp:LinkButton ID="btnLast_DC" runat="server" Text="Last" OnClick="btnLast_DC_Click" />
+            <asp:TextBox ID="txtCurrentPage" runat="server" Columns="4" />
+            <asp:Button ID="btnGo_DC" runat="server" Text="Go" OnClick="btnGo_DC_Click" />
+        </asp:Panel>
+    </form>
+</body>
+</html>
