@@ -9,6 +9,11 @@ using Xunit;
 
 namespace History.Tests
 {
+	[CollectionDefinition("history")]
+	public class HistoryCollection : ICollectionFixture<HistoryFixture>
+	{
+	}
+
 	/// <summary>
 	/// One install laid out by scripts/install.sh, with day files for today and yesterday (history and
 	/// actions, made from 013's schema files) and Proc.db, hosted in-process.

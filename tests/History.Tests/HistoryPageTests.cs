@@ -8,7 +8,8 @@ using Xunit;
 namespace History.Tests
 {
 	/// <summary>The day-history, action-log and hidden-downloads pages on the fixture's day files.</summary>
-	public class HistoryPageTests : IClassFixture<HistoryFixture>
+	[Collection("history")]
+	public class HistoryPageTests
 	{
 		private readonly HistoryFixture _web;
 
