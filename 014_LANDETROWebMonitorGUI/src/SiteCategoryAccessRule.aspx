@@ -77,7 +77,7 @@ function hideLoadingGif() {
                     <asp:Label ID="lbl_OverrideRules" runat="server" Text="Conditions (they override the actions above, highest first):" />
                     <asp:Label ID="Label10" runat="server" Text="" />
                     <telerik:RadGrid ID="grdSiteCategoryAccess" runat="server" AutoGenerateColumns="false" OnItemCreated="grdSiteCategoryAccess_ItemEvent" OnItemDataBound="grdSiteCategoryAccess_ItemDataBound" OnItemCommand="grdSiteCategoryAccess_ItemCommand" OnDeleteCommand="grdSiteCategoryAccess_DeleteCommand">
-                        <MasterTableView NoRecordsText="No conditions.">
+                        <MasterTableView>
                             <Columns>
                                 <telerik:GridBoundColumn UniqueName="Icon" DataField="Icon" HeaderText="Action" />
                                 <telerik:GridTemplateColumn UniqueName="Categories" HeaderText="Categories">

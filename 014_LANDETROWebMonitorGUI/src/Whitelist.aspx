@@ -48,7 +48,7 @@
                 <asp:Label ID="Label1" runat="server" CssClass="description" />
                 <asp:Button ID="btnAddTempWhitelist" runat="server" CssClass="button" Text="Grant Temporary Access" OnClientClick="DisplayPopup('grantAccessPopupMask', 'grantAccessPopupShadow', 'grantAccessPopupWindow'); return false;" />
                 <telerik:RadGrid ID="RadGridTempWhitelist" runat="server" AutoGenerateColumns="false" OnItemCreated="RadGridTempWhitelist_ItemEvent" OnItemCommand="RadGridTempWhitelist_ItemCommand" OnItemDataBound="RadGridTempWhitelist_ItemDataBound" OnDeleteCommand="RadGridTempWhitelist_DeleteCommand">
-                    <MasterTableView NoRecordsText="No records available.">
+                    <MasterTableView>
                         <Columns>
                             <telerik:GridBoundColumn UniqueName="GrantTo" DataField="GrantTo" HeaderText="Granted To" />
                             <telerik:GridBoundColumn UniqueName="AccessTo" DataField="AccessTo" HeaderText="Access To" />

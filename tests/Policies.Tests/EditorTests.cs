@@ -51,7 +51,7 @@ namespace Policies.Tests
 		[Theory]
 		[InlineData("DownloadControlRule.aspx", "2", "tb_DownloadControlPolicies")]
 		[InlineData("VirusScanningRule.aspx", "2", "tb_VirusScanningPolicies")]
-		[InlineData("imControlRule.aspx", "2", "tb_DownloadControlPolicies")]
+		[InlineData("IMControlRule.aspx", "2", "tb_DownloadControlPolicies")] // as the IM list links it
 		[InlineData("SiteCategoryAccessRule.aspx", "3", "tb_WebFilteringPolicies")]
 		[InlineData("WebBrowsingRule.aspx", "3", "tb_BrowsingPolicies")]
 		public void EditorSavesANewPolicyAndOpensItAgain(string page, string usersTab, string table)
