@@ -129,6 +129,10 @@ namespace History.Tests
 			// grouped by domain, referrals hidden: img.example.com (a referral) is not counted
 			Assert.Contains(">*.example.com<", top.Page.Body);
 			Assert.DoesNotContain("87.89 KB", top.Page.Body);
+			// the domain's row (the second: bandwidth ranks first) opens on its sites
+			string expand = Regex.Match(top.Page.Body, "__doPostBack\\(&#39;(RadGrid2\\$MTV\\$R1\\$[^&]*)&#39;").Groups[1].Value;
+			top.Post(new Dictionary<string, string> { { "chkbxNonRef", "on" }, { "chkGroupDomains", "on" } }, expand);
+			Assert.Contains("href=\"URLDetails.aspx?Site=www.example.com\">www.example.com</a>", top.Page.Body);
 
 			Dictionary<string, string> ungrouped = new Dictionary<string, string> { { "chkbxNonRef", "on" } };
 			top.Post(ungrouped, "chkGroupDomains");
