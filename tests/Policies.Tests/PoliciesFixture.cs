@@ -12,7 +12,7 @@ using Web.Tests;
 
 namespace Policies.Tests
 {
-	public class PoliciesFixture
+	public class PoliciesFixture : IDisposable
 	{
 		public readonly string Install;
 		public readonly string WebRoot;
@@ -36,6 +36,18 @@ namespace Policies.Tests
 			Directory.CreateDirectory(WmlhState);
 			Environment.SetEnvironmentVariable("WMLH_STATE", WmlhState);
 			Host = WebHost.Create(WebRoot);
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				Directory.Delete(Install, true);
+			}
+			catch (Exception)
+			{
+				// the hosted application may still hold a file; the folder is a temporary one
+			}
 		}
 
 		private static void CopyWebRoot(string from, string to)
