@@ -59,15 +59,15 @@ namespace LANDETRO.WebMonitor.GUI
                     {
                         case 1:
                             lblTitle.Text = "Sites Top Bandwidth Consumption";
-                            Session["GridSortOn"] = URLHistorySort.SortOn.SiteBytesIn;
+                            Session["GridSortOn"] = URLHistorySort.SortOn.SiteBytesInDesc;
                             break;
                         case 2:
                             lblTitle.Text = "Top Time Consumption";
-                            Session["GridSortOn"] = URLHistorySort.SortOn.SiteSurfTime;
+                            Session["GridSortOn"] = URLHistorySort.SortOn.SiteSurfTimeDesc;
                             break;
                         case 3:
                             lblTitle.Text = "Top Hits Count";
-                            Session["GridSortOn"] = URLHistorySort.SortOn.NumHits;
+                            Session["GridSortOn"] = URLHistorySort.SortOn.NumHitsDesc;
                             break;
                         default:
                             break;

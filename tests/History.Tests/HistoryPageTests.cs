@@ -110,9 +110,10 @@ namespace History.Tests
 			Assert.Contains("Top Hits Count", sites.Page.Body);
 			Assert.DoesNotContain("Surf Time", sites.Page.Body);
 
-			sites.Sort("RadGrid", "hits");
-			sites.Sort("RadGrid", "hits");
+			// the top sites come first
 			InOrder(sites.Page.Body, ">www.example.com<", ">shop.test.org<", ">img.example.com<");
+			sites.Sort("RadGrid", "hits");
+			InOrder(sites.Page.Body, ">img.example.com<", ">shop.test.org<", ">www.example.com<");
 			sites.Sort("RadGrid", "name");
 			InOrder(sites.Page.Body, ">img.example.com<", ">shop.test.org<", ">www.example.com<");
 
