@@ -23,11 +23,11 @@ namespace LANDETRO.WebMonitor.GUI
         public static extern int ConfigChanged(string CfgChangedFullPath);
 
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern System.String GetVirusStatus(int AVNumber);
 
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern System.String GetVirusUpdateStatus(int AVNumber);
 
         [DllImport("wmlh.dll")]

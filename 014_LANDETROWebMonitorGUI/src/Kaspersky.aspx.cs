@@ -55,11 +55,11 @@ namespace LANDETRO.WebMonitor.GUI
         unsafe public static extern int ConfigChanged(string CfgChangedFullPath);
 
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         unsafe public static extern string GetVirusStatus(int AVNumber);
 
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         unsafe public static extern string GetVirusUpdateStatus(int AVNumber);
 
         [DllImport("wmlh.dll")]

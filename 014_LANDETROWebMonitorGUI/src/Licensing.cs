@@ -66,7 +66,7 @@ namespace LANDETRO.WebMonitor.GUI
                             //4 - Detected users</param>
 		/// <returns>license key status</returns>
 		[DllImport("wmlh.dll")]
-		[return: MarshalAs(UnmanagedType.AnsiBStr)]
+		[return: MarshalAs(UnmanagedType.BStr)]
 		public static extern string GetStatus(int ComponentID);
 		
         /// <summary>

@@ -54,7 +54,7 @@ namespace LANDETRO.WebMonitor.GUI
                     //5 - ESM (antivirus): Data connector status</param>
 		/// <returns>virus engine status</returns>
 		[DllImport("wmlh.dll")]
-		[return: MarshalAs(UnmanagedType.AnsiBStr)]
+		[return: MarshalAs(UnmanagedType.BStr)]
 		public static extern string GetVirusStatus(int AVNumber);
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace LANDETRO.WebMonitor.GUI
         //5 - ESM (antivirus): Data connector status</param>
 		/// <returns>anti-virus engine info</returns>
 		[DllImport("wmlh.dll")]
-		[return: MarshalAs(UnmanagedType.AnsiBStr)]
+		[return: MarshalAs(UnmanagedType.BStr)]
 		public static extern string GetVirusUpdateStatus(int AVNumber);
 
 		/// <summary>

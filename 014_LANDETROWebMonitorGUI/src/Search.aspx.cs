@@ -55,7 +55,7 @@ namespace LANDETRO.WebMonitor.GUI
         /// Valid indexes run from 0 to GetWebCatCount() - 1.
         /// </summary>
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetWebCatName(int i);
 
         /// <summary>

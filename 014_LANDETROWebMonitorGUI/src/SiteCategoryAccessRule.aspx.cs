@@ -34,7 +34,7 @@ namespace LANDETRO.WebMonitor.GUI
         /// from 0 to GetWebCatCount() - 1.
         /// </summary>
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetWebCatName(int i);
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace LANDETRO.WebMonitor.GUI
         [DllImport("wmlh.dll")]
         public static extern int GetWebCatCount();
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetWebCatName(int i);
 
         #region Event Handlers

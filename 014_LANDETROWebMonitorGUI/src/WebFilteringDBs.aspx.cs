@@ -23,15 +23,15 @@ namespace LANDETRO.WebMonitor.GUI
         [DllImport("wmlh.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
         public static extern int ConfigChanged(string CfgChangedFullPath);
         [DllImport("wmlh.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetVirusStatus(Int32 AVNumber);
         [DllImport("wmlh.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetVirusUpdateStatus(Int32 AVNumber);
         [DllImport("wmlh.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
         public static extern Int32 StartAction(Int32 ActionID);
         [DllImport("wmlh.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetCategory(string URL);
         [DllImport("wmlh.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
         public static extern Int32 GetState(Int32 ComponentID);
