@@ -19,4 +19,8 @@ if [ -n "$FBCLIENT" ] && [ -d "$FBROOT" ]; then
   for f in "$FBROOT"/*; do [ "${f##*/}" = firebird.conf ] || ln -sfn "$f" "$ROOT/run/firebird/"; done
   echo "ServerMode = SuperClassic" > "$ROOT/run/firebird/firebird.conf"
   export FIREBIRD="$ROOT/run/firebird"
+  # Lock files of the run's own (not the system's /tmp/firebird), so that a Firebird process of
+  # another checkout (e.g. a CI copy) cannot hold up this one's.
+  export FIREBIRD_LOCK="${FIREBIRD_LOCK:-$ROOT/run/firebird-lock}"
+  mkdir -p "$FIREBIRD_LOCK"
 fi

@@ -16,7 +16,7 @@
 #
 # Firebird gets its database path as the code writes it: "Interface\App_Data\WMONHISTORY.fdb"
 # relative to the working directory (the readers; run them from INSTALL_DIR) and
-# "<Path>\Interface\App_Data\WMonHistory.fdb" (WMCfgUpgradeTool). On Linux those backslashes are
+# "<Path>\Interface\App_Data\WMONHISTORY.fdb" (WMCfgUpgradeTool). On Linux those backslashes are
 # part of one file name, so INSTALL_DIR holds two links of those names to
 # interface/App_Data/WMONHISTORY.fdb; Firebird follows them, also when it creates the file.
 set -e
@@ -39,7 +39,7 @@ fi
 ln -sfn interface "$INSTALL/Interface"
 ln -sfn proxyconfig.xml "$INSTALL/interface/App_Data/ProxyConfig.xml"
 ln -sfn "interface/App_Data/WMONHISTORY.fdb" "$INSTALL/Interface\\App_Data\\WMONHISTORY.fdb"
-ln -sfn "interface/App_Data/WMONHISTORY.fdb" "$INSTALL/\\Interface\\App_Data\\WMonHistory.fdb"
+ln -sfn "interface/App_Data/WMONHISTORY.fdb" "$INSTALL/\\Interface\\App_Data\\WMONHISTORY.fdb"
 
 csharp -e "Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\LANDETRO\\WebMonitor\").SetValue(\"Path\", @\"$INSTALL/\");" >/dev/null
 

@@ -25,7 +25,7 @@ namespace WMCfgUpgradeTool
             sw.AutoFlush = true;
             try
             {
-                string dbFilePath = dataPath + @"\Interface\App_Data\WMonHistory.fdb";
+                string dbFilePath = dataPath + @"\Interface\App_Data\WMONHISTORY.fdb";
                 if (!File.Exists(dbFilePath))
                 {
                     // ServerType=1 selects the embedded server, so no separate Firebird service is

@@ -31,7 +31,6 @@ namespace CfgUpgrade.Tests
 
         public void Dispose()
         {
-            FbConnection.ClearAllPools();
             Run("rm", Root, "-rf", install, registry);
         }
 
@@ -146,8 +145,9 @@ namespace CfgUpgrade.Tests
             Environment.CurrentDirectory = install;
             try
             {
-                // The data service's connection string and call, as DBWriter makes them.
-                using (FbConnection conn = new FbConnection("User=SYSDBA; Password=YOUR_PASSWORD; Database=Interface\\App_Data\\WMONHISTORY.fdb; Dialect=3; Charset=NONE;Role=;Pooling=true; MinPoolSize=0;MaxPoolSize=50;ServerType=1;"))
+                // The data service's database path and call, as DBWriter makes them. No pooling: a
+                // pooled embedded attachment detached at the test host's exit can hang it.
+                using (FbConnection conn = new FbConnection("User=SYSDBA; Password=YOUR_PASSWORD; Database=Interface\\App_Data\\WMONHISTORY.fdb; Dialect=3; Charset=NONE; Pooling=false; ServerType=1;"))
                 {
                     conn.Open();
                     using (FbTransaction trans = conn.BeginTransaction())
@@ -248,12 +248,16 @@ namespace CfgUpgrade.Tests
             Assert.True(File.Exists(AppData("WMONHISTORY.fdb")));
             Assert.False(File.Exists(AppData("proxyconfig.xml")));
             Assert.Equal("1.0", Config("Version"));
-            using (FbConnection conn = new FbConnection("User=SYSDBA; Password=masterkey; Database=" + AppData("WMONHISTORY.fdb") + "; Dialect=3; Charset=NONE; ServerType=1;"))
+            using (FbConnection conn = new FbConnection("User=SYSDBA; Password=masterkey; Database=" + AppData("WMONHISTORY.fdb") + "; Dialect=3; Charset=NONE; Pooling=false; ServerType=1;"))
             using (FbCommand cmd = new FbCommand("SELECT COUNT(*) FROM RDB$PROCEDURES WHERE RDB$PROCEDURE_NAME STARTING WITH 'INSERT'", conn))
             {
                 conn.Open();
                 Assert.Equal(9, Convert.ToInt32(cmd.ExecuteScalar()));
             }
+
+            // A second run finds the database and leaves it alone, without an error in its log.
+            Tool("/fbdbonly=1");
+            Assert.Equal("", File.ReadAllText(Path.Combine(Path.GetTempPath(), "upgradetoolFB.log")));
         }
     }
 }
