@@ -97,7 +97,7 @@ namespace LANDETRO.WebMonitor.GUI
         public static extern string GetLiveConnection(int number, string userIP);
 
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetHelperLastError();
         #endregion
 
@@ -407,7 +407,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     Status = conData.Status,
                                     Url = conData.URL,
                                     User = conData.User,
-                                    ShowStatusButton = (conData.KillID != "" && conData.KillPass != ""),
+                                    ShowStatusButton = (conData.KillID != "---" && conData.KillPass != "---"),
                                     KillId = conData.KillID,
                                     KillPass = conData.KillPass,
                                     BytesReceived = conData.BytesReceived,

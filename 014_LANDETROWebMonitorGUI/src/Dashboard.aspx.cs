@@ -27,14 +27,14 @@ namespace LANDETRO.WebMonitor.GUI
         public static extern int GetAVState(int AVNumber);
 
         [System.Runtime.InteropServices.DllImport("wmlh.dll")]
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.AnsiBStr)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
         public static extern string GetVirusStatus(int AVNumber);
 
         [System.Runtime.InteropServices.DllImport("wmlh.dll")]
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.AnsiBStr)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
         public static extern string GetLiveConnection(int number,String userIP);
         [System.Runtime.InteropServices.DllImport("wmlh.dll")]
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.AnsiBStr)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
         public static extern string GetStatus(int ComponentID);
 
         [System.Runtime.InteropServices.DllImport("wmlh.dll")]
@@ -122,7 +122,7 @@ namespace LANDETRO.WebMonitor.GUI
                         {
                             chkbxAutoRefresh.Checked = false;
                             cmbRefreshTime.SelectedValue = (timeintsec).ToString();
-                            hiddenTime.Value = timeintsec.ToString();
+                            hiddenTime.Value = (timeintsec * 1000).ToString();
                         }
                         else
                         {
@@ -183,10 +183,8 @@ namespace LANDETRO.WebMonitor.GUI
                         CookieHelper.SetDashboardRefreshCookie("", Response);
                         chkbxAutoRefresh.Checked = false;
                         cmbRefreshTime.SelectedValue = "30"; // default value
-                        // This fallback stores "30" in seconds, while every other path stores
-                        // milliseconds in hiddenTime. Button1_Click reads that field as
-                        // milliseconds.
-                        hiddenTime.Value = "30";
+                        // hiddenTime holds milliseconds, as Button1_Click reads it.
+                        hiddenTime.Value = "30000";
                     }
 
                     // Runs after the panel and refresh setup, so a failure loading data does not

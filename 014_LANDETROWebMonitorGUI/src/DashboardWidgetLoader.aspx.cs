@@ -73,7 +73,7 @@ namespace LANDETRO.WebMonitor.GUI
                 catch (Exception)
                 {
                     DebugHelper.LogWarning("Refresh Cookie is not initialised!", "LANDETRO.WebMonitor.GUI");
-                    CookieHelper.SetDashboardRefreshCookie("", Response);
+                    CookieHelper.SetIDashboardRefreshCookie("", Response);
                     this.RefreshTimer.Enabled = false;
                 }
 

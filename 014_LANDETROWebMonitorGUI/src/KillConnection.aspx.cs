@@ -17,7 +17,7 @@ namespace LANDETRO.WebMonitor.GUI
         protected HtmlForm form1;
 
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         unsafe public static extern string KillLiveConnection(uint killPass, uint killID, string userIP);
         protected void Page_Load(object sender, EventArgs e)
         {

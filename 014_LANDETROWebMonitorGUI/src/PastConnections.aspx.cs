@@ -53,7 +53,7 @@ namespace LANDETRO.WebMonitor.GUI
         /// Returns the native helper's last error as an ANSI BSTR.
         /// </summary>
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetHelperLastError();
         #endregion
 

@@ -51,8 +51,8 @@ namespace LANDETRO.WebMonitor.GUI
             }
         }
         /// <summary>
-        /// Rebinds all three grids with the same page number, so moving one grid to page 3 also
-        /// asks the other two for page 3 while their footers keep showing their own session index.
+        /// Rebinds all three grids, each with its own page from session (the page of the grid
+        /// being paged is stored there before this is called).
         /// </summary>
         private void PopulatePage(int p_iPageNumber)
         {
@@ -66,9 +66,9 @@ namespace LANDETRO.WebMonitor.GUI
                 SetPageLabels(sFilterID);
                 // The grid key is the filter ID plus a suffix, for example "today_110";
                 // PopulateGrid picks the grid from the suffix alone.
-                PopulateGrid(sFilterID + "_110", p_iPageNumber);
-                PopulateGrid(sFilterID + "_109", p_iPageNumber);
-                PopulateGrid(sFilterID + "_111", p_iPageNumber);
+                PopulateGrid(sFilterID + "_110", Convert.ToInt32(Session["QuarDC_PageIdx"]));
+                PopulateGrid(sFilterID + "_109", Convert.ToInt32(Session["QuarVS_PageIdx"]));
+                PopulateGrid(sFilterID + "_111", Convert.ToInt32(Session["QuarWF_PageIdx"]));
 
                 if (!IsPostBack)
                 {
@@ -182,8 +182,6 @@ namespace LANDETRO.WebMonitor.GUI
                 if (p_sFilterID.EndsWith("110"))
                 {
                     Session["QuarDC_TotalPages"] = iTotalPages;
-                    // The footer shows the session index, not the page actually fetched; the two
-                    // agree only when every caller sets the session before calling PopulatePage.
                     int iPage = Convert.ToInt32(Session["QuarDC_PageIdx"]);
                     string sPageStr = "Displaying page {0} of {1}";
                     lblFooter_DC.Text = string.Format(sPageStr, iPage, iTotalPages);
@@ -402,8 +400,11 @@ namespace LANDETRO.WebMonitor.GUI
                     }
                 }
 
-                // Reloads with -1, which PopulateGrid treats as page 1, while the session page
-                // indices are left as they were.
+                // The grid acted on goes back to page 1, its footer and page box with it.
+                string sPageKey = p_RadGrid == grdDownloadControlRules ? "QuarDC_PageIdx" : (p_RadGrid == grdWebFilteringRules ? "QuarWF_PageIdx" : "QuarVS_PageIdx");
+                Session[sPageKey] = 1;
+                System.Web.UI.WebControls.TextBox txtPage = p_RadGrid == grdDownloadControlRules ? txtCurrentPage_DC : (p_RadGrid == grdWebFilteringRules ? txtCurrentPage_WF : txtCurrentPage_VS);
+                txtPage.Text = "1";
                 PopulatePage(-1);
 
                 if (bApprove == true)

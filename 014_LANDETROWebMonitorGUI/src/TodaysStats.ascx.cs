@@ -11,12 +11,12 @@ namespace LANDETRO.WebMonitor.GUI
     {
         [DllImport("wmlh.dll", EntryPoint = "GetStatus",
         CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetStatus(int ComponentID);
 
         [DllImport("wmlh.dll", EntryPoint = "GetLiveConnection",
     CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetLiveConnection(int number, string userIP);
 
         [DllImport("wmlh.dll", EntryPoint = "GetCheckNumber",

@@ -100,7 +100,7 @@ namespace LANDETRO.WebMonitor.GUI
         public static extern int GetAVState(int AVNumber);
 
         [DllImport("wmlh.dll")]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
+        [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string GetVirusStatus(int AVNumber);
 
         private List<DockState> CurrentDockStates
@@ -270,7 +270,7 @@ namespace LANDETRO.WebMonitor.GUI
                     {
                         DebugHelper.LogWarning("Refresh Cookie is not initialised!", "LANDETRO.WebMonitor.GUI");
 
-                        CookieHelper.SetDashboardRefreshCookie("", this.Response);
+                        CookieHelper.SetIDashboardRefreshCookie("", this.Response);
 
                         chkbxAutoRefresh.Checked = false;
 

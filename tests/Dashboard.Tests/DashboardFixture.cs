@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using FirebirdSql.Data.FirebirdClient;
+using Web.Tests;
+using Xunit;
+
+namespace Dashboard.Tests
+{
+	[CollectionDefinition("dashboard")]
+	public class DashboardCollection : ICollectionFixture<DashboardFixture>
+	{
+	}
+
+	/// <summary>
+	/// One install laid out by scripts/install.sh (own Mono registry and Firebird lock folders, so that Firebird
+	/// runs of other processes do not meet it), the history DB filled with the test's rows
+	/// and served by the example DBCore host, today's day files, quarantined items and the engine helper's
+	/// connections; the web root hosted in-process.
+	/// </summary>
+	public class DashboardFixture : IDisposable
+	{
+		public readonly string Root = Path.Combine(Path.GetTempPath(), "Dashboard.Tests-" + Process.GetCurrentProcess().Id);
+		public readonly string Install;
+		public readonly string AppData;
+		public readonly string State;
+		public readonly WebHost Host;
+		private readonly Process _service;
+		private readonly StringBuilder _serviceOutput = new StringBuilder();
+
+		public DashboardFixture()
+		{
+			Install = Path.Combine(Root, "install");
+			AppData = Path.Combine(Install, "interface", "App_Data");
+			Directory.CreateDirectory(Path.GetTempPath());
+			foreach (string dir in new[] { "registry", "fblock" })
+				Directory.CreateDirectory(Path.Combine(Root, dir));
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+			Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(Root, "fblock"));
+			string repo = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(repo, "Security.slnx")))
+				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+			Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
+			Directory.SetCurrentDirectory(Install);
+
+			State = Path.Combine(Install, "wmlh-state");
+			Directory.CreateDirectory(Path.Combine(State, "live"));
+			Directory.CreateDirectory(Path.Combine(State, "past"));
+			Environment.SetEnvironmentVariable("WMLH_STATE", State);
+
+			HistoryRows();
+			DayFiles();
+
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DBCoreHost.exe") + "\"")
+			{ UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+			// the IPC socket lies in the temp folder, which Mono reads once per process: the service takes this one's
+			psi.EnvironmentVariables["TMPDIR"] = Path.GetTempPath();
+			_service = Process.Start(psi);
+			_service.OutputDataReceived += (s, e) => { lock (_serviceOutput) _serviceOutput.AppendLine(e.Data); };
+			_service.ErrorDataReceived += (s, e) => { lock (_serviceOutput) _serviceOutput.AppendLine(e.Data); };
+			_service.BeginOutputReadLine();
+			_service.BeginErrorReadLine();
+			DateTime end = DateTime.Now.AddSeconds(60);
+			while (true)
+			{
+				lock (_serviceOutput)
+				{
+					if (_serviceOutput.ToString().Contains("published"))
+						break;
+					Assert.True(DateTime.Now < end && !_service.HasExited, "the data service did not start: " + _serviceOutput);
+				}
+				Thread.Sleep(250);
+			}
+
+			Host = WebHost.Create(Path.Combine(Install, "interface"));
+		}
+
+		/// <summary>Today in the history DB: alice's 1234 hits on news.test, one request of mallory's blocked by web filtering.</summary>
+		private void HistoryRows()
+		{
+			DateTime now = DateTime.Now;
+			Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (901, 'alice')");
+			Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (902, 'mallory')");
+			Fb("INSERT INTO SITES (SITEID, SITE, DOMAINNAME) VALUES (901, 'news.test', 'news.test')");
+			Fb("INSERT INTO CATEGORIES (CATEGORYID, CATEGORYNAME) VALUES (901, 'News')");
+			Fb("INSERT INTO ACCESS (USERID, SITEID, CATEGORYID, FROMIP, BYTESIN, BYTESOUT, HITS, ACCESSDATE, TIMESLOT, TIMEFROM, TIMETO, TOTALTIME, NONREFERRAL) " +
+				"VALUES (901, 901, 901, '10.0.0.1', 50000, 100, 1234, @p0, 100, @p1, @p1, 60, 1)", now.Date, now.TimeOfDay);
+			Fb("UPDATE OR INSERT INTO ENGINES (ENGINENAME) VALUES ('WebFiltering') MATCHING (ENGINENAME)");
+			Fb("INSERT INTO BLOCKED (BLOCKEDID, SITEID, USERID, CATEGORYID, FROMIP, BLOCKACTION, DESCRIPTION, DATEBLOCKED, TIMEBLOCKED, POLICYNAME, FULLSITE) " +
+				"VALUES (901, 901, 902, 901, '10.0.0.66', 'Blocked', 'Blocked by web filtering', @p0, @p1, 'No news at work', 'http://news.test/')", now.Date, now.TimeOfDay);
+			Fb("INSERT INTO ENGINEBLOCKED (ENGINEID, BLOCKEDID) SELECT ENGINEID, 901 FROM ENGINES WHERE ENGINENAME = 'WebFiltering'");
+			FbConnection.ClearAllPools();
+		}
+
+		/// <summary>Today's day files for the classic dashboard: two users' totals and one blocked request.</summary>
+		private void DayFiles()
+		{
+			string repo = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(repo, "Security.slnx")))
+				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+			string schemas = Path.Combine(repo, "013_LANDETRO", "schema");
+			string day = DateTime.Today.ToString("yyyyMMdd");
+			using (SQLiteConnection db = Open(Path.Combine(AppData, "WMHistory" + day + ".db"), Path.Combine(schemas, "WMHistory.sql")))
+			{
+				Sqlite(db, "insert into users values ('carol', 3000, 2097152, 0, 10, zeroblob(1152), zeroblob(2304))");
+				Sqlite(db, "insert into users values ('dave', 456, 1048576, 0, 5, zeroblob(1152), zeroblob(2304))");
+			}
+			using (SQLiteConnection db = Open(Path.Combine(AppData, "WMAction" + day + ".db"), Path.Combine(schemas, "WMAction.sql")))
+			{
+				Sqlite(db, "insert into access_event values (1, 'http://casino.test/', '', 'Gambling', 'erin', '10.0.0.9', 'Blocked by web filtering', '', '', 0, 0, 0, 0, 0, 1, 0, 93005)");
+			}
+		}
+
+		private static SQLiteConnection Open(string path, string schema)
+		{
+			SQLiteConnection db = new SQLiteConnection("Data Source=" + path + ";Version=3");
+			db.Open();
+			Sqlite(db, Regex.Replace(File.ReadAllText(schema), "--[^\n]*", ""));
+			return db;
+		}
+
+		private static void Sqlite(SQLiteConnection db, string sql, params object[] values)
+		{
+			using (SQLiteCommand command = new SQLiteCommand(sql, db))
+			{
+				for (int i = 0; i < values.Length; i++)
+					command.Parameters.AddWithValue("@p" + i, values[i]);
+				command.ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>Runs SQL on an App_Data SQLite file (configuration.db, quarantine.db) and returns the first value.</summary>
+		public object Sqlite(string file, string sql, params object[] values)
+		{
+			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + Path.Combine(AppData, file) + ";Version=3"))
+			using (SQLiteCommand command = new SQLiteCommand(sql, db))
+			{
+				for (int i = 0; i < values.Length; i++)
+					command.Parameters.AddWithValue("@p" + i, values[i]);
+				db.Open();
+				return command.ExecuteScalar();
+			}
+		}
+
+		private static void Fb(string sql, params object[] values)
+		{
+			using (FbConnection conn = new FbConnection(@"User=SYSDBA; Password=masterkey; Database=Interface\App_Data\WMONHISTORY.fdb; Dialect=3; Charset=NONE; ServerType=1; Pooling=false;"))
+			using (FbCommand command = new FbCommand(sql, conn))
+			{
+				for (int i = 0; i < values.Length; i++)
+					command.Parameters.AddWithValue("@p" + i, values[i]);
+				conn.Open();
+				command.ExecuteNonQuery();
+			}
+		}
+
+		private static void Run(string file, string args, string dir)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			using (Process p = Process.Start(psi))
+			{
+				string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+				p.WaitForExit();
+				Assert.True(p.ExitCode == 0, file + " " + args + ": " + output);
+			}
+		}
+
+		public void Dispose()
+		{
+			if (_service != null && !_service.HasExited)
+			{
+				_service.StandardInput.Close();
+				if (!_service.WaitForExit(60000))
+					_service.Kill();
+			}
+			Directory.SetCurrentDirectory("/");
+			try { Run("rm", "-rf \"" + Root + "\"", "/"); } catch { }
+		}
+	}
+}
