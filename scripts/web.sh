@@ -14,14 +14,16 @@ INSTALL="$(realpath -m "${1:-$ROOT/run/install}")"
 GUI_ROOT="$ROOT/014_LANDETROWebMonitorGUI/src"
 DBCORE_HOST="$ROOT/stubs/DBCoreHost/bin/Debug/DBCoreHost.exe"
 
-dotnet build "$ROOT/014_LANDETROWebMonitorGUI/LANDETRO.WebMonitor.GUI.csproj" -nologo -v q
-[ -f "$ROOT/stubs/DBCoreHost/DBCoreHost.csproj" ] && dotnet build "$ROOT/stubs/DBCoreHost/DBCoreHost.csproj" -nologo -v q
+dotnet build "$ROOT/014_LANDETROWebMonitorGUI/LANDETRO.WebMonitor.GUI.csproj" -nologo -v q -clp:NoSummary
+[ -f "$ROOT/stubs/DBCoreHost/DBCoreHost.csproj" ] && dotnet build "$ROOT/stubs/DBCoreHost/DBCoreHost.csproj" -nologo -v q -clp:NoSummary
 if [ -f "$INSTALL/interface/App_Data/configuration.db" ]; then
-  csharp -e "Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\LANDETRO\\WebMonitor\").SetValue(\"Path\", @\"$INSTALL/\");" >/dev/null
   tar -C "$GUI_ROOT" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$INSTALL/interface" -xf -
 else
   bash "$ROOT/scripts/install.sh" "$INSTALL" >/dev/null
 fi
+# As the installer would: the install's path, and the licence/evaluation reminders switched on.
+csharp -e "var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\LANDETRO\\WebMonitor\");
+  key.SetValue(\"Path\", @\"$INSTALL/\"); key.SetValue(\"StatusNotifications\", 1);" >/dev/null
 
 export WMLH_STATE="${WMLH_STATE:-$INSTALL/wmlh-state}"
 mkdir -p "$WMLH_STATE"
@@ -60,19 +62,21 @@ http {
 CONF
 
 PIDS=()
-stop() { for pid in "${PIDS[@]}"; do kill "$pid" 2>/dev/null || true; done; }
+stop() {
+  exec 3>&- 2>/dev/null || true   # end of input stops the data service
+  for pid in "${PIDS[@]}"; do kill "$pid" 2>/dev/null || true; done
+}
 trap stop EXIT
 trap 'exit 0' INT TERM
 
 if [ -f "$DBCORE_HOST" ]; then
-  mono "$DBCORE_HOST" > "$RUN/logs/dbcore.log" 2>&1 &
-  PIDS+=($!)
+  exec 3> >(exec mono "$DBCORE_HOST" > "$RUN/logs/dbcore.log" 2>&1)
 fi
 fastcgi-mono-server4 --applications="/:$INSTALL/interface" --socket="tcp:127.0.0.1:$FASTCGI_PORT" \
-  --logfile="$RUN/logs/fastcgi.log" --loglevels=Standard > "$RUN/logs/fastcgi.out" 2>&1 &
+  --logfile="$RUN/logs/fastcgi.log" --loglevels=Standard > "$RUN/logs/fastcgi.out" 2>&1 3>&- &
 PIDS+=($!)
-for i in $(seq 100); do (exec 3<>"/dev/tcp/127.0.0.1/$FASTCGI_PORT") 2>/dev/null && break; sleep 0.2; done
-nginx -p "$RUN" -c "$RUN/nginx.conf" -g "daemon off;" &
+for i in $(seq 100); do (exec 5<>"/dev/tcp/127.0.0.1/$FASTCGI_PORT") 2>/dev/null && break; sleep 0.2; done
+nginx -p "$RUN" -c "$RUN/nginx.conf" -g "daemon off;" 3>&- &
 PIDS+=($!)
 echo "LANDETRO WebMonitor console: http://127.0.0.1:$PORT/  (Ctrl+C stops it)"
 wait

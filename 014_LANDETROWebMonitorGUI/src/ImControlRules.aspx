@@ -1,0 +1,1 @@
+IMControlRules.aspx

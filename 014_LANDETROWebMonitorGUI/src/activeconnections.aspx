@@ -1,0 +1,1 @@
+ActiveConnections.aspx

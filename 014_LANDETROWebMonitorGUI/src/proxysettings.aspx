@@ -1,0 +1,1 @@
+ProxySettings.aspx

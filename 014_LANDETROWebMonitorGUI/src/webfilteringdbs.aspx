@@ -1,0 +1,1 @@
+WebFilteringDBs.aspx
