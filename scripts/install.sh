@@ -35,6 +35,8 @@ cp -r "$TOOL_OUT/." "$INSTALL/interface/bin/"
 GUI_ROOT="$ROOT/014_LANDETROWebMonitorGUI/src"
 if [ -f "$GUI_ROOT/bin/LANDETRO.WebMonitor.GUI.dll" ]; then
   tar -C "$GUI_ROOT" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$INSTALL/interface" -xf -
+  # EncryptionModule.dll (stand-in), shared with the engine, stands in the install folder itself.
+  cp "$GUI_ROOT/bin/EncryptionModule.dll" "$INSTALL/"
 fi
 ln -sfn interface "$INSTALL/Interface"
 ln -sfn proxyconfig.xml "$INSTALL/interface/App_Data/ProxyConfig.xml"

@@ -1385,18 +1385,14 @@ namespace LANDETRO.WebMonitor.GUI
 		                proxyConfig.ExpiredCertExtendedValidityDays = httpsData.DaysAfterExpiration;
 		                proxyConfig.RawCACertificate = httpsData.Certificate;
 
-		                if (ProxyConfiguration.SerializeConfiguration(DBHelper.GetDBRootPath(Request) + "ProxyConfig.xml", proxyConfig))
-		                {
-                            ShowSaveSuccessfulNote("Settings Saved");
-		                }
-		                else
+		                // A failed XML write stops here: no database options, no ConfigChanged and
+		                // no "Settings Saved" from the reload below.
+		                if (!ProxyConfiguration.SerializeConfiguration(DBHelper.GetDBRootPath(Request) + "ProxyConfig.xml", proxyConfig))
                         {
                             ShowErrorNote("Error updating configuration!");
+                            return;
 		                }
-                        
 
-                        // The database options and ConfigChanged are updated even when the XML
-                        // write failed, so the two stores can disagree.
                         string httpNotificationPage = string.Empty;
                         if (httpsData.NotificationPageEnabled == true)
                         {

@@ -1,0 +1,118 @@
+// Test helper: one install laid out by scripts/install.sh in a temporary folder (with a registry of its own),
+// the engine helper stand-in's state folder, the web root hosted in-process (Web.Tests/WebHost.cs), and a
+// browser that keeps its session and last page for post-backs.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using Web.Tests;
+using Xunit;
+
+namespace Settings.Tests
+{
+    [CollectionDefinition("Settings")]
+    public class SettingsCollection : ICollectionFixture<SettingsFixture>
+    {
+    }
+
+    public class SettingsFixture
+    {
+        public readonly string Root;
+        public readonly string Install;
+        public readonly string WebRoot;
+        public readonly string Registry;
+        public readonly string WmlhState;
+        public readonly WebHost Host;
+
+        public SettingsFixture()
+        {
+            Root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(Root, "Security.slnx")))
+                Root = Path.GetDirectoryName(Root.TrimEnd('/'));
+            Install = Path.Combine(Path.GetTempPath(), "Settings.Tests-" + Process.GetCurrentProcess().Id);
+            Registry = Install + "-registry";
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
+            ProcessStartInfo start = new ProcessStartInfo("bash", "scripts/install.sh " + Install)
+            {
+                WorkingDirectory = Root,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            using (Process install = Process.Start(start))
+            {
+                install.StandardOutput.ReadToEnd();
+                install.WaitForExit();
+                Assert.Equal(0, install.ExitCode);
+            }
+            WebRoot = Path.Combine(Install, "interface");
+            WmlhState = Path.Combine(Install, "wmlh-state");
+            Directory.CreateDirectory(WmlhState);
+            Environment.SetEnvironmentVariable("WMLH_STATE", WmlhState);
+            Host = WebHost.Create(WebRoot);
+        }
+
+        public string ConfigChangedLog()
+        {
+            string log = Path.Combine(WmlhState, "configchanged.log");
+            return File.Exists(log) ? File.ReadAllText(log) : string.Empty;
+        }
+
+        public string ProxyConfigXml
+        {
+            get { return Path.Combine(WebRoot, "App_Data", "proxyconfig.xml"); }
+        }
+
+        /// <summary>A Config option of configuration.db (null when missing).</summary>
+        public string Option(string item)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(WebRoot, "App_Data", "configuration.db") + ";Version=3"))
+            using (SQLiteCommand cmd = new SQLiteCommand("select [Value] from [Config] where [Item] = @item", conn))
+            {
+                conn.Open();
+                cmd.Parameters.AddWithValue("@item", item);
+                object value = cmd.ExecuteScalar();
+                return value == null || value is DBNull ? null : value.ToString();
+            }
+        }
+    }
+
+    /// <summary>One browser: keeps the session cookie and the last page for its post-backs.</summary>
+    public class Browser
+    {
+        private readonly WebHost _host;
+        /// <summary>The session cookie (another Browser given it opens pages in the same session).</summary>
+        public string Cookie;
+        public WebResult Page;
+        public string Url;
+
+        public Browser(WebHost host, string cookie = null)
+        {
+            _host = host;
+            Cookie = cookie;
+        }
+
+        public WebResult Open(string url)
+        {
+            Url = url;
+            return Keep(_host.Get(url, Cookie));
+        }
+
+        /// <summary>Posts back the last page with the given fields (a button: its name and text).</summary>
+        public WebResult Post(IDictionary<string, string> fields, string target = null, string argument = null)
+        {
+            return Keep(_host.PostBack(Url, Page, fields ?? new Dictionary<string, string>(), target, argument, Cookie));
+        }
+
+        private WebResult Keep(WebResult result)
+        {
+            string session;
+            if (result.Cookies.TryGetValue("ASP.NET_SessionId", out session))
+                Cookie = "ASP.NET_SessionId=" + session;
+            if (result.Status == 200)
+                Page = result;
+            return result;
+        }
+    }
+}
