@@ -37,7 +37,7 @@
                             <telerik:GridBoundColumn UniqueName="Reason" HeaderText="Reason" DataField="Reason" />
                             <telerik:GridBoundColumn UniqueName="Time" HeaderText="Quarantined" DataField="Time" />
                             <telerik:GridTemplateColumn UniqueName="Details">
-                                <ItemTemplate><asp:ImageButton ID="imgDetails" runat="server" ImageUrl="images/information16.gif" AlternateText="Details" OnClientClick='<%# "location.href=\'QuarantineDetails.aspx?ID=" + Eval("ID") + "&tabid=0\'; return false;" %>' /></ItemTemplate>
+                                <ItemTemplate><asp:ImageButton ID="imgDetails" runat="server" ImageUrl="images/information16.gif" AlternateText="Details" OnClientClick='<%# string.Format("location.href={0}QuarantineDetails.aspx?ID={1}&tabid=0{0}; return false;", (char)39, Eval("ID")) %>' /></ItemTemplate>
                             </telerik:GridTemplateColumn>
                         </Columns>
                     </MasterTableView>
@@ -68,7 +68,7 @@
                             <telerik:GridBoundColumn UniqueName="Reason" HeaderText="Reason" DataField="Reason" />
                             <telerik:GridBoundColumn UniqueName="Time" HeaderText="Quarantined" DataField="Time" />
                             <telerik:GridTemplateColumn UniqueName="Details">
-                                <ItemTemplate><asp:ImageButton ID="imgDetails" runat="server" ImageUrl="images/information16.gif" AlternateText="Details" OnClientClick='<%# "location.href=\'QuarantineDetails.aspx?ID=" + Eval("ID") + "&tabid=1\'; return false;" %>' /></ItemTemplate>
+                                <ItemTemplate><asp:ImageButton ID="imgDetails" runat="server" ImageUrl="images/information16.gif" AlternateText="Details" OnClientClick='<%# string.Format("location.href={0}QuarantineDetails.aspx?ID={1}&tabid=1{0}; return false;", (char)39, Eval("ID")) %>' /></ItemTemplate>
                             </telerik:GridTemplateColumn>
                         </Columns>
                     </MasterTableView>
@@ -99,7 +99,7 @@
                             <telerik:GridBoundColumn UniqueName="Reason" HeaderText="Reason" DataField="Reason" />
                             <telerik:GridBoundColumn UniqueName="Time" HeaderText="Quarantined" DataField="Time" />
                             <telerik:GridTemplateColumn UniqueName="Details">
-                                <ItemTemplate><asp:ImageButton ID="imgDetails" runat="server" ImageUrl="images/information16.gif" AlternateText="Details" OnClientClick='<%# "location.href=\'QuarantineDetails.aspx?ID=" + Eval("ID") + "&tabid=2\'; return false;" %>' /></ItemTemplate>
+                                <ItemTemplate><asp:ImageButton ID="imgDetails" runat="server" ImageUrl="images/information16.gif" AlternateText="Details" OnClientClick='<%# string.Format("location.href={0}QuarantineDetails.aspx?ID={1}&tabid=2{0}; return false;", (char)39, Eval("ID")) %>' /></ItemTemplate>
                             </telerik:GridTemplateColumn>
                         </Columns>
                     </MasterTableView>

@@ -51,6 +51,7 @@ namespace Dashboard.Tests
 			State = Path.Combine(Install, "wmlh-state");
 			Directory.CreateDirectory(Path.Combine(State, "live"));
 			Directory.CreateDirectory(Path.Combine(State, "past"));
+			Directory.CreateDirectory(Path.Combine(State, "status"));
 			Environment.SetEnvironmentVariable("WMLH_STATE", State);
 
 			HistoryRows();

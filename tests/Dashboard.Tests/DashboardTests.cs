@@ -97,5 +97,124 @@ namespace Dashboard.Tests
 			string saved = HttpUtility.UrlDecode(dashboard.Page.Cookies["DynamicDBDockStates"]);
 			InOrder(saved, "Last Blocked Requests", "Today", "Statistics");
 		}
+
+		[Fact]
+		public void ABadRefreshCookieIsResetByTheDashboardThatReadsIt()
+		{
+			foreach (string page in new[] { "iDashboard.aspx", "DashboardWidgetLoader.aspx?control=TodaysStats.ascx&controlHeight=400&controlWidth=600&divName=MaxWindowDiv" })
+			{
+				Visit visit = new Visit(_web.Host, page, "WebMonIDashboardRefresh=maybe,30");
+				Assert.Equal("", visit.Page.Cookies["WebMonIDashboardRefresh"]);
+				Assert.False(visit.Page.Cookies.ContainsKey("WebMonDashboardRefresh"), page);
+			}
+			Visit loader = new Visit(_web.Host, "DashboardWidgetLoader.aspx?control=TodaysStats.ascx&controlHeight=400&controlWidth=600&divName=MaxWindowDiv");
+			Assert.Equal("1,234", Span(loader.Page.Body, "[^\"]*lblProcessedRequests"));
+			Assert.Contains("setDiv('Today\\u0026\\u002339\\u003bs Statistics','400','600','MaxWindowDiv');", loader.Page.Body);
+		}
+		[Fact]
+		public void ClassicDashboardCountsTodaysDayFilesAndRefreshesInMilliseconds()
+		{
+			File.WriteAllText(Path.Combine(_web.State, "status", "12"), "3");
+			Visit dashboard = new Visit(_web.Host, "Dashboard.aspx");
+			string body = dashboard.Page.Body;
+			Assert.Equal("3,456", Span(body, "lblProcessedRequests"));
+			Assert.Equal("3 MB", Span(body, "lblTotalBandwidthConsumed"));
+			Assert.Equal("3", Span(body, "lblDownloadControlBlocked"));
+			Assert.Contains(">erin<", body);
+			Assert.Equal("Unlicensed ", Span(body, "txtWebFilterStatus"));
+			// no refresh cookie: 30 seconds, kept in milliseconds for the page's timer
+			Assert.Equal("30000", dashboard.Page.Hidden("hiddenTime"));
+			dashboard.Click("Button1");
+			Assert.Contains("setTimeout('RefreshPage()', 30000)", dashboard.Page.Body);
+		}
+
+		private void Connection(string folder, string name, string user, string ip, long received, string url, string killId, string killPass, string end = "")
+		{
+			Directory.CreateDirectory(Path.Combine(_web.State, folder));
+			File.WriteAllText(Path.Combine(_web.State, folder, name + ".xml"),
+				"<conn><tuser>" + user + "</tuser><tcomp>" + ip + "</tcomp><tcat>News</tcat><trcv>" + received + "</trcv><tsnd>0</tsnd>" +
+				"<tstat>Downloading</tstat><turl>" + url + "</turl><tkid>" + killId + "</tkid><tkpas>" + killPass + "</tkpas><tend>" + end + "</tend></conn>");
+		}
+
+		[Fact]
+		public void ConnectionsAreListedSortedAndKilled()
+		{
+			Connection("live", "a", "alice", "10.0.0.1", 5000, "http://news.test/?a=1&b=2", "7", "4242");
+			Connection("live", "b", "bob", "10.0.0.2", 90000, "http://video.test/", "8", "");
+			Connection("past", "c", "carol", "10.0.0.3", 100, "http://old.test/", "9", "", "12:00:01");
+
+			Visit live = new Visit(_web.Host, "ActiveConnections.aspx");
+			InOrder(live.Page.Body, ">alice<", ">bob<");
+			Assert.Contains("http://news.test/?a=1&b=2", live.Page.Body);
+			// only a connection with a kill password can be stopped
+			Assert.Contains("KillConnection.aspx?killid=7&amp;killpass=4242", live.Page.Body);
+			Assert.DoesNotContain("killid=8", live.Page.Body);
+
+			live.Post(null, "RadGrid$MTV", "Sort$User");
+			InOrder(live.Page.Body, ">bob<", ">alice<");
+			live.Post(null, "RadGrid$MTV", "Sort$IP");
+			InOrder(live.Page.Body, ">10.0.0.2<", ">10.0.0.1<");
+
+			Visit past = new Visit(_web.Host, "PastConnections.aspx");
+			Assert.Contains(">carol<", past.Page.Body);
+			Assert.Contains(">12:00:01<", past.Page.Body);
+
+			WebResult kill = _web.Host.Get("KillConnection.aspx?killid=7&killpass=4242");
+			Assert.Equal(302, kill.Status);
+			Assert.EndsWith("activeconnections.aspx", kill.Location);
+			Assert.False(File.Exists(Path.Combine(_web.State, "live", "a.xml")));
+			Assert.True(File.Exists(Path.Combine(_web.State, "live", "b.xml")));
+			Visit after = new Visit(_web.Host, "ActiveConnections.aspx");
+			Assert.DoesNotContain(">alice<", after.Page.Body);
+		}
+
+		private void Quarantined(string url, string user, int rid, DateTime inserted)
+		{
+			_web.Sqlite("quarantine.db", "INSERT INTO quarantine (url, filename, ip, user, rid, reason, inserted, destruct) VALUES (@p0, 'f', '10.0.0.5', @p1, @p2, 'Executable', @p3, @p4)",
+				url, user, rid, inserted.ToString("s"), DateTime.Now.AddDays(7).ToString("s"));
+		}
+
+		private static string RowCheckBox(string body, string url)
+		{
+			Match row = Regex.Match(body, "<tr[^>]*>(?:(?!</tr>).)*" + Regex.Escape(url) + "(?:(?!</tr>).)*</tr>", RegexOptions.Singleline);
+			Assert.True(row.Success, "no row for " + url);
+			Match box = Regex.Match(row.Value, "<input[^>]*type=\"checkbox\"[^>]*name=\"([^\"]*chkRow)\"|<input[^>]*name=\"([^\"]*chkRow)\"[^>]*type=\"checkbox\"");
+			Assert.True(box.Success, "no check box in the row of " + url);
+			return box.Groups[1].Success ? box.Groups[1].Value : box.Groups[2].Value;
+		}
+
+		[Fact]
+		public void QuarantineTotalsApproveAndDelete()
+		{
+			_web.Sqlite("configuration.db", "DELETE FROM [Config] WHERE [Item]='General_Temp_Whitelist_Hours'");
+			_web.Sqlite("configuration.db", "INSERT INTO [Config] ([Item], [Value]) VALUES ('General_Temp_Whitelist_Hours', '5')");
+			Quarantined("http://files-a.test/a.exe", "alice", 110, DateTime.Now.AddMinutes(-2));
+			Quarantined("http://files-b.test/b.exe", "bob", 110, DateTime.Now.AddMinutes(-1));
+			Quarantined("http://files-c.test/c.exe", "carol", 111, DateTime.Today.AddDays(-1).AddHours(12));
+
+			Visit totals = new Visit(_web.Host, "Quarantine.aspx");
+			Assert.Equal("2", Span(totals.Page.Body, "lblTodayCount"));
+			Assert.Equal("1", Span(totals.Page.Body, "lblYesterdayCount"));
+			Assert.Equal("3", Span(totals.Page.Body, "lblAllItemsCount"));
+			Assert.Contains("QuarantineItems.aspx?ID=yesterday", totals.Page.Body);
+
+			Visit items = new Visit(_web.Host, "QuarantineItems.aspx?ID=today");
+			Assert.Equal("Today", Span(items.Page.Body, "lblTitle"));
+			InOrder(items.Page.Body, "files-b.test/b.exe", "files-a.test/a.exe");
+			Assert.DoesNotContain("c.exe", items.Page.Body);
+
+			items.Click("btnApprove", new Dictionary<string, string> { { RowCheckBox(items.Page.Body, "a.exe"), "on" } });
+			Assert.DoesNotContain("a.exe", items.Page.Body);
+			Assert.Contains("b.exe", items.Page.Body);
+			Assert.Equal("files-a.test", _web.Sqlite("configuration.db", "SELECT [access] FROM [tb_WhitelistTempItems] WHERE [grant_name]='alice' AND [grant_type]='user'"));
+			DateTime until = DateTime.Parse((string)_web.Sqlite("configuration.db", "SELECT [ttl] FROM [tb_WhitelistTempItems] WHERE [grant_name]='alice'"));
+			Assert.InRange(until, DateTime.Now.AddHours(5).AddMinutes(-2), DateTime.Now.AddHours(5));
+			Assert.Contains("LiveRules", File.ReadAllText(Path.Combine(_web.State, "configchanged.log")));
+
+			items.Click("btnDelete", new Dictionary<string, string> { { RowCheckBox(items.Page.Body, "b.exe"), "on" } });
+			Assert.DoesNotContain("b.exe", items.Page.Body);
+			Assert.Equal(0L, _web.Sqlite("configuration.db", "SELECT COUNT(*) FROM [tb_WhitelistTempItems] WHERE [grant_name]='bob'"));
+			Assert.Equal("0", Span(new Visit(_web.Host, "Quarantine.aspx").Page.Body, "lblTodayCount"));
+		}
 	}
 }
