@@ -25,6 +25,7 @@ namespace Settings.Tests
         public readonly string Registry;
         public readonly string WmlhState;
         public readonly WebHost Host;
+        public readonly string FreshProxyConfig;
 
         public SettingsFixture()
         {
@@ -47,6 +48,7 @@ namespace Settings.Tests
                 Assert.Equal(0, install.ExitCode);
             }
             WebRoot = Path.Combine(Install, "interface");
+            FreshProxyConfig = File.ReadAllText(ProxyConfigXml);
             WmlhState = Path.Combine(Install, "wmlh-state");
             Directory.CreateDirectory(WmlhState);
             Environment.SetEnvironmentVariable("WMLH_STATE", WmlhState);
