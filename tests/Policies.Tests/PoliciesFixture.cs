@@ -50,15 +50,20 @@ namespace Policies.Tests
 			}
 		}
 
+		// as scripts/install.sh copies it: links (other spellings of pages and folders) stay links
 		private static void CopyWebRoot(string from, string to)
 		{
 			Directory.CreateDirectory(to);
-			foreach (string file in Directory.GetFiles(from))
-				if (!file.EndsWith(".cs"))
-					File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-			foreach (string dir in Directory.GetDirectories(from))
-				if (Path.GetFileName(dir) != "obj")
-					CopyWebRoot(dir, Path.Combine(to, Path.GetFileName(dir)));
+			ProcessStartInfo start = new ProcessStartInfo("bash", "-c \"tar -C '" + from + "' --exclude='*.cs' --exclude=./obj -cf - . | tar -C '" + to + "' -xf -\"")
+			{
+				UseShellExecute = false,
+			};
+			using (Process copy = Process.Start(start))
+			{
+				copy.WaitForExit();
+				if (copy.ExitCode != 0)
+					throw new IOException("copying the web root failed");
+			}
 		}
 
 		public string ConfigDB
