@@ -2,6 +2,7 @@ namespace DBCore
 {
     using System;
     using System.IO;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// Database retriever.
@@ -92,21 +93,16 @@ namespace DBCore
                 this.BackUpFile((string)allParams[2]);
 
                 // check wmaction 
-                string actionDBName = dbAbsolutePath.ToString().ToLower().Replace(
-                    "wmhistory", 
-                    "wmaction");
+                // Named as the engine names it (WMActionyyyyMMdd.db); a lower-cased path misses
+                // the file where names are case-sensitive.
+                string actionDBName = Regex.Replace(dbAbsolutePath, "wmhistory", "WMAction", RegexOptions.IgnoreCase);
 
                 if (File.Exists(actionDBName))
                 {
                     DebugHelper.LogInfo("Matching action db found: " + actionDBName, "DBCore");
                     sqlReader.ProcessActionDB(actionDBName, logDate);
 
-                    // The action file is moved under its lower-cased name, which is what
-                    // BackUpFile uses as the backup file name.
-                    this.BackUpFile(
-                        ((string)allParams[2]).ToLower().Replace(
-                        "wmhistory", 
-                        "wmaction"));
+                    this.BackUpFile(Regex.Replace((string)allParams[2], "wmhistory", "WMAction", RegexOptions.IgnoreCase));
                 }
             }
             catch (Exception ex)

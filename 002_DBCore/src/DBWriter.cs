@@ -969,8 +969,8 @@ namespace DBCore
 			{
                 DebugHelper.LogInfo("InsertEngineBlocked: Starting...", "DBCore");
 
-				// For virus scans, one row is written for each scanner whose key is present, so
-				// zero to three rows. Only the presence of the key is checked, not its value.
+				// For virus scans, one row is written for each scanner whose flag is set, so
+				// zero to three rows; the import sends all three flags, 0 for scanners that did not act.
 				switch (Convert.ToInt32(htPropBag["PolicyType"]))
 				{
 					case 0: //antiphishing (ANTIPHISHING)
@@ -989,19 +989,19 @@ namespace DBCore
 						break;
                 
 					case 3: //avscan (VIRUSSCAN)
-						if (htPropBag.ContainsKey("BitDefender"))
+						if (Convert.ToInt32(htPropBag["BitDefender"]) > 0)
 						{
 							InsertEngine("BitDefender");
 							InsertEngineBlockedRow("BitDefender");
 						}
 
-						if (htPropBag.ContainsKey("Kaspersky"))
+						if (Convert.ToInt32(htPropBag["Kaspersky"]) > 0)
 						{
 							InsertEngine("Kaspersky");
 							InsertEngineBlockedRow("Kaspersky");
 						}
 
-						if (htPropBag.ContainsKey("Norman"))
+						if (Convert.ToInt32(htPropBag["Norman"]) > 0)
 						{
 							InsertEngine("Norman");
 							InsertEngineBlockedRow("Norman");
