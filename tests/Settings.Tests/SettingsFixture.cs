@@ -32,7 +32,8 @@ namespace Settings.Tests
             Root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(Root, "Security.slnx")))
                 Root = Path.GetDirectoryName(Root.TrimEnd('/'));
-            Install = Path.Combine(Path.GetTempPath(), "Settings.Tests-" + Process.GetCurrentProcess().Id);
+            // one layout, replaced by the next run (install.sh removes an earlier layout)
+            Install = Path.Combine(Path.GetTempPath(), "Settings.Tests-install");
             Registry = Install + "-registry";
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
             ProcessStartInfo start = new ProcessStartInfo("bash", "scripts/install.sh " + Install)
