@@ -639,8 +639,7 @@ namespace LANDETRO.WebMonitor.GUI
 		}
 
 		/// <summary>
-		/// Exports only the rows of the current page, because the query uses the same page number
-		/// and page size as the grid.
+		/// Exports the whole range: page number and page size -1, as the other reports' exports pass.
 		/// </summary>
 		protected void btnExportCSV_Click(object sender, System.EventArgs e)
 		{
@@ -652,7 +651,7 @@ namespace LANDETRO.WebMonitor.GUI
 					typeof(IDBCore), "ipc://WMonDataService/DBCore")));
 
 				IBlockedActivityLog activityReport = dbCore.GetActivityReport(this.userName.ToLower(), this.categoryName
-					, this.policyName, this.policyType, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value, this.pageNumber, this.recordsPerPage);
+					, this.policyName, this.policyType, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value, -1, -1);
 
 				if (activityReport.BlockedUserList.Count > 0)
 				{

@@ -576,7 +576,7 @@ namespace LANDETRO.WebMonitor.GUI
                            typeof(IDBCore), "ipc://WMonDataService/DBCore");
 
                 // Get the data requested in the class of type IBlockedCategoryReport
-                IBlockedCategoryReport data = DBCoreService.GetBlockedCategoryReport(policyName, policyType, userName.ToLower(), SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value, pageNumber, recordsPerPage);
+                IBlockedCategoryReport data = DBCoreService.GetBlockedCategoryReport(policyName, policyType, userName.ToLower(), SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value, -1, -1);
 
                 if (data.BlockedCategoryList.Count>0)
                 {

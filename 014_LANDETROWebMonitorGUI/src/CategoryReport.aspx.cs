@@ -371,7 +371,7 @@ namespace LANDETRO.WebMonitor.GUI
                 case "Sites":
                     lblFilterTitle.Text += string.Format("Site: {0}{1}", HttpUtility.HtmlEncode(siteName), delimiter);
                     break;
-                case "Domain":
+                case "Domains":
                     lblFilterTitle.Text += string.Format("Domain: {0}{1}", HttpUtility.HtmlEncode(domainName), delimiter);
                     break;
             }

@@ -74,3 +74,20 @@ function changeHref() {
 		links[i].removeAttribute('href');
 	}
 }
+
+// Report grids (row click and right click): the row's index goes into the form field radGridClickedRowIndex,
+// which the report's menu handler reads, and the report's context menu RadMenu1 opens at the pointer.
+function ShowReportMenu(row, e) {
+	e = e || window.event;
+	var field = document.getElementById('radGridClickedRowIndex');
+	if (field) {
+		field.value = row.getAttribute('data-item-index');
+	}
+	if (e.stopPropagation) {
+		e.stopPropagation();
+	}
+	if (window['RadMenu1']) {
+		window['RadMenu1'].show(e);
+	}
+	return false;
+}

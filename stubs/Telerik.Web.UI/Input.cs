@@ -260,10 +260,11 @@ namespace Telerik.Web.UI
 		{
 		}
 
+		/// <summary>The date picked; a date only (a time of day set with it is dropped), as the posted yyyy-MM-dd.</summary>
 		public DateTime? SelectedDate
 		{
 			get { return (DateTime?)ViewState["SelectedDate"]; }
-			set { ViewState["SelectedDate"] = value; }
+			set { ViewState["SelectedDate"] = value.HasValue ? value.Value.Date : value; }
 		}
 
 		protected override void OnPreRender(EventArgs e)
