@@ -263,7 +263,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                         SQLiteParameter parVal = new SQLiteParameter("Value");
                         parVal.Value = value;
 
-                        sql = "DELETE FROM [" + tableName + "] WHERE [item_value] = @Value";
+                        sql = "DELETE FROM [" + tableName + "] WHERE [name] = @Value";
                     
                         SQLiteCommand cmd = new SQLiteCommand(sql, con);
                         cmd.Parameters.Add(parVal);
