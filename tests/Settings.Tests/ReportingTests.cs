@@ -46,8 +46,9 @@ namespace Settings.Tests
 
         public void Dispose()
         {
+            // the host stops on a line; it may stay up while a console connection is still open
             _dataService.StandardInput.WriteLine();
-            if (!_dataService.WaitForExit(30000))
+            if (!_dataService.WaitForExit(5000))
                 _dataService.Kill();
             _sqlServer.Dispose();
         }
@@ -60,6 +61,28 @@ namespace Settings.Tests
                 c.Open();
                 return cmd.ExecuteScalar();
             }
+        }
+
+        /// <summary>Reporting on, to the stand-in's database "Reports".</summary>
+        private Dictionary<string, string> Form()
+        {
+            return new Dictionary<string, string>
+            {
+                { "chkEnable", "on" }, { "cboSQLServer", "127.0.0.1," + ((System.Net.IPEndPoint)_sqlServer.Listener.LocalEndpoint).Port },
+                { "txtUser", "sa" }, { "txtPassword", Password }, { "cboDatabase", "Reports" },
+            };
+        }
+
+        private string WaitForAnonymizationFlag(string expected)
+        {
+            object flag = null;
+            for (int i = 0; i < 300 && Convert.ToString(flag) != expected; i++)
+            {
+                Thread.Sleep(100);
+                try { flag = Reports("SELECT [Value] FROM Settings WHERE [Name] = 'AnonymizationEnabled'"); }
+                catch (SQLiteException) { }
+            }
+            return Convert.ToString(flag);
         }
 
         private void QueueForBackTrack()
@@ -78,11 +101,7 @@ namespace Settings.Tests
         {
             Browser browser = new Browser(_web.Host);
             browser.Open("Reporting.aspx");
-            Dictionary<string, string> form = new Dictionary<string, string>
-            {
-                { "chkEnable", "on" }, { "cboSQLServer", "127.0.0.1," + ((System.Net.IPEndPoint)_sqlServer.Listener.LocalEndpoint).Port },
-                { "txtUser", "sa" }, { "txtPassword", Password }, { "cboDatabase", "Reports" },
-            };
+            Dictionary<string, string> form = Form();
 
             WebResult saved = browser.Post(new Dictionary<string, string>(form) { { "btnSave", "Save" } });
 
@@ -104,14 +123,31 @@ namespace Settings.Tests
 
             Assert.DoesNotContain("DisplayWB(", started.Body);
             // the back track also hands the anonymization flag to the reporting database
-            object flag = null;
-            for (int i = 0; i < 300 && flag == null; i++)
+            Assert.Equal("0", WaitForAnonymizationFlag("0"));
+        }
+
+        [Fact]
+        public void AnonymizationTellsTheDataService()
+        {
+            Browser reporting = new Browser(_web.Host);
+            reporting.Open("Reporting.aspx");
+            Assert.Contains("DisplayMB('Settings Saved');", reporting.Post(new Dictionary<string, string>(Form()) { { "btnSave", "Save" } }).Body);
+            Browser browser = new Browser(_web.Host);
+            browser.Open("Anonymization.aspx");
+
+            browser.Post(new Dictionary<string, string>
             {
-                Thread.Sleep(100);
-                try { flag = Reports("SELECT [Value] FROM Settings WHERE [Name] = 'AnonymizationEnabled'"); }
-                catch (SQLiteException) { }
-            }
-            Assert.Equal("0", Convert.ToString(flag));
+                { "anonEnabled", "on" }, { "Password1", "p-1" }, { "Password1Confirm", "p-1" }, { "Password2", "p-2" }, { "Password2Confirm", "p-2" }, { "btnSave", "Save" },
+            });
+
+            Assert.Equal("1", WaitForAnonymizationFlag("1"));
+            browser.Open("Anonymization.aspx");
+            browser.Post(new Dictionary<string, string> { { "DisablePassword1", "p-1" }, { "DisablePassword2", "p-2" }, { "validateButton", "Validate" } });
+            browser.Post(new Dictionary<string, string>
+            {
+                { "Password1", "dummypassword" }, { "Password1Confirm", "dummypassword" }, { "Password2", "dummypassword" }, { "Password2Confirm", "dummypassword" }, { "btnSave", "Save" },
+            });
+            Assert.Equal("0", WaitForAnonymizationFlag("0"));
         }
     }
 }
