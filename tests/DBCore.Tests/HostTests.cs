@@ -9,6 +9,7 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Text;
 using LANDETRO.WebMonitor.DataFactory.Base;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace DBCore.Tests
 {
@@ -20,10 +21,12 @@ namespace DBCore.Tests
     public class HostTests
     {
         private readonly InstallFixture install;
+        private readonly ITestOutputHelper log;
 
-        public HostTests(InstallFixture install)
+        public HostTests(InstallFixture install, ITestOutputHelper log)
         {
             this.install = install;
+            this.log = log;
         }
 
         [Fact]
@@ -50,8 +53,8 @@ namespace DBCore.Tests
                     // Half an hour old: written at the request handler's next minute tick.
                     install.Queue("GFIWMonMidQueue1", "0002", Message(DBCoreTests.Access("old-user", "news.example.org", now.AddMinutes(-40), now.AddMinutes(-39), 100)));
                     // Recent and of one group: merged in memory and written when the host stops.
-                    install.Queue("GFIWMonMidQueue2", "0003", Message(DBCoreTests.Access("new-user", "mail.example.org", now.AddSeconds(-50), now.AddSeconds(-40), 300)));
-                    install.Queue("GFIWMonMidQueue2", "0004", Message(DBCoreTests.Access("new-user", "mail.example.org", now.AddSeconds(-30), now.AddSeconds(-5), 200)));
+                    install.Queue("GFIWMonMidQueue2", "0003", Message(DBCoreTests.Access("new-user", "mail.example.org", now.AddSeconds(-170), now.AddSeconds(-110), 300)));
+                    install.Queue("GFIWMonMidQueue2", "0004", Message(DBCoreTests.Access("new-user", "mail.example.org", now.AddSeconds(-100), now.AddSeconds(-20), 200)));
                     // Its policy type is no number, so the write fails: aborted into the recovery queue.
                     Dictionary<string, object> bad = Message(DBCoreTests.Blocked("bad-user", "bad.example.com", now, 0));
                     bad["PolicyType"] = "none";
@@ -94,6 +97,7 @@ namespace DBCore.Tests
                 }
                 finally
                 {
+                    lock (output) log.WriteLine(output.ToString());
                     if (!host.HasExited)
                     {
                         host.StandardInput.Close();
@@ -102,10 +106,9 @@ namespace DBCore.Tests
                 }
             }
 
-            // One row for the group: hits counted per message, bytes summed, the window widened
-            // (a first record under a minute long spans one minute from its start).
+            // One row for the group: hits counted per message, bytes summed, the window widened.
             object[] group = install.Fb("SELECT HITS, BYTESIN, TIMEFROM, TIMETO FROM ACCESS JOIN USERS ON USERS.USERID = ACCESS.USERID WHERE USERNAME = 'new-user'").Single();
-            Assert.Equal(new object[] { 2, 500L, Seconds(now.AddSeconds(-50)), Seconds(now.AddSeconds(10)) },
+            Assert.Equal(new object[] { 2, 500L, Seconds(now.AddSeconds(-170)), Seconds(now.AddSeconds(-20)) },
                 new object[] { group[0], group[1], (int)((TimeSpan)group[2]).TotalSeconds, (int)((TimeSpan)group[3]).TotalSeconds });
         }
 

@@ -18,9 +18,9 @@ namespace DBCore.Tests
 {
     /// <summary>
     /// An install laid out by scripts/install.sh (WMCfgUpgradeTool: configuration.db, the Firebird
-    /// history DB from FBScript.sql) in a folder of its own, with its own Mono registry, Firebird lock
-    /// folder and temporary folder (where the IPC channel's socket goes). The working directory is
-    /// the install folder, as the host sets it.
+    /// history DB from FBScript.sql) in a folder of its own, with its own Mono registry and Firebird
+    /// lock folder (the temporary folder, where the IPC channel's socket goes, is set for the test
+    /// process in the project). The working directory is the install folder, as the host sets it.
     /// </summary>
     public class InstallFixture : IDisposable
     {
@@ -41,11 +41,10 @@ namespace DBCore.Tests
             Install = Path.Combine(Root, "install");
             AppData = Path.Combine(Install, "interface", "App_Data");
             Queues = Path.Combine(Install, "MiddleQueue");
-            foreach (string dir in new[] { "registry", "fblock", "tmp" })
+            foreach (string dir in new[] { "registry", "fblock" })
                 Directory.CreateDirectory(Path.Combine(Root, dir));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(Root, "fblock"));
-            Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Root, "tmp"));
 
             Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
             Directory.SetCurrentDirectory(Install);
@@ -112,7 +111,7 @@ namespace DBCore.Tests
         /// </summary>
         public string Queue(string queue, string name, IDictionary<string, object> props)
         {
-            string dir = Path.Combine(Queues, queue);
+            string dir = Directory.CreateDirectory(Path.Combine(Queues, queue)).FullName;
             string lines = string.Concat(props.Select(p => p.Key + "\t" + Type.GetTypeCode(p.Value.GetType()) + "\t" +
                 Convert.ToString(p.Value, CultureInfo.InvariantCulture) + "\n"));
             File.WriteAllText(Path.Combine(dir, name + ".tmp"), lines);
