@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -66,6 +67,26 @@ namespace Settings.Tests
 
             Assert.Contains("DisplayMB('Settings Saved');", again.Body);
             Assert.Equal(encrypted, Setting("ChainedProxyEncryptedPassword"));
+        }
+
+        [Fact]
+        public void AuthenticationExceptionsAreAddedAndRemoved()
+        {
+            Browser browser = new Browser(_web.Host);
+            browser.Open("ProxySettings.aspx");
+            WebResult added = browser.Post(Listener("chkbxNoAuth", "on", "txtAuthIP", "10.0.0.7", "btnAddExcept", "Add"));
+            browser.Post(Listener("chkbxNoAuth", "on", "txtAuthIP", "10.0.0.8", "btnAddExcept", "Add"));
+            WebResult twice = browser.Post(Listener("chkbxNoAuth", "on", "txtAuthIP", "10.0.0.8", "btnAddExcept", "Add"));
+            Assert.Contains("IP already in list!", twice.Body);
+            Match remove = Regex.Match(added.Body, "name=\"([^\"]*imgRemove)\"");
+            Assert.True(remove.Success);
+
+            browser.Post(Listener("chkbxNoAuth", "on", remove.Groups[1].Value + ".x", "1", remove.Groups[1].Value + ".y", "1"));
+            WebResult saved = browser.Post(Listener("chkbxNoAuth", "on", "btnSave", "Save"));
+
+            Assert.Contains("DisplayMB('Settings Saved');", saved.Body);
+            XElement list = XDocument.Load(_web.ProxyConfigXml).Root.Element("IPsThatWillNotBeAuthenticated");
+            Assert.Equal(new[] { "10.0.0.8" }, list.Elements().Select(e => e.Value).ToArray());
         }
 
         [Fact]
