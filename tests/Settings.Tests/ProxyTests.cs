@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -87,6 +91,34 @@ namespace Settings.Tests
             Assert.Contains("DisplayMB('Settings Saved');", saved.Body);
             XElement list = XDocument.Load(_web.ProxyConfigXml).Root.Element("IPsThatWillNotBeAuthenticated");
             Assert.Equal(new[] { "10.0.0.8" }, list.Elements().Select(e => e.Value).ToArray());
+        }
+
+        /// <summary>The chained proxy's Test button asks the proxy at the typed address (here a listener answering 200).</summary>
+        [Fact]
+        public void ChainedProxyTestAsksTheTypedProxy()
+        {
+            TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            Task answered = Task.Run(() =>
+            {
+                using (TcpClient client = proxy.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    new StreamReader(stream).ReadLine();
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\n");
+                    stream.Write(reply, 0, reply.Length);
+                }
+            });
+            Browser browser = new Browser(_web.Host);
+            browser.Open("ProxySettings.aspx");
+            browser.Post(Listener("chkbxNoAuth", "on", "chkChainedProxy", "on"), "chkChainedProxy");
+
+            WebResult tested = browser.Post(Listener("chkbxNoAuth", "on", "chkChainedProxy", "on", "txtChainedAddress", "127.0.0.1",
+                "txtChainedPort", ((IPEndPoint)proxy.LocalEndpoint).Port.ToString(), "btnTestChaining", "Test"));
+
+            Assert.True(answered.Wait(10000));
+            proxy.Stop();
+            Assert.Contains("DisplayMBPC('Proxy Chaining is working correctly!');", tested.Body);
         }
 
         [Fact]
