@@ -31,8 +31,8 @@ namespace Data.Tests
             quarantine = Path.Combine(dir, "quarantine.db");
             File.Copy(install.AppData("configuration.db"), config);
             File.Copy(install.AppData("quarantine.db"), quarantine);
-            history = Path.Combine(dir, "WMHistory20260301.db");
-            action = Path.Combine(dir, "WMAction20260301.db");
+            history = Path.Combine(dir, "WMHistory" + DateTime.Today.ToString("yyyyMMdd") + ".db");
+            action = Path.Combine(dir, "WMAction" + DateTime.Today.ToString("yyyyMMdd") + ".db");
             proc = Path.Combine(dir, "Proc.db");
         }
 
@@ -186,6 +186,42 @@ namespace Data.Tests
             CategoryDetails d = new CategoryDetails(history, "News", CatDetailsSort.SortOn.USER_ASC_BANDWIDTH_DSC);
             d.PopulateCategoryDetails();
             Assert.Equal(2, d.CategoryDetailsDataSet.Tables[0].Rows.Count);
+        }
+
+        [Fact]
+        public void DashboardHelper_ReadsSnapshotsOfTodaysFiles()
+        {
+            MakeHistory();
+            MakeActions();
+            DashboardHelper h = new DashboardHelper(dir + Path.DirectorySeparatorChar);
+            SQLiteConnection hc = h.GetWMHistoryConnection(DateTime.Now, DBCounter.DbHandleCount, DBCounter.SnapshotLockTime);
+            SQLiteConnection ac = h.GetWMActionConnection(DateTime.Now);
+            try
+            {
+                Assert.True(File.Exists(Path.Combine(dir, "snapshot.db")));
+                Assert.Equal(new long[] { 29, 12500 }, h.GetSums(hc));
+                Assert.Equal("Games", h.GetTopCategories(hc)[1].Rows[0]["category"]);
+                DataTable[] last = h.GetLastBlockedRequestsThreats(ac);
+                Assert.Equal(new[] { "10:15:00", "09:30:05" }, last[0].Rows.Cast<DataRow>().Select(r => r["Time"].ToString()));
+                Assert.Equal("bob", last[1].Rows.Cast<DataRow>().Single()["User"]);
+            }
+            finally
+            {
+                h.CloseConnection(hc);
+                h.CloseConnection(ac);
+            }
+        }
+
+        [Fact]
+        public void Search_FindsSitesUsersAndCategoriesOfTheDay()
+        {
+            MakeHistory();
+            Assert.Equal(new[] { "news.a.com", "sport.a.com" }, new Search("http://a.com", "", "", history).SearchURLHistory().OrderBy(x => x));
+            Assert.True(new Search("", "bob", "", history).SearchUserHistory());
+            Assert.False(new Search("", "dave", "", history).SearchUserHistory());
+            Assert.True(new Search("", "", "port", history).SearchCategoryHistory());
+            Assert.Equal("sport.a.com|", new Search("sport", "alice", "", history).SearchURLUserHistory());
+            Assert.Equal("play.b.org|", new Search("", "carol", "Games", history).SearchCategoryUserHistory());
         }
 
         [Fact]

@@ -133,7 +133,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     // Reads at most 899 names, since i starts at 1 and stops before 900.
                     for (int i = 1; dr.Read() && i < 900; i++)
-                        urls.Add(dr["sites.name"].ToString());
+                        urls.Add(dr["name"].ToString());
                     
 
 
