@@ -101,7 +101,9 @@ namespace DBCore.Tests
                     if (!host.HasExited)
                     {
                         host.StandardInput.Close();
-                        host.WaitForExit(60000);
+                        // Its Firebird lock folder is this test's own, so ending it touches no one else.
+                        if (!host.WaitForExit(60000))
+                            host.Kill();
                     }
                 }
             }
