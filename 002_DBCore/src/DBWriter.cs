@@ -321,6 +321,7 @@ namespace DBCore
                         // An Error was encountered, do not continue.
                         try { fbTrans.Rollback(); }
                         catch { }
+                        ForgetIds(htList);
                         return false;
                     }
                 }
@@ -354,6 +355,7 @@ namespace DBCore
                 // one logged.
                 try { if( fbTrans != null) fbTrans.Rollback(); }
                 catch { }
+                ForgetIds(htList);
                 DebugHelper.LogError(ex, "DBCore");
                 return false;
             }
@@ -402,6 +404,7 @@ namespace DBCore
 
                     try { fbTrans.Rollback(); }
                     catch { }
+                    ForgetIds(new[] { htPropBag });
                     return false;
                 }
 
@@ -418,6 +421,7 @@ namespace DBCore
             {
                 try { if( fbTrans != null) fbTrans.Rollback(); }
                 catch { }
+                ForgetIds(new[] { htPropBag });
                 DebugHelper.LogError( ex, "DBCore" );
                 return false;
             }
@@ -1207,6 +1211,21 @@ namespace DBCore
             }
 
 			return 0;
+        }
+
+        /// <summary>
+        /// Drops the ids that a rolled-back transaction may have cached for these bags' names; the
+        /// procedures hand out the stored id again on the next write.
+        /// </summary>
+        private static void ForgetIds(IEnumerable<Hashtable> bags)
+        {
+            foreach (Hashtable bag in bags)
+            {
+                if (bag == null) continue;
+                if (bag["Username"] != null) lock (userTableLock) userTable.Remove(bag["Username"]);
+                if (bag["Category"] != null) lock (categoryTableLock) categoryTable.Remove(bag["Category"]);
+                if (bag["Site"] != null) lock (sitesTableLock) sitesTable.Remove(bag["Site"]);
+            }
         }
 
         /// <summary>

@@ -65,6 +65,9 @@ namespace DBCore.Tests
                     Assert.False(File.Exists(blocked));
                     Assert.False(File.Exists(recovered));
                     Assert.DoesNotContain("bad-user", Users("BLOCKED"));
+                    // The rolled-back write left no id of its new user behind: the user's next block is stored under it.
+                    install.Queue("GFIWMonMidQueue3", "0006", Message(DBCoreTests.Blocked("bad-user", "bad.example.com", now, 1)));
+                    InstallFixture.WaitFor(() => Users("BLOCKED").Contains("bad-user"), 60, "the next block of the failed message's user");
                     Assert.Equal(new object[] { "Kaspersky" }, install.Fb("SELECT ENGINENAME FROM ENGINES JOIN ENGINEBLOCKED ON ENGINEBLOCKED.ENGINEID = ENGINES.ENGINEID " +
                         "JOIN BLOCKED ON BLOCKED.BLOCKEDID = ENGINEBLOCKED.BLOCKEDID JOIN USERS ON USERS.USERID = BLOCKED.USERID WHERE USERNAME = 'rec-user'").Select(r => r[0]));
 
@@ -93,7 +96,7 @@ namespace DBCore.Tests
                     }
 
                     host.StandardInput.Close();
-                    Assert.True(host.WaitForExit(60000), "the host to stop");
+                    InstallFixture.WaitFor(() => { lock (output) return output.ToString().Contains("DBCore stopped"); }, 60, "the host to stop");
                 }
                 finally
                 {
@@ -101,7 +104,9 @@ namespace DBCore.Tests
                     if (!host.HasExited)
                     {
                         host.StandardInput.Close();
-                        // Its Firebird lock folder is this test's own, so ending it touches no one else.
+                        // Mono's exit was seen to hang now and then in FirebirdClient's pool cleanup,
+                        // after UnInit. The Firebird lock folder is this test's own, so ending the
+                        // process touches no one else.
                         if (!host.WaitForExit(60000))
                             host.Kill();
                     }
