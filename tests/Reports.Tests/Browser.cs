@@ -38,17 +38,31 @@ namespace Reports.Tests
 			return Keep(_host.Post(Url, all, _cookie));
 		}
 
-		public WebResult Click(string button)
+		public WebResult Click(string button, int status = 200)
 		{
-			return Post(new Dictionary<string, string> { { button, button } });
+			Dictionary<string, string> all = Form(Page.Body);
+			all["__EVENTTARGET"] = all["__EVENTARGUMENT"] = string.Empty;
+			all[button] = button;
+			return Keep(_host.Post(Url, all, _cookie), status);
 		}
 
-		private WebResult Keep(WebResult result)
+		/// <summary>Clicks a button that answers with a download: the browser stays on the page.</summary>
+		public string Download(string button)
+		{
+			Dictionary<string, string> all = Form(Page.Body);
+			all["__EVENTTARGET"] = all["__EVENTARGUMENT"] = string.Empty;
+			all[button] = button;
+			WebResult result = _host.Post(Url, all, _cookie);
+			Assert.True(result.Status == 200, result.Status + "\n" + result.Body);
+			return result.Body;
+		}
+
+		private WebResult Keep(WebResult result, int status = 200)
 		{
 			string id;
 			if (result.Cookies.TryGetValue("ASP.NET_SessionId", out id))
 				_cookie = "ASP.NET_SessionId=" + id;
-			Assert.True(result.Status == 200, result.Status + " " + result.Location + "\n" + result.Body);
+			Assert.True(result.Status == status, result.Status + " " + result.Location + "\n" + result.Body);
 			Page = result;
 			return result;
 		}

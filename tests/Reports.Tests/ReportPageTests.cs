@@ -48,8 +48,9 @@ namespace Reports.Tests
 		/// <summary>The CSV export's lines (the in-process host goes on with the page's markup after Response.End).</summary>
 		private static string[] Csv(Browser b)
 		{
-			string body = b.Click("btnExportCSV").Body;
-			return body.Substring(0, body.IndexOf("<!DOCTYPE", StringComparison.Ordinal)).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			string body = b.Download("btnExportCSV");
+			int markup = body.IndexOf("<!DOCTYPE", StringComparison.Ordinal);
+			return (markup < 0 ? body : body.Substring(0, markup)).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 		}
 
 		/// <summary>Clicks the menu item on the first row of the page; returns the address it sends the browser to.</summary>
@@ -75,6 +76,20 @@ namespace Reports.Tests
 			Assert.Equal(new[] { "trip.test" }, Follow(b, link).Keys());
 		}
 
+		/// <summary>A custom range between the two date pickers; a From after the To is refused.</summary>
+		[Fact]
+		public void CustomRange()
+		{
+			Browser b = new Browser(_fixture.Host);
+			b.Get("CategoryReport.aspx");
+			b.Post(new Dictionary<string, string> { { "ddlRange", "3" } }, "ddlRange");
+			string day = DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd");
+			b.Post(new Dictionary<string, string> { { "dtDateFrom", day }, { "dtDateTo", day }, { "btnApplyDate", "Apply" } });
+			Assert.Equal(new[] { "Travel" }, b.Keys());
+			b.Post(new Dictionary<string, string> { { "dtDateFrom", DateTime.Today.ToString("yyyy-MM-dd") }, { "btnApplyDate", "Apply" } });
+			Assert.Contains("'From' date cannot be after the 'To' date.", b.Page.Body);
+		}
+
 		[Fact]
 		public void DomainReport()
 		{
@@ -86,6 +101,8 @@ namespace Reports.Tests
 			Follow(b, link);
 			Assert.Equal(new[] { "Shopping" }, b.Keys());
 			Assert.Contains("Domain: shop.test", b.Page.Body);
+			// back to the page the link came from
+			Assert.Equal("/DomainReport.aspx", b.Click("btnBack", 302).Location);
 		}
 
 		[Fact]
