@@ -26,14 +26,14 @@ namespace DBCore
         private static bool inProgress = false;
 
         /// <summary>
-        /// Built once per process and shared by all instances. Keys are user IDs as ulong, and
+        /// Shared by all instances and rebuilt at the start of each backtrack run. Keys are user IDs as ulong, and
         /// values are user names.
         /// </summary>
         static Hashtable userTable = null;
         static object userTableLock = new object();
 
         /// <summary>
-        /// Built once per process and shared by all instances. Keys are category IDs as ulong, and
+        /// Shared by all instances and rebuilt at the start of each backtrack run. Keys are category IDs as ulong, and
         /// values are category names.
         /// </summary>
         static Hashtable categoryTable = null;
@@ -80,7 +80,7 @@ namespace DBCore
         /// <summary>
         /// Double-checked locking: the outer null test avoids taking the lock once the table
         /// exists. The table is assigned before it is filled. If the query fails partway, the
-        /// partial table stays and is never reloaded, because it is no longer null.
+        /// partial table stays until the next backtrack run reloads it.
         /// </summary>
         private void FillUserHT(FbConnection fbConn)
         {
@@ -334,6 +334,10 @@ namespace DBCore
             using (FbConnection idFbConn = new FbConnection("User=SYSDBA; Password=<password>; Database=Interface\\App_Data\\WMONHISTORY.fdb; Dialect=3; Charset=NONE;Role=;Pooling=true; MinPoolSize=0;MaxPoolSize=50;ServerType=1;"))
             {
                 idFbConn.Open();
+                // Reloaded on every run: users and categories that appeared since an earlier run
+                // would otherwise have no name, and their rows would fail the whole batch.
+                lock (userTableLock) { userTable = null; }
+                lock (categoryTableLock) { categoryTable = null; }
                 FillUserHT(idFbConn);
                 FillCategoryHT(idFbConn);
                 
@@ -439,11 +443,19 @@ namespace DBCore
                                                 result = false;//keep the backtrack tables unchanged
                                             }
                                         }
-                                        //Do not breakthrough the cycle if one write to reportingdb fails
                                         if (result)
                                         {
                                             DeleteAccessRecord(idList);
                                             idList.Clear();
+                                        }
+                                        else
+                                        {
+                                            // The delete removes every ID up to a batch's last one, so
+                                            // a later batch would also drop these unwritten entries:
+                                            // stop here and leave them queued for the next run.
+                                            idList.Clear();
+                                            hashtableList.Clear();
+                                            break;
                                         }
                                         hashtableList.Clear();
                                     }
@@ -668,14 +680,14 @@ namespace DBCore
                                                 result = false;
                                             }
                                         }
-                                        // Same rule as the access loop: IDs are kept when the
-                                        // write fails. Here, though, the delete removes exactly
-                                        // the listed IDs.
+                                        // The delete removes exactly the listed IDs; the IDs of a
+                                        // batch that failed are dropped from the list, so they
+                                        // stay queued instead of being deleted with the next batch.
                                         if (result)
                                         {
                                             DeleteBlockedRecord(idList);
-                                            idList.Clear();
                                         }
+                                        idList.Clear();
                                         hashtableList.Clear();
                                     }
                                 }

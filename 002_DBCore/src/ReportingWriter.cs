@@ -34,6 +34,9 @@ namespace DBCore
 
         private static Hashtable sitesTable = new Hashtable();
         private static object sitesTableLock = new object();
+
+        /// server and database whose ids the static tables hold
+        private static string cachedDatabase = null;
 		
 		// report writing of categories/users/sites may fail for unknown reason, but ends in SUCCESS... retry one time!
 		private int retryCategory = 0;
@@ -63,6 +66,8 @@ namespace DBCore
             // Commands must be prepared before any insert runs; they bind to sqlConn now and pick
             // up the transaction only in BeginTransaction.
             PrepareCmds();
+
+            ForgetOtherDatabaseIds();
 
             /// getting user list from DB for faster lookup
             FillUserHT();
@@ -94,6 +99,8 @@ namespace DBCore
             
             PrepareCmds();
 
+            ForgetOtherDatabaseIds();
+
             /// getting user list from DB for faster lookup
             FillUserHT();
 
@@ -109,6 +116,25 @@ namespace DBCore
         #endregion
 
         #region Exposed
+
+        /// <summary>
+        /// The static tables hold ids of one reporting database; when the settings name another
+        /// server or database, they are emptied so that its own ids are loaded and used.
+        /// </summary>
+        private static void ForgetOtherDatabaseIds()
+        {
+            string database = settings.SQLServerName + "|" + settings.SQLDatabase;
+            lock (userTableLock) lock (categoryTableLock) lock (sitesTableLock)
+            {
+                if (cachedDatabase != database)
+                {
+                    userTable = null;
+                    categoryTable = null;
+                    sitesTable = new Hashtable();
+                    cachedDatabase = database;
+                }
+            }
+        }
         
         /// <summary>
         /// Loads every user name and id once per process into the static userTable; later instances

@@ -40,6 +40,45 @@ namespace Reporting.Tests
             System.Data.SqlClient.SqlConnection.ClearAllPools();
         }
 
+        private System.Net.Sockets.TcpListener dropper;
+        private System.Threading.Thread dropping;
+        private volatile bool back;
+
+        /// <summary>
+        /// The server goes away: its port now drops every connection at once, which SqlClient
+        /// reports as error 2 (server not found). A closed port would instead make it retry for
+        /// the whole connect timeout.
+        /// </summary>
+        public void GoDown()
+        {
+            int port = Server.Port;
+            Stop();
+            back = false;
+            dropper = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+            dropper.Start();
+            dropping = new System.Threading.Thread(() =>
+            {
+                while (!back)
+                {
+                    if (dropper.Pending()) dropper.AcceptTcpClient().Close();
+                    else System.Threading.Thread.Sleep(10);
+                }
+            });
+            dropping.Start();
+        }
+
+        public void ComeBack()
+        {
+            int port = ((System.Net.IPEndPoint)dropper.LocalEndpoint).Port;
+            back = true;
+            dropping.Join();
+            dropper.Stop();
+            Start(port);
+            // SqlClient's pool keeps failing fast for a while after failed opens, as it would for
+            // the service; the service's pool is fresh when it restarts.
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+        }
+
         /// <summary>Reads the stand-in's SQLite file of a database directly.</summary>
         public object Scalar(string database, string sql)
         {
@@ -51,7 +90,7 @@ namespace Reporting.Tests
             }
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Stop();
             try { Directory.Delete(DataDir, true); } catch { }

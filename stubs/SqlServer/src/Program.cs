@@ -49,18 +49,24 @@ namespace SqlServerStandIn
     {
         public readonly TcpListener Listener;
         private readonly List<TcpClient> clients = new List<TcpClient>();
+        private readonly Thread accept;
+        private volatile bool stopped;
 
         public Server(int port, string dataDir, Dictionary<string, string> logins)
         {
             Listener = new TcpListener(IPAddress.Loopback, port);
             Listener.Start();
-            Thread accept = new Thread(() =>
+            // Polls instead of blocking in Accept, so that Dispose really frees the port for reuse.
+            accept = new Thread(() =>
             {
-                while (true)
+                while (!stopped)
                 {
-                    TcpClient client;
-                    try { client = Listener.AcceptTcpClient(); }
-                    catch (Exception) { return; }
+                    if (!Listener.Pending())
+                    {
+                        Thread.Sleep(10);
+                        continue;
+                    }
+                    TcpClient client = Listener.AcceptTcpClient();
                     lock (clients) clients.Add(client);
                     TdsSession session = new TdsSession(client, dataDir, logins);
                     Thread t = new Thread(session.Run);
@@ -76,6 +82,8 @@ namespace SqlServerStandIn
 
         public void Dispose()
         {
+            stopped = true;
+            accept.Join();
             Listener.Stop();
             lock (clients)
             {
