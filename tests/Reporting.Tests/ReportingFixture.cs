@@ -74,8 +74,8 @@ namespace Reporting.Tests
             dropping.Join();
             dropper.Stop();
             Start(port);
-            // SqlClient's pool keeps failing fast for a while after failed opens, as it would for
-            // the service; the service's pool is fresh when it restarts.
+            // After failed opens SqlClient's pool keeps failing fast for a blocking period; the
+            // test does not wait it out.
             System.Data.SqlClient.SqlConnection.ClearAllPools();
         }
 

@@ -77,8 +77,7 @@ namespace SqlServerStandIn
         SQLiteConnection db;
         SQLiteTransaction tx;
         bool fmtOnly;
-        List<string> pendingBulk;  // table and its column names after "insert bulk"
-        string pendingBulkTable;
+        string pendingBulkTable;  // table named by "insert bulk", whose rows come next
 
         public Engine(string dataDir, string database)
         {
@@ -106,7 +105,7 @@ namespace SqlServerStandIn
                 tx = null;
             }
             fmtOnly = false;
-            pendingBulk = null;
+            pendingBulkTable = null;
         }
 
         public void Begin()
@@ -412,8 +411,7 @@ namespace SqlServerStandIn
                     if (t.Count > 2 && t[1].Is("BULK"))
                     {
                         // insert bulk TABLE ([col] Type, ...): the rows follow in a bulk load message.
-                        int i = 2;
-                        pendingBulkTable = LastName(t, i);
+                        pendingBulkTable = LastName(t, 2);
                         outcomes.Add(new Outcome());
                         return;
                     }
@@ -856,7 +854,6 @@ namespace SqlServerStandIn
                     string type = d[1].Name.ToLowerInvariant();
                     if (type.Contains("char") || type.Contains("text"))
                     {
-                        int insertAt = d.Count;
                         // after the type and its (n)
                         int j = 2;
                         if (j < d.Count && d[j].Kind == K.LParen) { while (d[j].Kind != K.RParen) j++; j++; }
