@@ -18,6 +18,10 @@ namespace Data.Tests
         public readonly string Install = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
         public readonly string Registry;
         private readonly string oldDirectory = Environment.CurrentDirectory;
+        // Held open for the whole run: when the last attachment of a database in this process
+        // detaches (the pool cleaner does it on a pool thread) while another attaches, embedded
+        // Firebird 3 can loop forever in the detach. With this one open, the count never drops to 0.
+        private FbConnection pinned;
 
         public InstallFixture()
         {
@@ -28,6 +32,7 @@ namespace Data.Tests
             Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Install + "-lock");
             Run("bash", Root, Path.Combine(Root, "scripts", "install.sh"), Install);
             Environment.CurrentDirectory = Install;
+            pinned = History();
         }
 
         public string AppData(string name)
@@ -37,7 +42,7 @@ namespace Data.Tests
 
         public FbConnection History()
         {
-            FbConnection conn = new FbConnection("User=SYSDBA; Password=<password>; Database=" + AppData("WMONHISTORY.fdb") + "; Dialect=3; Charset=NONE; ServerType=1;");
+            FbConnection conn = new FbConnection("User=SYSDBA; Password=<password>; Database=" + AppData("WMONHISTORY.fdb") + "; Dialect=3; Charset=NONE; ServerType=1; Pooling=false;");
             conn.Open();
             return conn;
         }
@@ -45,6 +50,7 @@ namespace Data.Tests
         public void Dispose()
         {
             FbConnection.ClearAllPools();
+            pinned.Dispose();
             Environment.CurrentDirectory = oldDirectory;
             Run("rm", Root, "-rf", Install, Registry, Install + "-lock");
         }
