@@ -43,6 +43,10 @@ namespace DBCoreHost
             core.UnInit();
             ChannelServices.UnregisterChannel(channel);
             Console.WriteLine("DBCore stopped");
+            // FirebirdClient's own clean-up at process exit runs over its pools in parallel, which
+            // Mono's shutdown no longer serves (the process was seen to hang there): the pools are
+            // cleared while the runtime still runs.
+            FirebirdSql.Data.FirebirdClient.FbConnection.ClearAllPools();
             return 0;
         }
     }

@@ -104,10 +104,10 @@ namespace DBCore.Tests
                     if (!host.HasExited)
                     {
                         host.StandardInput.Close();
-                        // Mono's exit was seen to hang now and then in FirebirdClient's pool cleanup,
-                        // after UnInit. The Firebird lock folder is this test's own, so ending the
-                        // process touches no one else.
-                        if (!host.WaitForExit(60000))
+                        // Detaching from embedded Firebird was seen to hang now and then after
+                        // "DBCore stopped"; the lock folder is this test's own, so ending the process
+                        // touches no one else.
+                        if (!host.WaitForExit(30000))
                             host.Kill();
                     }
                 }

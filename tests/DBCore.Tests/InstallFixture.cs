@@ -48,6 +48,9 @@ namespace DBCore.Tests
 
             Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
             Directory.SetCurrentDirectory(Install);
+            // DBCore's info and warning traces (the host's output is shown for a failed test).
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDETRO\WebMonitor"))
+                key.SetValue("debug", 1);
         }
 
         public static string Run(string file, string args, string dir)
