@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 using Web.Tests;
+using Tests.Shared;
 using Xunit;
 
 namespace Dashboard.Tests
@@ -42,10 +43,8 @@ namespace Dashboard.Tests
 				Directory.CreateDirectory(Path.Combine(Root, dir));
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
 			Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(Root, "fblock"));
-			string repo = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(repo, "Security.slnx")))
-				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-			Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
+			string repo = TestSupport.RepoRoot();
+			TestSupport.Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
 			Directory.SetCurrentDirectory(Install);
 
 			State = Path.Combine(Install, "wmlh-state");
@@ -85,35 +84,33 @@ namespace Dashboard.Tests
 		private void HistoryRows()
 		{
 			DateTime now = DateTime.Now;
-			Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (901, 'alice')");
-			Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (902, 'mallory')");
-			Fb("INSERT INTO SITES (SITEID, SITE, DOMAINNAME) VALUES (901, 'news.test', 'news.test')");
-			Fb("INSERT INTO CATEGORIES (CATEGORYID, CATEGORYNAME) VALUES (901, 'News')");
-			Fb("INSERT INTO ACCESS (USERID, SITEID, CATEGORYID, FROMIP, BYTESIN, BYTESOUT, HITS, ACCESSDATE, TIMESLOT, TIMEFROM, TIMETO, TOTALTIME, NONREFERRAL) " +
+			TestSupport.Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (901, 'alice')");
+			TestSupport.Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (902, 'mallory')");
+			TestSupport.Fb("INSERT INTO SITES (SITEID, SITE, DOMAINNAME) VALUES (901, 'news.test', 'news.test')");
+			TestSupport.Fb("INSERT INTO CATEGORIES (CATEGORYID, CATEGORYNAME) VALUES (901, 'News')");
+			TestSupport.Fb("INSERT INTO ACCESS (USERID, SITEID, CATEGORYID, FROMIP, BYTESIN, BYTESOUT, HITS, ACCESSDATE, TIMESLOT, TIMEFROM, TIMETO, TOTALTIME, NONREFERRAL) " +
 				"VALUES (901, 901, 901, '10.0.0.1', 50000, 100, 1234, @p0, 100, @p1, @p1, 60, 1)", now.Date, now.TimeOfDay);
-			Fb("UPDATE OR INSERT INTO ENGINES (ENGINENAME) VALUES ('WebFiltering') MATCHING (ENGINENAME)");
-			Fb("INSERT INTO BLOCKED (BLOCKEDID, SITEID, USERID, CATEGORYID, FROMIP, BLOCKACTION, DESCRIPTION, DATEBLOCKED, TIMEBLOCKED, POLICYNAME, FULLSITE) " +
+			TestSupport.Fb("UPDATE OR INSERT INTO ENGINES (ENGINENAME) VALUES ('WebFiltering') MATCHING (ENGINENAME)");
+			TestSupport.Fb("INSERT INTO BLOCKED (BLOCKEDID, SITEID, USERID, CATEGORYID, FROMIP, BLOCKACTION, DESCRIPTION, DATEBLOCKED, TIMEBLOCKED, POLICYNAME, FULLSITE) " +
 				"VALUES (901, 901, 902, 901, '10.0.0.66', 'Blocked', 'Blocked by web filtering', @p0, @p1, 'No news at work', 'http://news.test/')", now.Date, now.TimeOfDay);
-			Fb("INSERT INTO ENGINEBLOCKED (ENGINEID, BLOCKEDID) SELECT ENGINEID, 901 FROM ENGINES WHERE ENGINENAME = 'WebFiltering'");
+			TestSupport.Fb("INSERT INTO ENGINEBLOCKED (ENGINEID, BLOCKEDID) SELECT ENGINEID, 901 FROM ENGINES WHERE ENGINENAME = 'WebFiltering'");
 			FbConnection.ClearAllPools();
 		}
 
 		/// <summary>Today's day files for the classic dashboard: two users' totals and one blocked request.</summary>
 		private void DayFiles()
 		{
-			string repo = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(repo, "Security.slnx")))
-				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+			string repo = TestSupport.RepoRoot();
 			string schemas = Path.Combine(repo, "013_LANDETRO", "schema");
 			string day = DateTime.Today.ToString("yyyyMMdd");
 			using (SQLiteConnection db = Open(Path.Combine(AppData, "WMHistory" + day + ".db"), Path.Combine(schemas, "WMHistory.sql")))
 			{
-				Sqlite(db, "insert into users values ('carol', 3000, 2097152, 0, 10, zeroblob(1152), zeroblob(2304))");
-				Sqlite(db, "insert into users values ('dave', 456, 1048576, 0, 5, zeroblob(1152), zeroblob(2304))");
+				TestSupport.Sqlite(db, "insert into users values ('carol', 3000, 2097152, 0, 10, zeroblob(1152), zeroblob(2304))");
+				TestSupport.Sqlite(db, "insert into users values ('dave', 456, 1048576, 0, 5, zeroblob(1152), zeroblob(2304))");
 			}
 			using (SQLiteConnection db = Open(Path.Combine(AppData, "WMAction" + day + ".db"), Path.Combine(schemas, "WMAction.sql")))
 			{
-				Sqlite(db, "insert into access_event values (1, 'http://casino.test/', '', 'Gambling', 'erin', '10.0.0.9', 'Blocked by web filtering', '', '', 0, 0, 0, 0, 0, 1, 0, 93005)");
+				TestSupport.Sqlite(db, "insert into access_event values (1, 'http://casino.test/', '', 'Gambling', 'erin', '10.0.0.9', 'Blocked by web filtering', '', '', 0, 0, 0, 0, 0, 1, 0, 93005)");
 			}
 		}
 
@@ -121,66 +118,21 @@ namespace Dashboard.Tests
 		{
 			SQLiteConnection db = new SQLiteConnection("Data Source=" + path + ";Version=3");
 			db.Open();
-			Sqlite(db, Regex.Replace(File.ReadAllText(schema), "--[^\n]*", ""));
+			TestSupport.Sqlite(db, Regex.Replace(File.ReadAllText(schema), "--[^\n]*", ""));
 			return db;
-		}
-
-		private static void Sqlite(SQLiteConnection db, string sql, params object[] values)
-		{
-			using (SQLiteCommand command = new SQLiteCommand(sql, db))
-			{
-				for (int i = 0; i < values.Length; i++)
-					command.Parameters.AddWithValue("@p" + i, values[i]);
-				command.ExecuteNonQuery();
-			}
 		}
 
 		/// <summary>Runs SQL on an App_Data SQLite file (configuration.db, quarantine.db) and returns the first value.</summary>
 		public object Sqlite(string file, string sql, params object[] values)
 		{
-			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + Path.Combine(AppData, file) + ";Version=3"))
-			using (SQLiteCommand command = new SQLiteCommand(sql, db))
-			{
-				for (int i = 0; i < values.Length; i++)
-					command.Parameters.AddWithValue("@p" + i, values[i]);
-				db.Open();
-				return command.ExecuteScalar();
-			}
-		}
-
-		private static void Fb(string sql, params object[] values)
-		{
-			using (FbConnection conn = new FbConnection(@"User=SYSDBA; Password=masterkey; Database=Interface\App_Data\WMONHISTORY.fdb; Dialect=3; Charset=NONE; ServerType=1; Pooling=false;"))
-			using (FbCommand command = new FbCommand(sql, conn))
-			{
-				for (int i = 0; i < values.Length; i++)
-					command.Parameters.AddWithValue("@p" + i, values[i]);
-				conn.Open();
-				command.ExecuteNonQuery();
-			}
-		}
-
-		private static void Run(string file, string args, string dir)
-		{
-			ProcessStartInfo psi = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			using (Process p = Process.Start(psi))
-			{
-				string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-				p.WaitForExit();
-				Assert.True(p.ExitCode == 0, file + " " + args + ": " + output);
-			}
+			return TestSupport.SqliteScalar(Path.Combine(AppData, file), sql, values);
 		}
 
 		public void Dispose()
 		{
-			if (_service != null && !_service.HasExited)
-			{
-				_service.StandardInput.Close();
-				if (!_service.WaitForExit(60000))
-					_service.Kill();
-			}
+			TestSupport.EndService(_service);
 			Directory.SetCurrentDirectory("/");
-			try { Run("rm", "-rf \"" + Root + "\"", "/"); } catch { }
+			try { TestSupport.Run("rm", "-rf \"" + Root + "\"", "/"); } catch { }
 		}
 	}
 }

@@ -1,0 +1,46 @@
+// Test helper shared by the test projects (linked with <Compile Include="../Shared/TestSupport.cs" />):
+// the checkout's root, a process run that must succeed, the end of a DBCore host process.
+// TestSupport.Sqlite.cs and TestSupport.Firebird.cs add the database helpers for projects that use them.
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Tests.Shared
+{
+	public static partial class TestSupport
+	{
+		/// <summary>The checkout's root: the first folder above the test's output that holds Security.slnx.</summary>
+		public static string RepoRoot()
+		{
+			string repo = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(repo, "Security.slnx")))
+				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+			return repo;
+		}
+
+		/// <summary>Runs a program in a folder, asserts its exit code 0 and returns its output and errors.</summary>
+		public static string Run(string file, string args, string dir)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			using (Process p = Process.Start(psi))
+			{
+				string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+				p.WaitForExit();
+				Assert.True(p.ExitCode == 0, file + " " + args + ": " + output);
+				return output;
+			}
+		}
+
+		/// <summary>Ends a DBCore host started with its input redirected: input closed (its stop signal), killed after 60 s.</summary>
+		public static void EndService(Process service)
+		{
+			if (service != null && !service.HasExited)
+			{
+				service.StandardInput.Close();
+				if (!service.WaitForExit(60000))
+					service.Kill();
+			}
+		}
+	}
+}
