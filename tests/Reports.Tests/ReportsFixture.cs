@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 using Web.Tests;
+using Tests.Shared;
 using Xunit;
 
 namespace Reports.Tests
@@ -38,10 +39,8 @@ namespace Reports.Tests
 				Directory.CreateDirectory(Path.Combine(Root, dir));
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
 			Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(Root, "fblock"));
-			string repo = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(repo, "Security.slnx")))
-				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-			Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
+			string repo = TestSupport.RepoRoot();
+			TestSupport.Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
 			Directory.SetCurrentDirectory(Install);
 
 			string state = Path.Combine(Install, "wmlh-state");
@@ -52,8 +51,8 @@ namespace Reports.Tests
 			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + Path.Combine(AppData, "configuration.db") + ";Version=3"))
 			{
 				db.Open();
-				Sqlite(db, "DELETE FROM [Config] WHERE [Item] = 'Stats_Results_Per_Page'");
-				Sqlite(db, "INSERT INTO [Config] ([Item], [Value]) VALUES ('Stats_Results_Per_Page', '2')");
+				TestSupport.Sqlite(db, "DELETE FROM [Config] WHERE [Item] = 'Stats_Results_Per_Page'");
+				TestSupport.Sqlite(db, "INSERT INTO [Config] ([Item], [Value]) VALUES ('Stats_Results_Per_Page', '2')");
 			}
 			HistoryRows();
 
@@ -94,21 +93,21 @@ namespace Reports.Tests
 			TimeSpan time = DateTime.Now.TimeOfDay;
 			string[] users = { "alice", "bob", "carol", "dave", "erin" };
 			for (int i = 0; i < users.Length; i++)
-				Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (@p0, @p1)", 1001 + i, users[i]);
+				TestSupport.Fb("INSERT INTO USERS (USERID, USERNAME) VALUES (@p0, @p1)", 1001 + i, users[i]);
 			string[,] sites = { { "www.news.test", "news.test" }, { "img.news.test", "news.test" }, { "shop.test", "shop.test" }, { "play.games.test", "games.test" },
 				{ "trip.test", "trip.test" }, { "casino.test", "casino.test" }, { "poker.test", "poker.test" }, { "files.test", "files.test" }, { "virus.test", "virus.test" } };
 			for (int i = 0; i < sites.GetLength(0); i++)
-				Fb("INSERT INTO SITES (SITEID, SITE, DOMAINNAME) VALUES (@p0, @p1, @p2)", 1001 + i, sites[i, 0], sites[i, 1]);
+				TestSupport.Fb("INSERT INTO SITES (SITEID, SITE, DOMAINNAME) VALUES (@p0, @p1, @p2)", 1001 + i, sites[i, 0], sites[i, 1]);
 			string[] categories = { "News", "Shopping", "Games", "Travel", "Gambling", "Software", "Malware" };
 			for (int i = 0; i < categories.Length; i++)
-				Fb("INSERT INTO CATEGORIES (CATEGORYID, CATEGORYNAME) VALUES (@p0, @p1)", 1001 + i, categories[i]);
+				TestSupport.Fb("INSERT INTO CATEGORIES (CATEGORYID, CATEGORYNAME) VALUES (@p0, @p1)", 1001 + i, categories[i]);
 			Access(1001, 1001, 1001, 10, 10000, today, time);
 			Access(1001, 1003, 1002, 7, 7000, today, time);
 			Access(1002, 1002, 1001, 5, 5000, today, time);
 			Access(1003, 1004, 1003, 3, 3000, today, time);
 			Access(1005, 1005, 1004, 4, 4000, today.AddDays(-3), time);
 			foreach (string engine in new[] { "WebFiltering", "DownloadControl", "Kaspersky" })
-				Fb("UPDATE OR INSERT INTO ENGINES (ENGINENAME) VALUES (@p0) MATCHING (ENGINENAME)", engine);
+				TestSupport.Fb("UPDATE OR INSERT INTO ENGINES (ENGINENAME) VALUES (@p0) MATCHING (ENGINENAME)", engine);
 			Blocked(1001, 1002, 1006, 1005, "No gambling", "WebFiltering", today, time);
 			Blocked(1002, 1002, 1007, 1005, "No gambling", "WebFiltering", today, time);
 			Blocked(1003, 1003, 1008, 1006, "No programs", "DownloadControl", today, time);
@@ -119,56 +118,22 @@ namespace Reports.Tests
 
 		private static void Access(int user, int site, int category, int hits, long bytesIn, DateTime day, TimeSpan time)
 		{
-			Fb("INSERT INTO ACCESS (USERID, SITEID, CATEGORYID, FROMIP, BYTESIN, BYTESOUT, HITS, ACCESSDATE, TIMESLOT, TIMEFROM, TIMETO, TOTALTIME, NONREFERRAL) " +
+			TestSupport.Fb("INSERT INTO ACCESS (USERID, SITEID, CATEGORYID, FROMIP, BYTESIN, BYTESOUT, HITS, ACCESSDATE, TIMESLOT, TIMEFROM, TIMETO, TOTALTIME, NONREFERRAL) " +
 				"VALUES (@p0, @p1, @p2, '10.0.0.1', @p3, 100, @p4, @p5, 100, @p6, @p6, 60, 1)", user, site, category, bytesIn, hits, day, time);
 		}
 
 		private static void Blocked(int id, int user, int site, int category, string policy, string engine, DateTime day, TimeSpan time)
 		{
-			Fb("INSERT INTO BLOCKED (BLOCKEDID, SITEID, USERID, CATEGORYID, FROMIP, BLOCKACTION, DESCRIPTION, DATEBLOCKED, TIMEBLOCKED, POLICYNAME, FULLSITE) " +
+			TestSupport.Fb("INSERT INTO BLOCKED (BLOCKEDID, SITEID, USERID, CATEGORYID, FROMIP, BLOCKACTION, DESCRIPTION, DATEBLOCKED, TIMEBLOCKED, POLICYNAME, FULLSITE) " +
 				"VALUES (@p0, @p1, @p2, @p3, '10.0.0.66', 'Blocked', @p4, @p5, @p6, @p7, @p8)", id, site, user, category, "Blocked by " + policy, day, time, policy, "http://" + id + ".test/");
-			Fb("INSERT INTO ENGINEBLOCKED (ENGINEID, BLOCKEDID) SELECT ENGINEID, @p0 FROM ENGINES WHERE ENGINENAME = @p1", id, engine);
-		}
-
-		private static void Sqlite(SQLiteConnection db, string sql)
-		{
-			using (SQLiteCommand command = new SQLiteCommand(sql, db))
-				command.ExecuteNonQuery();
-		}
-
-		private static void Fb(string sql, params object[] values)
-		{
-			using (FbConnection conn = new FbConnection(@"User=SYSDBA; Password=masterkey; Database=Interface\App_Data\WMONHISTORY.fdb; Dialect=3; Charset=NONE; ServerType=1; Pooling=false;"))
-			using (FbCommand command = new FbCommand(sql, conn))
-			{
-				for (int i = 0; i < values.Length; i++)
-					command.Parameters.AddWithValue("@p" + i, values[i]);
-				conn.Open();
-				command.ExecuteNonQuery();
-			}
-		}
-
-		private static void Run(string file, string args, string dir)
-		{
-			ProcessStartInfo psi = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			using (Process p = Process.Start(psi))
-			{
-				string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-				p.WaitForExit();
-				Assert.True(p.ExitCode == 0, file + " " + args + ": " + output);
-			}
+			TestSupport.Fb("INSERT INTO ENGINEBLOCKED (ENGINEID, BLOCKEDID) SELECT ENGINEID, @p0 FROM ENGINES WHERE ENGINENAME = @p1", id, engine);
 		}
 
 		public void Dispose()
 		{
-			if (_service != null && !_service.HasExited)
-			{
-				_service.StandardInput.Close();
-				if (!_service.WaitForExit(60000))
-					_service.Kill();
-			}
+			TestSupport.EndService(_service);
 			Directory.SetCurrentDirectory("/");
-			try { Run("rm", "-rf \"" + Root + "\"", "/"); } catch { }
+			try { TestSupport.Run("rm", "-rf \"" + Root + "\"", "/"); } catch { }
 		}
 	}
 }
