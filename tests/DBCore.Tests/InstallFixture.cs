@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
+using Tests.Shared;
 using Xunit;
 
 // DBCore opens the history DB relative to the working directory and keeps its settings in a
@@ -37,7 +38,7 @@ namespace DBCore.Tests
             // In the run folder of the checkout; the previous run's folder goes first (the test
             // process may still hold the history DB open when it ends, so it is left there).
             Root = Path.Combine(repo, "run", "tests", "dbcore");
-            Run("rm", "-rf \"" + Root + "\"", repo);
+            TestSupport.Run("rm", "-rf \"" + Root + "\"", repo);
             Install = Path.Combine(Root, "install");
             AppData = Path.Combine(Install, "interface", "App_Data");
             Queues = Path.Combine(Install, "MiddleQueue");
@@ -46,29 +47,17 @@ namespace DBCore.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(Root, "fblock"));
 
-            Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
+            TestSupport.Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
             Directory.SetCurrentDirectory(Install);
             // DBCore's info and warning traces (the host's output is shown for a failed test).
             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDETRO\WebMonitor"))
                 key.SetValue("debug", 1);
         }
 
-        public static string Run(string file, string args, string dir)
-        {
-            ProcessStartInfo psi = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (Process p = Process.Start(psi))
-            {
-                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, file + " " + args + ": " + output);
-                return output;
-            }
-        }
-
         /// <summary>Rows of a query on the history DB (no pooling, so nothing stays attached).</summary>
         public List<object[]> Fb(string sql, params object[] args)
         {
-            using (FbConnection conn = new FbConnection(@"User=SYSDBA; Password=masterkey; Database=Interface\App_Data\WMONHISTORY.fdb; Dialect=3; Charset=NONE; ServerType=1; Pooling=false;"))
+            using (FbConnection conn = new FbConnection(TestSupport.HistoryDB))
             using (FbCommand cmd = new FbCommand(sql, conn))
             {
                 for (int i = 0; i < args.Length; i++)
@@ -91,14 +80,7 @@ namespace DBCore.Tests
         /// <summary>Runs SQL on a SQLite file of the install (configuration.db or a day file).</summary>
         public object Sqlite(string file, string sql, params object[] args)
         {
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(AppData, file) + ";Version=3"))
-            using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
-            {
-                for (int i = 0; i < args.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, args[i]);
-                conn.Open();
-                return cmd.ExecuteScalar();
-            }
+            return TestSupport.SqliteScalar(Path.Combine(AppData, file), sql, args);
         }
 
         public void SetOption(string item, string value)
