@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
+using Tests.Shared;
 using Web.Tests;
 using Xunit;
 
@@ -29,9 +30,7 @@ namespace History.Tests
 
 		public HistoryFixture()
 		{
-			Root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(Root, "Security.slnx")))
-				Root = Path.GetDirectoryName(Root.TrimEnd('/'));
+			Root = TestSupport.RepoRoot();
 			Install = Path.Combine(Path.GetTempPath(), "History.Tests-" + Process.GetCurrentProcess().Id);
 			ProcessStartInfo start = new ProcessStartInfo("bash", "scripts/install.sh " + Install)
 			{
@@ -108,18 +107,8 @@ namespace History.Tests
 			SQLiteConnection db = new SQLiteConnection("Data Source=" + path + ";Version=3");
 			db.Open();
 			string sql = Regex.Replace(File.ReadAllText(Path.Combine(Root, "013_LANDETRO", "schema", schema)), "--[^\n]*", "");
-			Run(db, sql);
+			TestSupport.Sqlite(db, sql);
 			return db;
-		}
-
-		private static void Run(SQLiteConnection db, string sql, params object[] values)
-		{
-			using (SQLiteCommand command = new SQLiteCommand(sql, db))
-			{
-				for (int i = 0; i < values.Length; i++)
-					command.Parameters.AddWithValue("@p" + i, values[i]);
-				command.ExecuteNonQuery();
-			}
 		}
 
 		/// <summary>288 five-minute hit counts (576 values for bandwidth, two per slot) with one busy slot.</summary>
@@ -133,32 +122,32 @@ namespace History.Tests
 
 		private static void Site(SQLiteConnection db, string name, int hits, long bytesIn, long bytesOut, int surfTime, string category, int nonReferral, int slot)
 		{
-			Run(db, "insert into sites values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, '', @p7, @p8)",
+			TestSupport.Sqlite(db, "insert into sites values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, '', @p7, @p8)",
 				name, hits, bytesIn, bytesOut, surfTime, category, nonReferral, Slots(288, slot, (uint)hits), Slots(576, slot, (uint)bytesIn));
 		}
 
 		private static void User(SQLiteConnection db, string name, int hits, long bytesIn, long bytesOut, int surfTime, int slot)
 		{
-			Run(db, "insert into users values (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+			TestSupport.Sqlite(db, "insert into users values (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
 				name, hits, bytesIn, bytesOut, surfTime, Slots(288, slot, (uint)hits), Slots(576, slot, (uint)bytesIn));
 		}
 
 		private static void Access(SQLiteConnection db, int user, int site, int payloadType, int count, long bytesIn, long bytesOut, int slot)
 		{
-			Run(db, "insert into access values (@p0, @p1, 0, 0, @p2, @p2, @p3, @p4, @p5, @p6, 1)",
+			TestSupport.Sqlite(db, "insert into access values (@p0, @p1, 0, 0, @p2, @p2, @p3, @p4, @p5, @p6, 1)",
 				user, site, payloadType, count, bytesIn, bytesOut, slot);
 		}
 
 		private static void Event(SQLiteConnection db, string user, string url, string category, string description, int time,
 			int webgrade = 0, int downloadControl = 0, int kaspersky = 0)
 		{
-			Run(db, "insert into access_event values (1, @p0, '', @p1, @p2, '10.0.0.9', @p3, @p3, '', 0, @p4, @p5, 0, 0, @p6, 0, @p7)",
+			TestSupport.Sqlite(db, "insert into access_event values (1, @p0, '', @p1, @p2, '10.0.0.9', @p3, @p3, '', 0, @p4, @p5, 0, 0, @p6, 0, @p7)",
 				url, category, user, description, downloadControl, kaspersky, webgrade, time);
 		}
 
 		private static void Hidden(SQLiteConnection db, string url, string user, string ip, string agent, string fileType, string time, int count, int package)
 		{
-			Run(db, "insert into hiddendownloads values (@p0, @p1, @p2, @p3, @p4, 'application/octet-stream', @p5, @p6, @p7)",
+			TestSupport.Sqlite(db, "insert into hiddendownloads values (@p0, @p1, @p2, @p3, @p4, 'application/octet-stream', @p5, @p6, @p7)",
 				url, user, ip, agent, fileType, time, count, package);
 		}
 
