@@ -7,6 +7,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using Tests.Shared;
 using Web.Tests;
 using Xunit;
 
@@ -29,9 +30,7 @@ namespace Settings.Tests
 
         public SettingsFixture()
         {
-            Root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(Root, "Security.slnx")))
-                Root = Path.GetDirectoryName(Root.TrimEnd('/'));
+            Root = TestSupport.RepoRoot();
             // one layout, replaced by the next run (install.sh removes an earlier layout)
             Install = Path.Combine(Path.GetTempPath(), "Settings.Tests-install");
             Registry = Install + "-registry";
