@@ -8,6 +8,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using Tests.Shared;
 using Web.Tests;
 
 namespace Policies.Tests
@@ -21,9 +22,7 @@ namespace Policies.Tests
 
 		public PoliciesFixture()
 		{
-			string root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(root, "Security.slnx")))
-				root = Path.GetDirectoryName(root.TrimEnd('/'));
+			string root = TestSupport.RepoRoot();
 			Install = Path.Combine(Path.GetTempPath(), "Policies.Tests-" + Process.GetCurrentProcess().Id);
 			if (Directory.Exists(Install))
 				Directory.Delete(Install, true);
