@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Tests.Shared;
 using Xunit;
 
 namespace Web.Tests
@@ -21,9 +22,7 @@ namespace Web.Tests
 		/// <summary>Lays out a new install, or uses the one WEB_TESTS_INSTALL names (quicker while working on pages).</summary>
 		public WebFixture()
 		{
-			string root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(root, "Security.slnx")))
-				root = Path.GetDirectoryName(root.TrimEnd('/'));
+			string root = TestSupport.RepoRoot();
 			Install = Environment.GetEnvironmentVariable("WEB_TESTS_INSTALL");
 			_laidOut = string.IsNullOrEmpty(Install);
 			if (_laidOut)
