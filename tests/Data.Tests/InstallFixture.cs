@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Tests.Shared;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
 
@@ -14,7 +15,7 @@ namespace Data.Tests
     /// </summary>
     public class InstallFixture : IDisposable
     {
-        public static readonly string Root = FindRoot();
+        public static readonly string Root = TestSupport.RepoRoot();
         public readonly string Install = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
         public readonly string Registry;
         private readonly string oldDirectory = Environment.CurrentDirectory;
@@ -53,14 +54,6 @@ namespace Data.Tests
             pinned.Dispose();
             Environment.CurrentDirectory = oldDirectory;
             Run("rm", Root, "-rf", Install, Registry, Install + "-lock");
-        }
-
-        private static string FindRoot()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "scripts", "install.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
         }
 
         private void Run(string file, string workDir, params string[] args)
