@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using Tests.Shared;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Win32;
 
@@ -21,9 +22,7 @@ namespace Reporting.Tests
 
         public DataServiceFixture()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "scripts", "install.sh")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            string root = TestSupport.RepoRoot();
             ProcessStartInfo psi = new ProcessStartInfo("bash", "'" + Path.Combine(root, "scripts", "install.sh") + "' '" + Install + "'");
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
