@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using Tests.Shared;
 using System.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
@@ -20,7 +21,7 @@ namespace CfgUpgrade.Tests
         private const string ImPolicy = "A661C127-84AB-4b1d-9C6B-F2179BB0DA16";
         private const string WebFilteringPolicy = "092A42A5-3C93-4cda-AF05-C0445F6466A1";
 
-        private static readonly string Root = FindRoot();
+        private static readonly string Root = TestSupport.RepoRoot();
         private readonly string install = Path.Combine(Path.GetTempPath(), "cfg-" + Guid.NewGuid().ToString("N"));
         private readonly string registry;
 
@@ -32,14 +33,6 @@ namespace CfgUpgrade.Tests
         public void Dispose()
         {
             Run("rm", Root, "-rf", install, registry);
-        }
-
-        private static string FindRoot()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "scripts", "install.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
         }
 
         private void Run(string file, string workDir, params string[] args)
