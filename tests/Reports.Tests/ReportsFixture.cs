@@ -56,26 +56,7 @@ namespace Reports.Tests
 			}
 			HistoryRows();
 
-			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DBCoreHost.exe") + "\"")
-			{ UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-			// the IPC socket lies in the temp folder, which Mono reads once per process: the service takes this one's
-			psi.EnvironmentVariables["TMPDIR"] = Path.GetTempPath();
-			_service = Process.Start(psi);
-			_service.OutputDataReceived += (s, e) => { lock (_serviceOutput) _serviceOutput.AppendLine(e.Data); };
-			_service.ErrorDataReceived += (s, e) => { lock (_serviceOutput) _serviceOutput.AppendLine(e.Data); };
-			_service.BeginOutputReadLine();
-			_service.BeginErrorReadLine();
-			DateTime end = DateTime.Now.AddSeconds(60);
-			while (true)
-			{
-				lock (_serviceOutput)
-				{
-					if (_serviceOutput.ToString().Contains("published"))
-						break;
-					Assert.True(DateTime.Now < end && !_service.HasExited, "the data service did not start: " + _serviceOutput);
-				}
-				Thread.Sleep(250);
-			}
+			_service = TestSupport.StartService(_serviceOutput);
 
 			Host = WebHost.Create(Path.Combine(Install, "interface"));
 		}

@@ -1,9 +1,11 @@
 // Test helper shared by the test projects (linked with <Compile Include="../Shared/TestSupport.cs" />):
-// the checkout's root, a process run that must succeed, the end of a DBCore host process.
+// the checkout's root, a process run that must succeed, the start and end of a DBCore host process.
 // TestSupport.Sqlite.cs and TestSupport.Firebird.cs add the database helpers for projects that use them.
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Tests.Shared
@@ -30,6 +32,35 @@ namespace Tests.Shared
 				Assert.True(p.ExitCode == 0, file + " " + args + ": " + output);
 				return output;
 			}
+		}
+
+		/// <summary>
+		/// Starts the DBCore host built beside the tests (DBCoreHost.exe) with its output and errors gathered in
+		/// output, and waits up to 60 s for it to publish its service.
+		/// </summary>
+		public static Process StartService(StringBuilder output)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DBCoreHost.exe") + "\"")
+			{ UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+			// the IPC socket lies in the temp folder, which Mono reads once per process: the service takes this one's
+			psi.EnvironmentVariables["TMPDIR"] = Path.GetTempPath();
+			Process service = Process.Start(psi);
+			service.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+			service.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+			service.BeginOutputReadLine();
+			service.BeginErrorReadLine();
+			DateTime end = DateTime.Now.AddSeconds(60);
+			while (true)
+			{
+				lock (output)
+				{
+					if (output.ToString().Contains("published"))
+						break;
+					Assert.True(DateTime.Now < end && !service.HasExited, "the data service did not start: " + output);
+				}
+				Thread.Sleep(250);
+			}
+			return service;
 		}
 
 		/// <summary>Ends a DBCore host started with its input redirected: input closed (its stop signal), killed after 60 s.</summary>
