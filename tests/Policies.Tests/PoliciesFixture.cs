@@ -89,40 +89,4 @@ namespace Policies.Tests
 			}
 		}
 	}
-
-	/// <summary>One browser: keeps the session cookie and the last page for its post-backs.</summary>
-	public class Browser
-	{
-		private readonly WebHost _host;
-		private string _cookie;
-		public WebResult Page;
-		public string Url;
-
-		public Browser(WebHost host)
-		{
-			_host = host;
-		}
-
-		public WebResult Open(string url)
-		{
-			Url = url;
-			return Keep(_host.Get(url, _cookie));
-		}
-
-		/// <summary>Posts back the last page with the given fields (a button: its name and text).</summary>
-		public WebResult Post(IDictionary<string, string> fields, string target = null, string argument = null)
-		{
-			return Keep(_host.PostBack(Url, Page, fields ?? new Dictionary<string, string>(), target, argument, _cookie));
-		}
-
-		private WebResult Keep(WebResult result)
-		{
-			string session;
-			if (result.Cookies.TryGetValue("ASP.NET_SessionId", out session))
-				_cookie = "ASP.NET_SessionId=" + session;
-			if (result.Status == 200)
-				Page = result;
-			return result;
-		}
-	}
 }

@@ -79,42 +79,4 @@ namespace Settings.Tests
             }
         }
     }
-
-    /// <summary>One browser: keeps the session cookie and the last page for its post-backs.</summary>
-    public class Browser
-    {
-        private readonly WebHost _host;
-        /// <summary>The session cookie (another Browser given it opens pages in the same session).</summary>
-        public string Cookie;
-        public WebResult Page;
-        public string Url;
-
-        public Browser(WebHost host, string cookie = null)
-        {
-            _host = host;
-            Cookie = cookie;
-        }
-
-        public WebResult Open(string url)
-        {
-            Url = url;
-            return Keep(_host.Get(url, Cookie));
-        }
-
-        /// <summary>Posts back the last page with the given fields (a button: its name and text).</summary>
-        public WebResult Post(IDictionary<string, string> fields, string target = null, string argument = null)
-        {
-            return Keep(_host.PostBack(Url, Page, fields ?? new Dictionary<string, string>(), target, argument, Cookie));
-        }
-
-        private WebResult Keep(WebResult result)
-        {
-            string session;
-            if (result.Cookies.TryGetValue("ASP.NET_SessionId", out session))
-                Cookie = "ASP.NET_SessionId=" + session;
-            if (result.Status == 200)
-                Page = result;
-            return result;
-        }
-    }
 }
