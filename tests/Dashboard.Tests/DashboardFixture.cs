@@ -36,16 +36,9 @@ namespace Dashboard.Tests
 
 		public DashboardFixture()
 		{
-			Install = Path.Combine(Root, "install");
-			AppData = Path.Combine(Install, "interface", "App_Data");
 			Directory.CreateDirectory(Path.GetTempPath());
-			foreach (string dir in new[] { "registry", "fblock" })
-				Directory.CreateDirectory(Path.Combine(Root, dir));
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
-			Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(Root, "fblock"));
-			string repo = TestSupport.RepoRoot();
-			TestSupport.Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
-			Directory.SetCurrentDirectory(Install);
+			Install = TestSupport.LayOutInstall(Root);
+			AppData = Path.Combine(Install, "interface", "App_Data");
 
 			State = Path.Combine(Install, "wmlh-state");
 			Directory.CreateDirectory(Path.Combine(State, "live"));

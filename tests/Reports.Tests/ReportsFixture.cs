@@ -33,15 +33,8 @@ namespace Reports.Tests
 
 		public ReportsFixture()
 		{
-			Install = Path.Combine(Root, "install");
+			Install = TestSupport.LayOutInstall(Root);
 			AppData = Path.Combine(Install, "interface", "App_Data");
-			foreach (string dir in new[] { "registry", "fblock" })
-				Directory.CreateDirectory(Path.Combine(Root, dir));
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
-			Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(Root, "fblock"));
-			string repo = TestSupport.RepoRoot();
-			TestSupport.Run("bash", "scripts/install.sh \"" + Install + "\"", repo);
-			Directory.SetCurrentDirectory(Install);
 
 			string state = Path.Combine(Install, "wmlh-state");
 			Directory.CreateDirectory(state);

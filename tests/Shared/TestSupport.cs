@@ -1,5 +1,5 @@
 // Test helper shared by the test projects (linked with <Compile Include="../Shared/TestSupport.cs" />):
-// the checkout's root, a process run that must succeed, the start and end of a DBCore host process.
+// the checkout's root, a process run that must succeed, an install laid out, the start and end of a DBCore host process.
 // TestSupport.Sqlite.cs and TestSupport.Firebird.cs add the database helpers for projects that use them.
 using System;
 using System.Diagnostics;
@@ -32,6 +32,23 @@ namespace Tests.Shared
 				Assert.True(p.ExitCode == 0, file + " " + args + ": " + output);
 				return output;
 			}
+		}
+
+		/// <summary>
+		/// Lays out an install with scripts/install.sh in root/install, with a Mono registry and a Firebird lock
+		/// folder of its own under root (so that Firebird runs of other processes do not meet it), and makes it the
+		/// working directory. Returns the install's folder.
+		/// </summary>
+		public static string LayOutInstall(string root)
+		{
+			string install = Path.Combine(root, "install");
+			foreach (string dir in new[] { "registry", "fblock" })
+				Directory.CreateDirectory(Path.Combine(root, dir));
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
+			Environment.SetEnvironmentVariable("FIREBIRD_LOCK", Path.Combine(root, "fblock"));
+			Run("bash", "scripts/install.sh \"" + install + "\"", RepoRoot());
+			Directory.SetCurrentDirectory(install);
+			return install;
 		}
 
 		/// <summary>
