@@ -88,10 +88,8 @@ namespace LANDETRO.WebMonitor.DataFactory
                     if (pageNumber != -1)
                     {
                         StringBuilder sbQuery = new StringBuilder();
-                        // This counts distinct users, while the row query returns one row per
-                        // category, so totalPages is computed from a different quantity than the
-                        // rows being paged.
-                        sbQuery.Append("SELECT COUNT(DISTINCT BLOCKED.USERID) ");
+                        // Counts the distinct categories: the row query returns one row per category.
+                        sbQuery.Append("SELECT COUNT(DISTINCT BLOCKED.CATEGORYID) ");
                         // Removes the "CATEGORIES," text so the count does not cross-join with
                         // every category. This only works while tableName begins with "
                         // CATEGORIES, BLOCKED ".

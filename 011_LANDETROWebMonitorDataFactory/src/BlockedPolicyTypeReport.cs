@@ -71,10 +71,8 @@ namespace LANDETRO.WebMonitor.DataFactory
                     if (pageNumber != -1)
                     {
                         StringBuilder sbPages = new StringBuilder();
-                        // This counts distinct raw engine names, not folded types. When several
-                        // antivirus engines appear, the count can exceed the number of rows
-                        // returned, so totalPages may overstate the pages.
-                        sbPages.Append("SELECT COUNT(DISTINCT ENGINES.ENGINENAME) ");
+                        // Counts the folded types: the three antivirus engines make one row.
+                        sbPages.Append("SELECT COUNT(DISTINCT IIF(ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='BitDefender', 'AntiVirus', ENGINES.ENGINENAME)) ");
                         sbPages.Append(string.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", tables));
                         sbPages.Append("AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ");
                         sbPages.Append(blockedFilter);

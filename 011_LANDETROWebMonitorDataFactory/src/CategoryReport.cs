@@ -280,14 +280,13 @@ namespace LANDETRO.WebMonitor.DataFactory
         }
 
         /// <summary>
-        /// Ten header columns, where the query yields seven values per category. The first header
-        /// reads "Site" although each row is a category, so any writer of these rows has to produce
-        /// values matching this header order.
+        /// Ten header columns, where the query yields seven values per category, so any writer of
+        /// these rows has to produce values matching this header order.
         /// </summary>
         public string GetCsvColumns()
         {
             StringBuilder sbHeader = new StringBuilder();
-            sbHeader.Append("Site, Hits, Bytes Downloaded, Bytes Uploaded, Total Downloaded, ");
+            sbHeader.Append("Category, Hits, Bytes Downloaded, Bytes Uploaded, Total Downloaded, ");
             sbHeader.Append("Total Uploaded, Minutes, Total Surf Time, Number of Users, Number of Sites");
             return sbHeader.ToString();
         }

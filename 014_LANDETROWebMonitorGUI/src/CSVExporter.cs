@@ -25,8 +25,10 @@ namespace LANDETRO.WebMonitor.GUI
 
             WriteColumnHeaders(csv);
             WriteRows(csvList);
-            // Response.End stops the rest of the page from running and writing into the download,
-            // so anything placed after this call never runs.
+            // The file is sent and the response closed to further output: under Mono the abort of
+            // Response.End can end in the page's own catch, and the page then goes on rendering.
+            HttpContext.Current.Response.Flush();
+            HttpContext.Current.Response.SuppressContent = true;
             HttpContext.Current.Response.End();
         }
 
@@ -47,6 +49,8 @@ namespace LANDETRO.WebMonitor.GUI
 
             WriteColumnHeaders(dt);
             WriteRows(dt);
+            HttpContext.Current.Response.Flush();
+            HttpContext.Current.Response.SuppressContent = true;
             HttpContext.Current.Response.End();
         }
 

@@ -1162,7 +1162,9 @@ namespace LANDETRO.WebMonitor.GUI
                 HttpContext.Current.Response.AddHeader("Pragma", "public");
                 HttpContext.Current.Response.BinaryWrite(content);
                 // Response.End stops the page by raising ThreadAbortException. The catch below
-                // logs it, while the file has already been sent.
+                // logs it; the file is already sent and nothing written after it goes out.
+                HttpContext.Current.Response.Flush();
+                HttpContext.Current.Response.SuppressContent = true;
                 HttpContext.Current.Response.End();
             }
             catch (Exception ex)

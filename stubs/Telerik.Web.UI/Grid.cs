@@ -157,7 +157,7 @@ namespace Telerik.Web.UI
 			{
 				cell.MergeStyle(_headerStyle);
 			}
-			if (cell.HasControls())
+			if (cell.HasControls() || cell.Text.Length > 0)
 			{
 				return;
 			}

@@ -59,9 +59,15 @@ namespace DBCore.Tests
                     Dictionary<string, object> bad = Message(DBCoreTests.Blocked("bad-user", "bad.example.com", now, 0));
                     bad["PolicyType"] = "none";
                     install.Queue("GFIWMonMidQueue3", "0005", bad);
+                    // A burst for a new user, site and category, one message a queue: their writes run at once.
+                    Burst(now);
 
                     InstallFixture.WaitFor(() => Directory.GetFiles(Path.Combine(install.Queues, "GFIWMonMidQueueRecovery")).Select(Path.GetFileName).SequenceEqual(new[] { "0005.msg" })
-                        && Users("BLOCKED").Contains("rec-user") && Users("BLOCKED").Contains("blk-user"), 60, "the blocked messages");
+                        && Users("BLOCKED").Contains("rec-user") && Users("BLOCKED").Contains("blk-user") && BurstRows() == 5, 60, "the blocked messages");
+                    // The same burst for the user now stored.
+                    Burst(now);
+                    InstallFixture.WaitFor(() => BurstRows() == 10, 60, "the burst of a stored user");
+                    Assert.Single(Directory.GetFiles(Path.Combine(install.Queues, "GFIWMonMidQueueRecovery")));
                     Assert.False(File.Exists(blocked));
                     Assert.False(File.Exists(recovered));
                     Assert.DoesNotContain("bad-user", Users("BLOCKED"));
@@ -122,6 +128,21 @@ namespace DBCore.Tests
         private static int Seconds(DateTime time)
         {
             return (int)time.TimeOfDay.TotalSeconds;
+        }
+
+        private void Burst(DateTime now)
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                Dictionary<string, object> message = Message(DBCoreTests.Blocked("burst-user", "burst.example.com", now, 2));
+                message["Category"] = "Burst";
+                install.Queue("GFIWMonMidQueue" + i, "burst" + i, message);
+            }
+        }
+
+        private int BurstRows()
+        {
+            return Convert.ToInt32(install.Fb("SELECT COUNT(*) FROM BLOCKED JOIN USERS ON USERS.USERID = BLOCKED.USERID WHERE USERNAME = 'burst-user'").Single()[0]);
         }
 
         private List<string> Users(string table)

@@ -44,6 +44,8 @@ namespace History.Tests
 			sites.Post(new Dictionary<string, string> { { "chkShowCharts", "on" } }, "chkShowCharts");
 			// rowid 1 is www.example.com (busy at slot 100), rowid 2 img.example.com (slot 101)
 			Assert.Contains("InlineChart.ashx?ID=1", sites.Page.Body);
+			// the chart column's header holds the legend of its header template
+			Assert.Matches("<th[^>]*><img src=\"SmallChartLegend.ashx\"", sites.Page.Body);
 
 			using (Bitmap www = Png(sites.Fetch("InlineChart.ashx?ID=1")))
 			using (Bitmap img = Png(sites.Fetch("InlineChart.ashx?ID=2")))

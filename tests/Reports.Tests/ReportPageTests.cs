@@ -71,6 +71,7 @@ namespace Reports.Tests
 		{
 			Browser b = Open("CategoryReport", new[] { "Games", "News" }, new[] { "Shopping", "Travel" });
 			Sort(b, "Hits", 1, new[] { "News", "Shopping", "Travel", "Games" });
+			Assert.StartsWith("Category, Hits,", Csv(b)[0]);
 			string link = Menu(b, 0);
 			Assert.True(link.StartsWith("SiteReport.aspx?FromPage=Categories&Category=Travel&IsNonRef=True&DateFrom="), link);
 			Assert.Equal(new[] { "trip.test" }, Follow(b, link).Keys());
@@ -133,6 +134,23 @@ namespace Reports.Tests
 			string link = Menu(b, 0);
 			Assert.True(link.StartsWith("BlockedUserReport.aspx?FromPage=Categories&CategoryName=Software&DateFrom="), link);
 			Assert.Equal(new[] { "carol" }, Follow(b, link).Keys());
+		}
+
+		/// <summary>Ten days ago two categories of three users, and two policy types of three engines (two antivirus ones folded): one page each.</summary>
+		[Fact]
+		public void BlockedReportsCountThePagesOfTheirRows()
+		{
+			string day = DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd");
+			foreach (KeyValuePair<string, string[]> report in new Dictionary<string, string[]> {
+				{ "BlockedCategoryReport", new[] { "Malware", "Games" } }, { "BlockedPolicyTypeReport", new[] { "AntiVirus", "WebFiltering" } } })
+			{
+				Browser b = new Browser(_fixture.Host);
+				b.Get(report.Key + ".aspx");
+				b.Post(new Dictionary<string, string> { { "ddlRange", "3" } }, "ddlRange");
+				b.Post(new Dictionary<string, string> { { "dtDateFrom", day }, { "dtDateTo", day }, { "btnApplyDate", "Apply" } });
+				Assert.Equal(report.Value, b.Keys());
+				Assert.Equal("1", b.Page.Hidden("hTotalPages"));
+			}
 		}
 
 		[Fact]

@@ -59,7 +59,8 @@ namespace Reports.Tests
 		/// carol on play.games.test (Games, 3); three days ago: erin on trip.test (Travel, 4).
 		/// Blocked today: bob twice by web filtering (Gambling, "No gambling"), carol once by download control
 		/// (Software, "No programs"), dave twice by Kaspersky (Malware, "Virus scan"); three days ago erin once by web filtering
-		/// (Gambling, "No gambling").
+		/// (Gambling, "No gambling"); ten days ago alice and bob by web filtering (Games, "No games") and carol's download
+		/// by Kaspersky and BitDefender (Malware, "Virus scan").
 		/// </summary>
 		private void HistoryRows()
 		{
@@ -80,7 +81,7 @@ namespace Reports.Tests
 			Access(1002, 1002, 1001, 5, 5000, today, time);
 			Access(1003, 1004, 1003, 3, 3000, today, time);
 			Access(1005, 1005, 1004, 4, 4000, today.AddDays(-3), time);
-			foreach (string engine in new[] { "WebFiltering", "DownloadControl", "Kaspersky" })
+			foreach (string engine in new[] { "WebFiltering", "DownloadControl", "Kaspersky", "BitDefender" })
 				TestSupport.Fb("UPDATE OR INSERT INTO ENGINES (ENGINENAME) VALUES (@p0) MATCHING (ENGINENAME)", engine);
 			Blocked(1001, 1002, 1006, 1005, "No gambling", "WebFiltering", today, time);
 			Blocked(1002, 1002, 1007, 1005, "No gambling", "WebFiltering", today, time);
@@ -88,6 +89,10 @@ namespace Reports.Tests
 			Blocked(1004, 1004, 1009, 1007, "Virus scan", "Kaspersky", today, time);
 			Blocked(1006, 1004, 1009, 1007, "Virus scan", "Kaspersky", today, time);
 			Blocked(1005, 1005, 1006, 1005, "No gambling", "WebFiltering", today.AddDays(-3), time);
+			Blocked(1007, 1001, 1004, 1003, "No games", "WebFiltering", today.AddDays(-10), time);
+			Blocked(1008, 1002, 1004, 1003, "No games", "WebFiltering", today.AddDays(-10), time);
+			Blocked(1009, 1003, 1009, 1007, "Virus scan", "Kaspersky", today.AddDays(-10), time);
+			TestSupport.Fb("INSERT INTO ENGINEBLOCKED (ENGINEID, BLOCKEDID) SELECT ENGINEID, 1009 FROM ENGINES WHERE ENGINENAME = 'BitDefender'");
 		}
 
 		private static void Access(int user, int site, int category, int hits, long bytesIn, DateTime day, TimeSpan time)
