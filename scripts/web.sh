@@ -46,6 +46,8 @@ http {
     uwsgi_temp_path $RUN/temp/uwsgi;
     scgi_temp_path $RUN/temp/scgi;
     client_max_body_size 50m;
+    # Bodies stay in memory: nginx's workers (nobody when started as root) may not enter a private checkout.
+    client_body_buffer_size 50m;
     server {
         listen 127.0.0.1:$PORT;
         root $INSTALL/interface;

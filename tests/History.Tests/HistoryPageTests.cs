@@ -92,15 +92,12 @@ namespace History.Tests
 		}
 
 		/// <summary>
-		/// The exported file: what the response holds before the page. (Response.End aborts the request under a
-		/// server; the in-process host only completes it, so the page's markup follows the file.)
+		/// The exported file: the response holds it alone (the export suppresses what the page writes after it).
 		/// </summary>
 		internal static string Csv(WebResult result)
 		{
-			int page = result.Body.IndexOf("<!DOCTYPE", StringComparison.Ordinal);
-			string csv = page < 0 ? result.Body : result.Body.Substring(0, page);
-			Assert.DoesNotContain("<", csv);
-			return csv;
+			Assert.DoesNotContain("<", result.Body);
+			return result.Body;
 		}
 
 		[Fact]

@@ -45,12 +45,12 @@ namespace Reports.Tests
 			Assert.Equal(sortedAll, Csv(b).Skip(1).Select(line => line.Split(',')[0]).ToArray());
 		}
 
-		/// <summary>The CSV export's lines (the in-process host goes on with the page's markup after Response.End).</summary>
+		/// <summary>The CSV export's lines: the download holds the file alone, no page markup after it.</summary>
 		private static string[] Csv(Browser b)
 		{
 			string body = b.Download("btnExportCSV");
-			int markup = body.IndexOf("<!DOCTYPE", StringComparison.Ordinal);
-			return (markup < 0 ? body : body.Substring(0, markup)).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			Assert.DoesNotContain("<!DOCTYPE", body);
+			return body.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 		}
 
 		/// <summary>Clicks the menu item on the first row of the page; returns the address it sends the browser to.</summary>
