@@ -77,15 +77,22 @@ namespace Reports.Tests
 			Assert.Equal(new[] { "trip.test" }, Follow(b, link).Keys());
 		}
 
+		/// <summary>Opens the report on a custom range (ddlRange) of the one day, applied from the two date pickers.</summary>
+		private Browser OpenDay(string page, DateTime day)
+		{
+			Browser b = new Browser(_fixture.Host);
+			b.Get(page + ".aspx");
+			b.Post(new Dictionary<string, string> { { "ddlRange", "3" } }, "ddlRange");
+			string date = day.ToString("yyyy-MM-dd");
+			b.Post(new Dictionary<string, string> { { "dtDateFrom", date }, { "dtDateTo", date }, { "btnApplyDate", "Apply" } });
+			return b;
+		}
+
 		/// <summary>A custom range between the two date pickers; a From after the To is refused.</summary>
 		[Fact]
 		public void CustomRange()
 		{
-			Browser b = new Browser(_fixture.Host);
-			b.Get("CategoryReport.aspx");
-			b.Post(new Dictionary<string, string> { { "ddlRange", "3" } }, "ddlRange");
-			string day = DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd");
-			b.Post(new Dictionary<string, string> { { "dtDateFrom", day }, { "dtDateTo", day }, { "btnApplyDate", "Apply" } });
+			Browser b = OpenDay("CategoryReport", DateTime.Today.AddDays(-3));
 			Assert.Equal(new[] { "Travel" }, b.Keys());
 			b.Post(new Dictionary<string, string> { { "dtDateFrom", DateTime.Today.ToString("yyyy-MM-dd") }, { "btnApplyDate", "Apply" } });
 			Assert.Contains("'From' date cannot be after the 'To' date.", b.Page.Body);
@@ -140,14 +147,10 @@ namespace Reports.Tests
 		[Fact]
 		public void BlockedReportsCountThePagesOfTheirRows()
 		{
-			string day = DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd");
 			foreach (KeyValuePair<string, string[]> report in new Dictionary<string, string[]> {
 				{ "BlockedCategoryReport", new[] { "Malware", "Games" } }, { "BlockedPolicyTypeReport", new[] { "AntiVirus", "WebFiltering" } } })
 			{
-				Browser b = new Browser(_fixture.Host);
-				b.Get(report.Key + ".aspx");
-				b.Post(new Dictionary<string, string> { { "ddlRange", "3" } }, "ddlRange");
-				b.Post(new Dictionary<string, string> { { "dtDateFrom", day }, { "dtDateTo", day }, { "btnApplyDate", "Apply" } });
+				Browser b = OpenDay(report.Key, DateTime.Today.AddDays(-10));
 				Assert.Equal(report.Value, b.Keys());
 				Assert.Equal("1", b.Page.Hidden("hTotalPages"));
 			}
