@@ -183,9 +183,22 @@ namespace DataLogger
             }
         }
 
+        private static int TryExecuteNonQuery(SqlCommand command)
+        {
+            try
+            {
+                return command.ExecuteNonQuery();
+            }
+            catch (Exception ex)
+            {
+                DebugHelper.LogError(ex, Common.REPORTING_DEBUG);
+                return -1;
+            }
+        }
+
         /// <summary>
         /// When the user_domain check fails, drops five reporting tables; if one drop fails, the
-        /// rest are skipped and the error is only logged.
+        /// error is logged and the remaining drops still run.
         /// </summary>
         private void UpdateDBSchema(string sqlServer, string sqlServerUser,string sqlServerPass, string dbName) 
         {
@@ -210,13 +223,13 @@ namespace DataLogger
                     int ret;
 
                     DebugHelper.LogInfo("drop table user_domain...", Common.REPORTING_DEBUG);
-                    // The drop order is fixed; tables left undropped after an earlier failure stay
-                    // as they were.
+                    // The drop order is fixed; a failed drop is logged and the next one still
+                    // runs.
                     cmd = "drop table user_domain";
                     command = new SqlCommand(cmd, con);
                     command.CommandTimeout = mssqlCommandTimeoutInSeconds;
 
-                    ret = command.ExecuteNonQuery();
+                    ret = TryExecuteNonQuery(command);
                     DebugHelper.LogInfo("ret: " + ret, Common.REPORTING_DEBUG);
 
                     DebugHelper.LogInfo("drop table restricted_access...", Common.REPORTING_DEBUG);
@@ -224,7 +237,7 @@ namespace DataLogger
                     command = new SqlCommand(cmd, con);
                     command.CommandTimeout = mssqlCommandTimeoutInSeconds;
 
-                    ret = command.ExecuteNonQuery();
+                    ret = TryExecuteNonQuery(command);
                     DebugHelper.LogInfo("ret: " + ret, Common.REPORTING_DEBUG);
 
                     DebugHelper.LogInfo("drop table domain...", Common.REPORTING_DEBUG);
@@ -232,7 +245,7 @@ namespace DataLogger
                     command = new SqlCommand(cmd, con);
                     command.CommandTimeout = mssqlCommandTimeoutInSeconds;
 
-                    ret = command.ExecuteNonQuery();
+                    ret = TryExecuteNonQuery(command);
                     DebugHelper.LogInfo("ret: " + ret, Common.REPORTING_DEBUG);
 
                     DebugHelper.LogInfo("drop table category...", Common.REPORTING_DEBUG);
@@ -240,7 +253,7 @@ namespace DataLogger
                     command = new SqlCommand(cmd, con);
                     command.CommandTimeout = mssqlCommandTimeoutInSeconds;
 
-                    ret = command.ExecuteNonQuery();
+                    ret = TryExecuteNonQuery(command);
                     DebugHelper.LogInfo("ret: " + ret, Common.REPORTING_DEBUG);
 
                     DebugHelper.LogInfo("drop table users...", Common.REPORTING_DEBUG);
@@ -248,7 +261,7 @@ namespace DataLogger
                     command = new SqlCommand(cmd, con);
                     command.CommandTimeout = mssqlCommandTimeoutInSeconds;
 
-                    ret = command.ExecuteNonQuery();
+                    ret = TryExecuteNonQuery(command);
                     DebugHelper.LogInfo("ret: " + ret, Common.REPORTING_DEBUG);
 
                     // The connection is closed only on success; after an exception it is left
