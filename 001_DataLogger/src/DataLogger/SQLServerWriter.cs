@@ -397,8 +397,8 @@ namespace DataLogger
                         foreach (DataRow sqliteDataRow in sqliteDataSet.Tables["user_domain"].Rows)
                         {
 
-                            // A missing column or a wrong value type is only logged. The record
-                            // still reaches the domain step with partly stale values.
+                            // A missing column or a wrong value type is logged and the record is
+                            // skipped, so no stale values are written for it.
                             try
                             {
                                 newRow["totalBandwidth"] = sqliteDataRow["totalBandwidth"];
@@ -415,6 +415,7 @@ namespace DataLogger
                             catch (Exception)
                             {
                                 LANDETRO.WebMonitor.Common.DebugHelper.LogInfo("user name not written is  is: " + sqliteDataRow["userName"].ToString(), "ReportingDebug");
+                                continue;
                             }
 
                             // A domain missing from the map makes the cast yield null. The foreach
@@ -979,9 +980,13 @@ namespace DataLogger
                             }
                         }
 
-                        // categoryArr[0] is used without a check. A null array or an empty array
-                        // from FilterCategoryField throws here and aborts the whole table.
+                        // A null array or an empty array from FilterCategoryField means there is
+                        // no usable category, so that record is skipped.
                         String[] categoryArr = SQLiteRead.FilterCategoryField(blockedDataRow["category"].ToString());
+                        if (categoryArr == null || categoryArr.Length == 0)
+                        {
+                            continue;
+                        }
                         long categoryId = 0;
                         // Only the first category of a record is used, unlike WriteDomains, which
                         // handles every category.
