@@ -327,8 +327,13 @@ namespace DataLogger
             {
                 // Each child element maps its "id" attribute to its text, which is the SQL
                 // statement. A missing attribute gives the key "" and not an error.
-                foreach (XmlElement element in xmlElement)
+                foreach (XmlNode node in xmlElement)
                 {
+                    XmlElement element = node as XmlElement;
+                    if (element == null)
+                    {
+                        continue;
+                    }
                     // load the key to value pair
                     hashTable.Add(element.GetAttribute("id"), element.InnerText);
                 }
