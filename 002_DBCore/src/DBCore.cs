@@ -709,6 +709,28 @@ namespace DBCore
             return anonymizationEnabled;
         }
 
+        /// <summary>
+        /// The reporting database's connection string from the settings, with a 150-second
+        /// connect timeout.
+        /// </summary>
+        internal static string GetSQLServerConnectionString()
+        {
+            SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder();
+            csb.DataSource = settings.SQLServerName ?? "";
+            csb.InitialCatalog = settings.SQLDatabase ?? "";
+            csb.UserID = settings.SQLServerUsername ?? "";
+            string pw = settings.SQLServerPW ?? "";
+            // LoadSettings wraps a password containing a double quote in single quotes;
+            // the builder does its own quoting, so the raw value is passed.
+            if (pw.Contains("\"") && pw.Length >= 2 && pw.StartsWith("'") && pw.EndsWith("'"))
+            {
+                pw = pw.Substring(1, pw.Length - 2);
+            }
+            csb.Password = pw;
+            csb.ConnectTimeout = 150;
+            return csb.ConnectionString;
+        }
+
         internal void SaveReportingAnonymizationStatusToSqlDB(object reportingAnonymizationStatus)
         {
             ReportingAnonymizationStatus status = (ReportingAnonymizationStatus)reportingAnonymizationStatus;
@@ -723,9 +745,7 @@ namespace DBCore
                     SqlCommand command = null;
                     try
                     {
-                        sqlConn = new SqlConnection("Data Source=\"" + settings.SQLServerName + "\";Initial Catalog=\"" +
-                            settings.SQLDatabase + "\";User Id=\"" + settings.SQLServerUsername + "\";Password=" +
-                            settings.SQLServerPW + ";Connection Timeout=150");
+                        sqlConn = new SqlConnection(GetSQLServerConnectionString());
 
                         // The value put into the SQL text is only the digit 1 or 0 from a bool.
                         // The statement inserts the row or updates it if it already exists.

@@ -57,11 +57,7 @@ namespace DBCore
             // Builds the connection from the shared settings with a 150-second connect timeout;
             // the connection is opened and closed per fill and per write, not held open between
             // calls.
-            sqlConn = new SqlConnection("Data Source=\"" +
-                                        settings.SQLServerName + "\";Initial Catalog=\"" +
-                                        settings.SQLDatabase + "\";User Id=\"" +
-                                        settings.SQLServerUsername + "\";Password=" +
-                                        settings.SQLServerPW + ";Connection Timeout=150");
+            sqlConn = new SqlConnection(GetSQLServerConnectionString());
             
             // Commands must be prepared before any insert runs; they bind to sqlConn now and pick
             // up the transaction only in BeginTransaction.
@@ -91,11 +87,7 @@ namespace DBCore
         {
           // Same connection string as the property-bag constructor; this instance has no htPropBag
           // until WritePropBagListToDB assigns one per item.
-          sqlConn = new SqlConnection("Data Source=\"" +
-                                      settings.SQLServerName + "\";Initial Catalog=\"" +
-                                      settings.SQLDatabase + "\";User Id=\"" +
-                                      settings.SQLServerUsername + "\";Password=" +
-                                      settings.SQLServerPW + ";Connection Timeout=150");
+          sqlConn = new SqlConnection(GetSQLServerConnectionString());
             
             PrepareCmds();
 
