@@ -129,10 +129,12 @@ namespace DBCore
                 {
                     fbConn.Close();
                 }
-                // The connection is disposed after every run while the field keeps the same
-                // object, so later timer runs reopen that disposed connection.
+                // The connection is disposed after every run and the field is given a fresh
+                // connection with the same settings, so later timer runs can open it.
+                string connectionString = fbConn.ConnectionString;
                 fbTrans.Dispose();
                 fbConn.Dispose();
+                fbConn = new FbConnection(connectionString);
             }
         
         }
