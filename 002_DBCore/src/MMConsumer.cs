@@ -259,7 +259,7 @@ namespace DBCore
                                 try
                                 {
                                     DebugHelper.LogWarning("ProcessMessage: Sending request to cache failed.", "DBCore");
-                                    // After this abort, execution still reaches the commit below.
+                                    // After this abort, the commit below is skipped.
                                     pMessage.ReceiveTransAbort(1);
                                     DebugHelper.LogInfo("ProcessMessage: aborting MSMQ Transaction... OK", "DBCore");
                                 }
@@ -267,12 +267,13 @@ namespace DBCore
                                 {
                                     DebugHelper.LogError(e, "DBCore");
                                 }
+                                return;
                             }
                         }
                         else
                         // write to the database
                         {
-                            // The writer is disposed before the commit whether the write succeeded
+                            // The writer is disposed whether the write succeeded
                             // or not.
                             using (DBWriter dbw = new DBWriter(htMessageValues))
                             {
@@ -290,6 +291,7 @@ namespace DBCore
                                     {
                                         DebugHelper.LogError(e, "DBCore");
                                     }
+                                    return;
                                 }
 
                             }
