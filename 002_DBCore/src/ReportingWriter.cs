@@ -42,6 +42,11 @@ namespace DBCore
 		private int retryCategory = 0;
     	private int retryUser = 0;
     	private int retrySite = 0;
+
+        // cache keys added by this instance during the open transaction
+        private List<object> addedUsers = new List<object>();
+        private List<object> addedCategories = new List<object>();
+        private List<object> addedSites = new List<object>();
     	
         #endregion
 
@@ -381,6 +386,34 @@ namespace DBCore
         private void CommitTransaction()
         {
             sqlTrans.Commit();
+            addedUsers.Clear();
+            addedCategories.Clear();
+            addedSites.Clear();
+        }
+
+        /// <summary>
+        /// Removes cache entries added during a transaction that was not committed.
+        /// </summary>
+        private void DropUncommittedCacheEntries()
+        {
+            lock (userTableLock)
+            {
+                foreach (object key in addedUsers)
+                    userTable.Remove(key);
+            }
+            lock (categoryTableLock)
+            {
+                foreach (object key in addedCategories)
+                    categoryTable.Remove(key);
+            }
+            lock (sitesTableLock)
+            {
+                foreach (object key in addedSites)
+                    sitesTable.Remove(key);
+            }
+            addedUsers.Clear();
+            addedCategories.Clear();
+            addedSites.Clear();
         }
         #endregion
 
@@ -462,6 +495,7 @@ namespace DBCore
                 {
                     sqlTrans.Dispose();
                 }
+                DropUncommittedCacheEntries();
                 // The connection is disposed every time, so this instance cannot write again after
                 // this call.
                 sqlConn.Dispose();
@@ -534,6 +568,8 @@ namespace DBCore
                 {
                     sqlTrans.Dispose();
                 }
+
+                DropUncommittedCacheEntries();
             }
 
             return true;
@@ -1101,8 +1137,8 @@ namespace DBCore
 
                 sqlCommInsertUser.Parameters[0].Value = Convert.ToString(htPropBag["Username"]).ToLowerInvariant();
 
-                // Runs inside the caller's transaction; if that transaction is later rolled back
-                // the cached id may refer to a row that was never committed.
+                // Runs inside the caller's transaction; if that transaction is not committed
+                // the cached id is removed again by the write method.
                 sqlCommInsertUser.ExecuteNonQuery();
 
                 DebugHelper.LogInfo("InsertUser: DONE", "DBCore");
@@ -1119,6 +1155,7 @@ namespace DBCore
                     if (!userTable.ContainsKey(htPropBag["Username"]))
                     {
                         userTable.Add(htPropBag["Username"], userID);
+                        addedUsers.Add(htPropBag["Username"]);
                     }
                 }
             }
@@ -1199,6 +1236,7 @@ namespace DBCore
                     if (!categoryTable.ContainsKey(htPropBag["Category"]))
                     {
                         categoryTable.Add(htPropBag["Category"], categoryID);
+                        addedCategories.Add(htPropBag["Category"]);
                     }
                 }
             }
@@ -1282,6 +1320,7 @@ namespace DBCore
                     if (!sitesTable.ContainsKey(htPropBag["Site"]))
                     {
                         sitesTable.Add(htPropBag["Site"], siteID);
+                        addedSites.Add(htPropBag["Site"]);
                     }
                 }
             }
