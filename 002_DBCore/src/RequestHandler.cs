@@ -154,11 +154,12 @@ namespace DBCore
                 {
                     userName = Convert.ToString(htProps["FromIP"]);
                 }
-                sbKey.Append(Convert.ToString(htProps["Username"]));
+                sbKey.Append(userName);
                 sbKey.Append(Convert.ToString(htProps["Site"]));
                 sbKey.Append(Convert.ToString(htProps["ServiceTypeIn"]));
                 sbKey.Append(Convert.ToString(htProps["ServiceTypeOut"]));
                 sbKey.Append(Convert.ToString(htProps["PayloadTypeIn"]));
+                sbKey.Append(Convert.ToString(htProps["PayloadTypeOut"]));
                 sbKey.Append(Convert.ToString(htProps["NonRef"]));
                 // Only the calendar day takes part in the key, so records on the same day merge.
                 // The text comes from the current culture's short date format.
