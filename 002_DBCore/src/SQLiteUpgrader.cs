@@ -24,20 +24,33 @@ namespace DBCore
         private void CallbackT(object o)
         {
 
-            // Status 2 blocks a second start while a transfer is running. Setting Status 3
-            // afterwards, however, lets a later tick start the transfer again.
-            if ((Status != 2)  && (StartTime <= System.DateTime.Now))
+            // Status 2 blocks a second start while a transfer is running. The timer is disposed
+            // when the transfer starts, so no later tick starts it again.
+            if ((Status != 2) && (Status != 3) && (StartTime <= System.DateTime.Now))
             {  
                 Status = 2;
+                if (timer != null)
+                {
+                    timer.Dispose();
+                }
                 timer = null;  
-                StartUpgrade(); 
+                try
+                {
+                    StartUpgrade();
+                }
+                catch (Exception ex)
+                {
+                    DebugHelper.LogInfo("Upgrade failed: " + ex.Message, "DBCore");
+                    StatusString = ex.Message;
+                    Status = 3;
+                }
             }
         }
 
         /// <summary>
         /// Queues every file in the interface\App_Data folder under the installed path. The
-        /// registry Path value is used as a prefix with no separator added, so it has to end with a
-        /// backslash.
+        /// registry Path value is combined with the folder name, so a trailing backslash is
+        /// optional.
         /// </summary>
         private void StartUpgrade()
         {
@@ -47,7 +60,7 @@ namespace DBCore
             if (objSubKey != null)
             {
                 string SetupPath = Convert.ToString(objSubKey.GetValue("Path"));
-                SetupPath += "interface\\App_Data\\"; 
+                SetupPath = System.IO.Path.Combine(SetupPath, "interface\\App_Data\\"); 
 
                 DBRetriever retriever = new DBRetriever(@SetupPath);
 
