@@ -23,7 +23,7 @@ namespace LANDETRO.Common.AutoUpdate
             string PatchFileName,
             string OldFileName,
             string NewFileName,
-            UInt64 ApplyOptionFlags);
+            UInt32 ApplyOptionFlags);
 
 
         public AuDiff()

@@ -9,7 +9,7 @@
 #include <sys/wait.h>
 #include <unistd.h>
 
-int ApplyPatchToFile(const char *patch, const char *oldfile, const char *newfile, uint64_t flags)
+int ApplyPatchToFile(const char *patch, const char *oldfile, const char *newfile, uint32_t flags)
 {
 	int status;
 	pid_t pid = fork();
