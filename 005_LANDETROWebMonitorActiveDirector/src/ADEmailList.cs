@@ -85,7 +85,10 @@ namespace LANDETRO.WebMonitor.ActiveDirectory
                         emaillist.Add((string)sr.Properties["mail"][0]);
                     }
                 }
+                results.Dispose();
             }
+            searcher.Dispose();
+            de.Dispose();
 
             return emaillist;
         }
@@ -120,7 +123,10 @@ namespace LANDETRO.WebMonitor.ActiveDirectory
                         emaillist.Add((string)sr.Properties["mail"][0]);
                     }
                 }
+                results.Dispose();
             }
+            searcher.Dispose();
+            de.Dispose();
 
             return emaillist;
         }
