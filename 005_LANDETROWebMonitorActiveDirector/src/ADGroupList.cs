@@ -83,7 +83,10 @@ namespace LANDETRO.WebMonitor.ActiveDirectory
                         grouplist.Add((string)sr.Properties["cn"][0]);
                     }
                 }
+                results.Dispose();
             }
+            searcher.Dispose();
+            de.Dispose();
 
             return grouplist;
         }
@@ -118,7 +121,10 @@ namespace LANDETRO.WebMonitor.ActiveDirectory
                         grouplist.Add((string)sr.Properties["cn"][0]);
                     }
                 }
+                results.Dispose();
             }
+            searcher.Dispose();
+            de.Dispose();
 
             return grouplist;
         }
