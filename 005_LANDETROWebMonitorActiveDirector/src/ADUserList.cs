@@ -85,7 +85,10 @@ namespace LANDETRO.WebMonitor.ActiveDirectory
                         userlist.Add((string)sr.Properties["sAMAccountName"][0]);
                     }
                 }
+                results.Dispose();
             }
+            searcher.Dispose();
+            de.Dispose();
             return userlist;
         }
 
@@ -120,7 +123,10 @@ namespace LANDETRO.WebMonitor.ActiveDirectory
                         userList.Add((string)sr.Properties["sAMAccountName"][0]);
                     }
                 }
+                results.Dispose();
             }
+            searcher.Dispose();
+            de.Dispose();
 
             return userList;
         }    
