@@ -27,7 +27,7 @@ namespace WMCfgUpgradeTool
                 dbPath = wmPath;
                 logger.Write("Path to WMON is: " + wmPath);
                 // An empty path switches to interactive mode. The MDB path is then read from the
-                // console, while dbPath stays empty.
+                // console, and the SQLite file is placed beside it.
                 if (mdbPath.Trim() != string.Empty)
                 {
                     // mdbPath gets a leading backslash added, but GetDBPath appends without one,
@@ -40,6 +40,7 @@ namespace WMCfgUpgradeTool
                 {
                     Console.WriteLine("Enter path to avapicfg.mdb:");
                     mdbPath = Console.ReadLine(); //comes from WMON upgrade process
+                    dbPath = Path.Combine(Path.GetDirectoryName(mdbPath), "configuration.db");
                 }
 
                 //create sqlite DB if it doesn't exist
