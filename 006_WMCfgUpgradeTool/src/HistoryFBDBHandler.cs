@@ -81,6 +81,9 @@ namespace WMCfgUpgradeTool
             catch (Exception e)
             {
                 sw.WriteLine("Error: {0}", e.Message);
+                // Remove the incomplete database so the next run creates the schema again.
+                fbConn.Close();
+                File.Delete(fbConn.Database);
             }
             finally
             {
