@@ -112,7 +112,8 @@ namespace WMCfgUpgradeTool
             {
                 RegistryKey regk = Microsoft.Win32.Registry.LocalMachine;
                 regk = regk.OpenSubKey(@"SOFTWARE\LANDETRO\WebMonitor", false);
-                installpath = regk.GetValue("Path").ToString();
+                object regPath = regk == null ? null : regk.GetValue("Path");
+                installpath = regPath == null ? "" : regPath.ToString();
             }
             else
             {
