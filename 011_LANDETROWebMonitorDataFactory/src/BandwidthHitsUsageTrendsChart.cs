@@ -47,10 +47,10 @@ namespace LANDETRO.WebMonitor.DataFactory
 				StringBuilder sbQuery = new StringBuilder();
 				sbQuery.Append("SELECT ACCESS.ACCESSDATE, SUM(ACCESS.BYTESIN) AS DOWNLOADED, SUM(ACCESS.HITS) AS TOTALHITS FROM ACCESS ");
 
-				// The query uses a strict greater-than, so rows dated exactly 29 days back are
-				// excluded even though the slot list below includes that day.
+				// The query uses greater-than-or-equal, so rows dated exactly 29 days back are
+				// included, matching the oldest slot in the list below.
 				DateTime dtFrom = DateTime.Now.AddDays(-29);
-				sbQuery.Append(" WHERE ACCESS.ACCESSDATE > @ACCESSDATEFROM ");				
+				sbQuery.Append(" WHERE ACCESS.ACCESSDATE >= @ACCESSDATEFROM ");				
 				sbQuery.Append(" GROUP BY ACCESS.ACCESSDATE;");
 
 				BandwidthHitsChartObj bhChartObj;
