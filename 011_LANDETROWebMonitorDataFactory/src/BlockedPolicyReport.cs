@@ -56,9 +56,9 @@ namespace LANDETRO.WebMonitor.DataFactory
                     // The full report always joins the engine tables because its select list and
                     // grouping need the engine name.
                     string tables = " BLOCKED, ENGINES, ENGINEBLOCKED ";
-                    // The count query starts with BLOCKED alone and adds the engine tables only
-                    // when a policy type filter needs them. The count then never repeats a row per
-                    // engine link unless it must.
+                    // tablesForPages starts with BLOCKED alone and adds the engine tables only
+                    // when a policy type filter needs them. The count query itself uses the full
+                    // table list, because it counts policy and type pairs.
                     string tablesForPages = " BLOCKED ";
                     string refineQuery = "";
 
@@ -82,7 +82,7 @@ namespace LANDETRO.WebMonitor.DataFactory
                     }
                     if (policyTypeFilter.Trim() != "")
                     {
-                        // The engine tables are added to the count query only. The report query
+                        // The engine tables are added to tablesForPages only. The report query
                         // already holds them in its base table list.
                         tablesForPages += ", ENGINEBLOCKED, ENGINES ";
                         // "AntiVirus" is not a single engine name. It stands for the three engines
@@ -109,9 +109,10 @@ namespace LANDETRO.WebMonitor.DataFactory
                     if (pageNumber != -1)
                     {
                         StringBuilder sbPages = new StringBuilder();
-                        sbPages.Append("SELECT COUNT(DISTINCT BLOCKED.POLICYNAME) ");
+                        sbPages.Append("SELECT COUNT(DISTINCT BLOCKED.POLICYNAME || '|' || IIF(ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='BitDefender', 'AntiVirus', ENGINES.ENGINENAME)) ");
                         // Both dates are inclusive bounds.
-                        sbPages.Append(string.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", tablesForPages));
+                        sbPages.Append(string.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", tables));
+                        sbPages.Append(" AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ");
                         sbPages.Append(refineQuery);
                         sbPages.Append(blockedFilter);
 
