@@ -161,10 +161,11 @@ namespace LANDETRO.WebMonitor.DataHandler
                     sql += " limit " + recordsPerPage + " offset " + recordsPerPage * (pageNumber - 1);
                     SQLiteConnection conn = new SQLiteConnection("Data Source=" + dbPath + ";Version=3");
                     SQLiteDataAdapter adapt = new SQLiteDataAdapter(sql, conn);
+                    ds.Reset();
                     adapt.Fill(ds);
 
                     // The time column is added after Fill, so it exists only on the filled table.
-                    // A second call would fill into the same table again.
+                    // The DataSet is reset before each fill, so a second call starts from an empty set.
                     ds.Tables[0].Columns.Add("time");
 
                     conn.Open();
@@ -203,7 +204,6 @@ namespace LANDETRO.WebMonitor.DataHandler
                     //Retry getting activity log every 100ms for 10 times
                     errorCount++;
                     Thread.Sleep(100);
-                    // The retry runs the whole fill again into the same DataSet.
                     PopulateActivityLog();
                 }
                 else
