@@ -64,6 +64,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 using (SQLiteConnection con = new SQLiteConnection("Data Source=" + this.DatabasePath + ";Version=3"))
                 {
                     con.Open();
+                    SQLiteTransaction tx = con.BeginTransaction();
 
                     // Saving replaces the whole table. Every existing row is deleted first, so an
                     // empty dtNewItems leaves the list empty.
@@ -73,8 +74,8 @@ namespace LANDETRO.WebMonitor.DataHandler
                     cmd.ExecuteNonQuery();
 
                     // The input table must have Value and ItemType columns. Otherwise indexing the
-                    // row throws, and the catch below returns false after the delete has already
-                    // run.
+                    // row throws, the uncommitted delete is rolled back, and the catch below
+                    // returns false.
                     foreach (DataRow dr in dtNewItems.Rows)
                     {
                         SQLiteParameter parVal = new SQLiteParameter("Value");
@@ -92,6 +93,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                         cmd.ExecuteNonQuery();
                     }
 
+                    tx.Commit();
                     con.Close();
                 }
                 retValue = true;
