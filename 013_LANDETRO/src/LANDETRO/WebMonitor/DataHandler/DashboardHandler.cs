@@ -93,7 +93,6 @@ namespace LANDETRO.WebMonitor.DataHandler
                 if (DateTime.Now <= lastRead.AddMilliseconds(largestRefreshTime))
                 {
                     IDashboard dBoard = RetrieveDashboard();
-                    lastRead = DateTime.Now;
 
                     rwLock.AcquireWriterLock(5000);
                         dboard = dBoard;
@@ -101,7 +100,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     t = null;
 
-                    t = new Timer(CallbackT, null, 15000, refreshTime);
+                    t = new Timer(CallbackT, null, refreshTime, refreshTime);
                 }
                 else
                 {
