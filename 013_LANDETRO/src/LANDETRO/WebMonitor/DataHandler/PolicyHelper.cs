@@ -167,7 +167,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    UpdatePolicy(policyID, enabled, order);
+                    result = UpdatePolicy(policyID, enabled, order);
                 }
                 else
                 {
@@ -224,7 +224,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    DeletePolicy(policyID);
+                    result = DeletePolicy(policyID);
                 }
                 else
                 {
@@ -548,7 +548,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    InsertNewPolicy(id, name, description, enabled, order, notify_users,
+                    result = InsertNewPolicy(id, name, description, enabled, order, notify_users,
                         notify_admins, admin_notification_message, user_notification_message, rule_schedule);
                 }
                 else
@@ -652,7 +652,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    InsertNewPolicy(id, name, description, enabled, order, notify_users,
+                    result = InsertNewPolicy(id, name, description, enabled, order, notify_users,
                         notify_admins, admin_notification_message, user_notification_message, hours, bw, period);
                 }
                 else
@@ -735,7 +735,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    UpdatePolicy(policyID, name, description, notify_users, notify_admins,
+                    result = UpdatePolicy(policyID, name, description, notify_users, notify_admins,
                         admin_notification_message, user_notification_message, rule_schedule);
                 }
                 else
@@ -829,7 +829,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    UpdatePolicy(policyID, name, description, notify_users, notify_admins,
+                    result = UpdatePolicy(policyID, name, description, notify_users, notify_admins,
                         admin_notification_message, user_notification_message, bw, hours, period);
                 }
                 else
@@ -886,7 +886,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    DeletePolicyFileTypes(policyID);
+                    result = DeletePolicyFileTypes(policyID);
                 }
                 else
                 {
@@ -942,7 +942,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    DeletePolicyContentTypes(policyID);
+                    result = DeletePolicyContentTypes(policyID);
                 }
                 else
                 {
@@ -998,7 +998,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    DeletePolicyCategories(policyID);
+                    result = DeletePolicyCategories(policyID);
                 }
                 else
                 {
@@ -1088,7 +1088,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    SaveBrowsingPolicyCategories(policyID, dtCats);
+                    result = SaveBrowsingPolicyCategories(policyID, dtCats);
                 }
                 else
                 {
@@ -1170,7 +1170,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    SavePolicyCategories(policyID, dtCats);
+                    result = SavePolicyCategories(policyID, dtCats);
                 }
                 else
                 {
@@ -1299,7 +1299,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    SavePolicyContentTypes(policyID, dtContentTypes, isAv);
+                    result = SavePolicyContentTypes(policyID, dtContentTypes, isAv);
                 }
                 else
                 {
@@ -1424,7 +1424,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    SavePolicyFileTypes(policyID, dtFileTypes, isAv);
+                    result = SavePolicyFileTypes(policyID, dtFileTypes, isAv);
                 }
                 else
                 {
@@ -1482,7 +1482,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    DeletePolicyUsers(policyID);
+                    result = DeletePolicyUsers(policyID);
                 }
                 else
                 {
@@ -1522,15 +1522,16 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     SQLiteCommand customerCmd;
                     SQLiteParameter param;
-                    // Each row is inserted as its own statement with no enclosing transaction.
-                    // Rows written before a failing row stay in the table. An empty DataTable
+                    // All rows are inserted in one transaction. If a row fails, none of the rows
+                    // are kept. An empty DataTable
                     // inserts nothing and returns true.
+                    SQLiteTransaction myTransaction = sqlConn.BeginTransaction();
                     foreach (DataRow item in dtUsers.Rows)
                     {
                         insert = "INSERT INTO [" + TableName + "] ([parent_id], [name], [item_type]) VALUES (" +
                             "@Pid, @Name, @ItemType)";
 
-                        customerCmd = new SQLiteCommand(insert, sqlConn);
+                        customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                         param = new SQLiteParameter("Pid");
                         param.Value = policyID;
@@ -1546,6 +1547,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                         customerCmd.ExecuteNonQuery();
                     }
+                    myTransaction.Commit();
 
 
                     sqlConn.Close();
@@ -1559,7 +1561,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    SavePolicyUsers(policyID, dtUsers);
+                    result = SavePolicyUsers(policyID, dtUsers);
                 }
                 else
                 {
@@ -1598,15 +1600,16 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     SQLiteCommand customerCmd;
                     SQLiteParameter param;
-                    // Each site is inserted on its own with no transaction, so sites written
-                    // before a failure remain. The value comes from the "site" column of the
+                    // All sites are inserted in one transaction, so a failure keeps none of
+                    // them. The value comes from the "site" column of the
                     // DataRow.
+                    SQLiteTransaction myTransaction = sqlConn.BeginTransaction();
                     foreach (DataRow item in dtSites.Rows)
                     {
                         insert = "INSERT INTO [" + TableName + "] ([parent_id], [url]) VALUES (" +
                             "@Pid, @Name)";
 
-                        customerCmd = new SQLiteCommand(insert, sqlConn);
+                        customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                         param = new SQLiteParameter("Pid");
                         param.Value = policyID;
@@ -1618,6 +1621,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                         customerCmd.ExecuteNonQuery();
                     }
+                    myTransaction.Commit();
 
 
                     sqlConn.Close();
@@ -1631,7 +1635,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    SavePolicyExceptions(policyID, dtSites);
+                    result = SavePolicyExceptions(policyID, dtSites);
                 }
                 else
                 {
@@ -1687,7 +1691,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    DeletePolicyNotifications(policyID);
+                    result = DeletePolicyNotifications(policyID);
                 }
                 else
                 {
@@ -1725,14 +1729,15 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     SQLiteCommand customerCmd;
                     SQLiteParameter param;
-                    // One row is inserted per address, each on its own with no transaction. An
+                    // One row is inserted per address, all in one transaction. An
                     // empty list writes nothing and returns true.
+                    SQLiteTransaction myTransaction = sqlConn.BeginTransaction();
                     foreach (string item in lstNotifications)
                     {
                         insert = "INSERT INTO [" + TableName + "] ([parent_id], [email_address]) VALUES (" +
                             "@Pid, @Email)";
 
-                        customerCmd = new SQLiteCommand(insert, sqlConn);
+                        customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                         param = new SQLiteParameter("Pid");
                         param.Value = policyID;
@@ -1744,6 +1749,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                         customerCmd.ExecuteNonQuery();
                     }
+                    myTransaction.Commit();
 
                     sqlConn.Close();
                 }
@@ -1756,7 +1762,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    SavePolicyNotifications(policyID, lstNotifications);
+                    result = SavePolicyNotifications(policyID, lstNotifications);
                 }
                 else
                 {
