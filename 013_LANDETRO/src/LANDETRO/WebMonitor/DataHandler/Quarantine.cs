@@ -110,7 +110,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    GetItemsByFilter(filter, pageNumber, dbPath, itemsPerPage, out noOfPages);
+                    dtQuarantine = GetItemsByFilter(filter, pageNumber, dbPath, itemsPerPage, out noOfPages);
                 }
                 else
                 {
@@ -148,7 +148,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    getQuarTotals(dbPath, filter);
+                    itemsCount = getQuarTotals(dbPath, filter);
                 }
                 else
                 {
@@ -202,7 +202,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    GetNoOfItemsByFilter(conn, filterParts);
+                    noOfItems = GetNoOfItemsByFilter(conn, filterParts);
                 }
                 else
                 {
@@ -240,7 +240,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    GetNoOfPages(conn, filterParts, itemsPerPage);
+                    noOfPages = GetNoOfPages(conn, filterParts, itemsPerPage);
                 }
                 else
                 {
@@ -434,7 +434,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    GetTempTTL(conn);
+                    hoursLeft = GetTempTTL(conn);
                 }
                 else
                 {
@@ -676,7 +676,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     errorCount++;
                     Thread.Sleep(100);
-                    GetItemByID(dbPath, itemID);
+                    htValues = GetItemByID(dbPath, itemID);
                 }
                 else
                 {
