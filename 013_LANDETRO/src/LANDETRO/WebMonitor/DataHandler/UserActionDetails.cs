@@ -166,6 +166,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                    DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
                    errorCount++;
                    Thread.Sleep(100);
+                   ds.Reset();
                    PopulateUserActionDetails();
                }
                else
