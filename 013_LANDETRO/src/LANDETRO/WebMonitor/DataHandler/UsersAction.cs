@@ -97,13 +97,13 @@ namespace LANDETRO.WebMonitor.DataHandler
         /// <returns></returns>
         private int GetActionPageSize(string configPath)
         {
-            // Used if the config read throws; int.TryParse writes 0 when the stored text is not a
-            // number.
+            // Used if the config read throws or the stored text is not a number.
             int recordsPerPgae = 500;
             try
             {
                 ConfigSettings obj = new ConfigSettings(configPath, "Config", "Stats_Results_Per_Page");
-                int.TryParse(obj.GetOptionValue("500"), out recordsPerPgae);
+                if (!int.TryParse(obj.GetOptionValue("500"), out recordsPerPgae))
+                    recordsPerPgae = 500;
             }
             catch { }
             return recordsPerPgae;
@@ -289,6 +289,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     DebugHelper.LogError(sqlEx, "LANDETRO.WebMonitor.DataHandler");
                     errorCount++;
                     Thread.Sleep(100);
+                    ds.Reset();
                     PopulateUserActions();
                 }
                 else
