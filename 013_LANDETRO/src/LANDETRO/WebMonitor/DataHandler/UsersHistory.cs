@@ -114,7 +114,7 @@ namespace LANDETRO.WebMonitor.DataHandler
             try
             {
                 ConfigSettings obj = new ConfigSettings(configPath, "Config", "Stats_Results_Per_Page");
-                int.TryParse(obj.GetOptionValue("500"), out recordsPerPgae);
+                if (!int.TryParse(obj.GetOptionValue("500"), out recordsPerPgae)) recordsPerPgae = 500;
             }
             catch { }
             return recordsPerPgae;
@@ -240,6 +240,8 @@ namespace LANDETRO.WebMonitor.DataHandler
                     DebugHelper.LogError(sqlEx, "LANDETRO.WebMonitor.DataHandler");
                     errorCount++;
                     Thread.Sleep(100);
+                    ds.Reset();
+                    chartValuesList.Clear();
                     PopulateUserHistory();
                 }
                 else
