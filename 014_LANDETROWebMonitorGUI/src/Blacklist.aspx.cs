@@ -63,7 +63,7 @@ namespace LANDETRO.WebMonitor.GUI
         #region --- Control Fx ---
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()
