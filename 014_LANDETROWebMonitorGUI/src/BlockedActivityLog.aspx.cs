@@ -452,6 +452,7 @@ namespace LANDETRO.WebMonitor.GUI
 			{
 				ReportsRange.StartDate = dtDateFrom.SelectedDate.Value;
 				ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
+				this.pageNumber = 1;
 
 				PopulateGrid(this.SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
 			}
