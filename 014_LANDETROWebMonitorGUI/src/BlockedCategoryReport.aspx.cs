@@ -320,6 +320,7 @@ namespace LANDETRO.WebMonitor.GUI
                 // The chosen dates are saved in ReportsRange so other report pages start from the
                 // same range.
                 ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
+                pageNumber = 1;
                 PopulateGrid(SortField,dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
             }
             else
