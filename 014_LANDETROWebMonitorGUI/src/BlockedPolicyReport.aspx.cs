@@ -251,6 +251,7 @@ namespace LANDETRO.WebMonitor.GUI
                 // other reports open with the same dates.
                 ReportsRange.StartDate = dtDateFrom.SelectedDate.Value;
                 ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
+                pageNumber = 1;
                 PopulateGrid(SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
             }
         }
