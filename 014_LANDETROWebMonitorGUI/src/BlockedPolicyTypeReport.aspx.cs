@@ -309,6 +309,7 @@ namespace LANDETRO.WebMonitor.GUI
             // dates.
             ReportsRange.StartDate = dtDateFrom.SelectedDate.Value;
             ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
+            pageNumber = 1;
             this.PopulateGrid(this.SortField,
                 dtDateFrom.SelectedDate.Value,
                 dtDateTo.SelectedDate.Value);
