@@ -156,6 +156,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 ReportsRange.StartDate =  this.dtDateFrom.SelectedDate.Value;
                 ReportsRange.EndDate = this.dtDateTo.SelectedDate.Value;
+                this.pageNumber = 1;
                 this.PopulateGrid(this.SortField, this.dtDateFrom.SelectedDate.Value, this.dtDateTo.SelectedDate.Value);
             }
             else
