@@ -88,8 +88,8 @@ namespace LANDETRO.WebMonitor.GUI
         }
 
         /// <summary>
-        /// Cells are written with their ToString text and no quoting or escaping; a DBNull cell
-        /// becomes an empty field.
+        /// Cells are written with their ToString text, quoted when they contain a comma, quote or
+        /// line break; a DBNull cell becomes an empty field.
         /// </summary>
         private void WriteRows(DataTable dt)
         {
@@ -98,7 +98,9 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 for (int i = 0; i < dt.Columns.Count; i++)
                 {
-                    fields = fields + dr[i] + ", ";
+                    string cell = QuoteField(dr[i].ToString());
+                    // A quoted cell follows its comma directly, so that readers see the quote.
+                    fields = (cell.StartsWith("\"") ? fields.TrimEnd(' ') : fields) + cell + ", ";
                 }
                 // Trims the final ", " from each row; for example "a, b, " becomes "a, b".
                 fields = fields.Remove(fields.Length - 2);
@@ -107,6 +109,13 @@ namespace LANDETRO.WebMonitor.GUI
                 // Resetting the buffer keeps each row from carrying the previous row's text.
                 fields = string.Empty;
             }
+        }
+
+        private static string QuoteField(string value)
+        {
+            if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+                return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
     }
 }
