@@ -388,6 +388,7 @@ namespace LANDETRO.WebMonitor.GUI
                 ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
                 dateFrom = dtDateFrom.SelectedDate.Value.ToShortDateString();
                 dateTo = dtDateTo.SelectedDate.Value.ToShortDateString();
+                pageNumber = 1;
                 PopulateGrid(SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
             }
             else
@@ -740,6 +741,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         protected void chkbxNonRef_CheckedChanged(object sender, EventArgs e)
         {
+            pageNumber = 1;
             PopulateGrid(SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
         }
 
