@@ -57,7 +57,7 @@ namespace LANDETRO.WebMonitor.GUI
                         // calls run.
                         ForcePageFlush();
                         // The cookie's true value selects the maximized panel in both branches. If
-                        // reading the cookie throws, the catch below writes a fresh "false"
+                        // reading the cookie throws, the catch below tries to write a fresh "false"
                         // cookie, but the panels keep their markup defaults for this request.
                         bool cookieval = CookieHelper.GetDashboardCookieValue(Server, Request);
                         // Component state 3 or 4 selects the FreeWare panels instead of the normal
@@ -104,7 +104,14 @@ namespace LANDETRO.WebMonitor.GUI
                     catch
                     {
                         DebugHelper.LogWarning("Cookie is not initialised!", "LANDETRO.WebMonitor.GUI");
-                        CookieHelper.SetDashboardCookie(false, Response);
+                        try
+                        {
+                            CookieHelper.SetDashboardCookie(false, Response);
+                        }
+                        catch (Exception cookieEx)
+                        {
+                            DebugHelper.LogError(cookieEx, "LANDETRO.WebMonitor.GUI");
+                        }
                     }
 
                     // Items must be added before the refresh block sets SelectedValue, because
@@ -180,7 +187,14 @@ namespace LANDETRO.WebMonitor.GUI
                     catch
                     {
                         DebugHelper.LogWarning("Refresh Cookie is not initialised!", "LANDETRO.WebMonitor.GUI");
-                        CookieHelper.SetDashboardRefreshCookie("", Response);
+                        try
+                        {
+                            CookieHelper.SetDashboardRefreshCookie("", Response);
+                        }
+                        catch (Exception cookieEx)
+                        {
+                            DebugHelper.LogError(cookieEx, "LANDETRO.WebMonitor.GUI");
+                        }
                         chkbxAutoRefresh.Checked = false;
                         cmbRefreshTime.SelectedValue = "30"; // default value
                         // hiddenTime holds milliseconds, as Button1_Click reads it.
@@ -685,9 +699,9 @@ namespace LANDETRO.WebMonitor.GUI
 
                 ChartHitsBandwidth.PlotArea.EmptySeriesMessage.TextBlock.Text = "No Data";
 
-                // Unlike the other charts, this loop starts at series 1. Series 0 is not cleared
-                // here; both series then get their items through AddItem below.
-                for (int s = 1; s < ChartHitsBandwidth.Series.Count; s++)
+                // Every series is cleared here; both series then get their items through AddItem
+                // below.
+                for (int s = 0; s < ChartHitsBandwidth.Series.Count; s++)
                 {
                     ChartHitsBandwidth.Series[s].Clear();
                 }
@@ -784,6 +798,7 @@ namespace LANDETRO.WebMonitor.GUI
                 // The X axis is switched to manual scale above, so the 24 labels "00:00" to
                 // "23:00" are added by hand. Only the hour of each DateTime is shown; today's date
                 // just makes the value valid.
+                ChartHitsBandwidth.PlotArea.XAxis.Items.Clear();
                 for (i = 0; i < 24; i++)
                 {
                     DateTime dt = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, i, 0, 0);
@@ -838,13 +853,12 @@ namespace LANDETRO.WebMonitor.GUI
                     // check if unknown has value
                     if (HitsTable.Rows.Contains("unknown"))
                     {
-                        // A copy of the row is built before the original is deleted, because
-                        // Delete on a row the table already held only marks it Deleted. Adding the
+                        // A copy of the row is built before the original is removed. Adding the
                         // copy then places it after every other row.
                         DataRow unknownRow = HitsTable.NewRow();
                         unknownRow["category"] = HitsTable.Rows.Find("unknown")["category"];
                         unknownRow["hits"] = HitsTable.Rows.Find("unknown")["hits"];
-                        HitsTable.Rows.Find("unknown").Delete();
+                        HitsTable.Rows.Remove(HitsTable.Rows.Find("unknown"));
                         HitsTable.Rows.Add(unknownRow);
                     }
                 }
@@ -956,7 +970,7 @@ namespace LANDETRO.WebMonitor.GUI
                         DataRow unknownRow = BandwidthTable.NewRow();
                         unknownRow["category"] = BandwidthTable.Rows.Find("unknown")["category"];
                         unknownRow["bandwidth"] = BandwidthTable.Rows.Find("unknown")["bandwidth"];
-                        BandwidthTable.Rows.Find("unknown").Delete();
+                        BandwidthTable.Rows.Remove(BandwidthTable.Rows.Find("unknown"));
                         BandwidthTable.Rows.Add(unknownRow);
                     }
                 }
