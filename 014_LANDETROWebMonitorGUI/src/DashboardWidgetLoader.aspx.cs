@@ -82,9 +82,36 @@ namespace LANDETRO.WebMonitor.GUI
                 this.ControlWidth.Value = Request.QueryString["controlWidth"];
                 this.ControlDiv.Value = Request.QueryString["divName"];
             }
-            this.MaxWindowDiv.Controls.Add(this.LoadControl(this.ControlToLoad.Value));
+            if (IsDashboardWidget(this.ControlToLoad.Value))
+            {
+                this.MaxWindowDiv.Controls.Add(this.LoadControl(this.ControlToLoad.Value));
+            }
             this.RadAjaxManager1.ResponseScripts.Add("setDiv('" + EncodeJsString(GetPageTitle()) + "','" + EncodeJsString(this.ControlHeight.Value) + "','" + EncodeJsString(this.ControlWidth.Value) + "','" + EncodeJsString(this.ControlDiv.Value) + "');");
 
+        }
+
+        private static bool IsDashboardWidget(string control)
+        {
+            if (string.IsNullOrEmpty(control))
+            {
+                return false;
+            }
+            switch (control.ToLower())
+            {
+                case "bandwidthusagetrends.ascx":
+                case "hitsovertime.ascx":
+                case "todaysstats.ascx":
+                case "topblockedcategoriesbyhits.ascx":
+                case "topcategoriesbyhits.ascx":
+                case "topcategoriesbybandwidth.ascx":
+                case "latestblockedthreats.ascx":
+                case "latestblockedrequests.ascx":
+                case "latestblockedcategories.ascx":
+                case "hitsbandwidthchart.ascx":
+                    return true;
+                default:
+                    return false;
+            }
         }
 
         private static string EncodeJsString(string value)
@@ -110,7 +137,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         private string GetPageTitle()
         {
-            switch (this.ControlToLoad.Value.ToLower())
+            switch ((this.ControlToLoad.Value ?? string.Empty).ToLower())
             {
                 case "bandwidthusagetrends.ascx":
                     return "Bandwidth Usage Trends";
