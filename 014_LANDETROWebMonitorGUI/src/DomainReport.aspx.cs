@@ -485,6 +485,7 @@ namespace LANDETRO.WebMonitor.GUI
                 // reads for pages that are not a search.
                 this.ReportsRange.StartDate = dtDateFrom.SelectedDate.Value;
                 this.ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
+                this.pageNumber = 1;
                 PopulateGrid(this.SortField, dtDateFrom.SelectedDate.Value,
                     dtDateTo.SelectedDate.Value);
             }
@@ -912,6 +913,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         protected void chkbxNonRef_CheckedChanged(object sender, EventArgs e)
         {
+            this.pageNumber = 1;
             PopulateGrid(this.SortField, dtDateFrom.SelectedDate.Value,
                 dtDateTo.SelectedDate.Value);
         }
