@@ -11,7 +11,7 @@ namespace LANDETRO.WebMonitor.GUI
         {
             // The test file is looked for two levels up from the application folder, and its
             // presence alone decides the answer.
-            string TestFilePath = Request.PhysicalApplicationPath.TrimEnd('\\')+@"..\..\LiveRulesB.txt";
+            string TestFilePath = Request.PhysicalApplicationPath.TrimEnd('\\')+@"\..\..\LiveRulesB.txt";
             if (File.Exists(TestFilePath))
             {
                 return true;
