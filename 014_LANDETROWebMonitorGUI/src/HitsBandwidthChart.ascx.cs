@@ -37,9 +37,9 @@ namespace LANDETRO.WebMonitor.GUI
                 ChartHitsBandwidth.Style.Clear();
                 ChartHitsBandwidth.PlotArea.EmptySeriesMessage.TextBlock.Text = "No Data";
 
-                // Starts at 1, so series 0 is never cleared before items are added. Series 1 is
-                // cleared here because i starts at 1 and the designer defines at least two series.
-                for (int i = 1; i < ChartHitsBandwidth.Series.Count; i++)
+                // Every series is cleared before items are added. The designer defines at least
+                // two series.
+                for (int i = 0; i < ChartHitsBandwidth.Series.Count; i++)
                 {
                     ChartHitsBandwidth.Series[i].Clear();
                 }
