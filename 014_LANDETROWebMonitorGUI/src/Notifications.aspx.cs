@@ -273,7 +273,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 HideErrorNote();
                 // The stale list is cleared first. If the load fails partway, a later save then
-                // writes an empty recipient list rather than the old one.
+                // keeps the stored recipient list.
                 Session["AlertingList"] = null;
                 string sdbPath = LANDETRO.WebMonitor.GUI.DBHelper.GetConfigurationDBPath(Request);
                 ConfigSettings cfg = new ConfigSettings(sdbPath, "Config", "Notifications_Email_Address");
@@ -370,8 +370,8 @@ namespace LANDETRO.WebMonitor.GUI
                 DataTable dtAlertingList = Session["AlertingList"] as DataTable;
                 List<String> listNotifyAddresses = new List<String>();
 
-                // With no session list (for example an expired session) an empty list is passed
-                // on, which means no recipients are stored.
+                // A missing session list (for example an expired session) leaves the stored
+                // recipients as they are.
                 if (dtAlertingList != null)
                 {
 
@@ -379,11 +379,10 @@ namespace LANDETRO.WebMonitor.GUI
                     {
                         listNotifyAddresses.Add(row["Value"].ToString());
                     }
-                }
 
-                
                     NotificationHelper notificationHelper = new NotificationHelper(sDBPath, "tb_NotificationEmailList");
                     notificationHelper.UpdateNotifications(listNotifyAddresses);
+                }
 
                     // The native helper is told only after every database write has succeeded. An
                     // exception above skips it and shows the error instead.
