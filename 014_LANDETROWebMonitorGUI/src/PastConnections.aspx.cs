@@ -450,10 +450,7 @@ namespace LANDETRO.WebMonitor.GUI
                 contentPanel.Visible = true;
 
                 // Paging controls are hidden when everything fits on one page.
-                if (TotalPages < 2)
-                {
-                    pnlPaging.Visible = false;
-                }
+                pnlPaging.Visible = !(TotalPages < 2);
 
                 lblCurrentPage.Text = txtCurrentPage.Text = PageNumber.ToString();
                 lblTotalPages.Text = TotalPages.ToString();
