@@ -576,11 +576,12 @@ namespace LANDETRO.WebMonitor.GUI
                     if (this.chkChainedProxy.Checked)
                     {
                         // Always true here, since the outer branch is reached only when the box
-                        // holds the placeholder. The stored encrypted password from the session is
-                        // kept as it is and is not encrypted a second time.
+                        // holds the placeholder. The stored encrypted password from the session, or
+                        // from the file if the session has expired, is kept as it is and is not
+                        // encrypted a second time.
                         if (this.txtChainedPassword.Text == "          ")
                         {
-                            proxyConfig.ChainedProxyEncryptedPassword = Session["EncryptedPass"] as string;
+                            proxyConfig.ChainedProxyEncryptedPassword = (Session["EncryptedPass"] as string) ?? proxyConfig.ChainedProxyEncryptedPassword;
                         }
                         else
                         {
@@ -593,9 +594,8 @@ namespace LANDETRO.WebMonitor.GUI
                     }
                 }
 
-                // If the session has expired this is null, and the configuration is written
-                // without any exception list.
-                proxyConfig.IPsThatWillNotBeAuthenticated = Session["IPExceptionList"] as List<string>;
+                // If the session has expired this is null, and the stored exception list is kept.
+                proxyConfig.IPsThatWillNotBeAuthenticated = (Session["IPExceptionList"] as List<string>) ?? proxyConfig.IPsThatWillNotBeAuthenticated;
 
                 string encPass = "";
 
@@ -1219,9 +1219,9 @@ namespace LANDETRO.WebMonitor.GUI
                 {
                     try
                     {
-                        // GetFileName strips any client path, leaving only the name, so the
-                        // temporary copy lands directly in the DB root.
-                        string savePath = Path.GetFileName(radUploadCert.UploadedFiles[0].FileName);
+                        // A unique name keeps only the client file's extension, so the temporary
+                        // copy lands directly in the DB root without replacing any stored file.
+                        string savePath = Guid.NewGuid().ToString("N") + Path.GetExtension(radUploadCert.UploadedFiles[0].FileName);
                         savePath = DBHelper.GetDBRootPath(Request) + savePath;
                         radUploadCert.UploadedFiles[0].SaveAs(savePath);
                         SecureString secPass = null;
