@@ -753,6 +753,7 @@ namespace LANDETRO.WebMonitor.GUI
                     ArrayList theRules = (ArrayList)Session["SCRules"];
 
                     LANDETRO.WebMonitor.DataHandler.PolicyHelper thePolicyHelper = new LANDETRO.WebMonitor.DataHandler.PolicyHelper(DBHelper.GetConfigurationDBPath(Request), "tb_WebFilteringPolicies");
+                    bool theDeleteFailed = false;
                     // Live rules get their enabled flag and order written back. Deleted rules have
                     // their list items, their policy row and their user, category and notification
                     // rows removed, one table at a time, through the same helper by changing
@@ -767,8 +768,8 @@ namespace LANDETRO.WebMonitor.GUI
                         else
                         {
                             // A failure while deleting one rule is logged and shown, but the loop
-                            // continues with the other rules, and the success note below replaces
-                            // this error at the end.
+                            // continues with the other rules, and the success note below is then
+                            // not shown.
                             try
                             {
                                 LANDETRO.WebMonitor.DataHandler.SiteCategoryRule theSCRule = new LANDETRO.WebMonitor.DataHandler.SiteCategoryRule(DBHelper.GetConfigurationDBPath(Request), theRule.RuleID);
@@ -786,6 +787,7 @@ namespace LANDETRO.WebMonitor.GUI
                             }
                             catch (System.Exception theErr)
                             {
+                                theDeleteFailed = true;
                                 ShowErrorNote("Error: " + theErr.Message);
                                 LANDETRO.WebMonitor.Common.DebugHelper.LogError(theErr, "LANDETRO.WebMonitor.GUI");
                             }
@@ -799,8 +801,11 @@ namespace LANDETRO.WebMonitor.GUI
                     LANDETRO.WebMonitor.Common.DebugHelper.LogInfo("ConfigChanged returned: " + result.ToString(), "LANDETRO.WebMonitor.GUI");
 
                     HideAttentionNote();
-                    HideErrorNote();
-                    ShowSaveSuccessfulNote("Settings Saved");
+                    if (!theDeleteFailed)
+                    {
+                        HideErrorNote();
+                        ShowSaveSuccessfulNote("Settings Saved");
+                    }
                 }
             }//End of try
             catch (System.Exception theErr)
