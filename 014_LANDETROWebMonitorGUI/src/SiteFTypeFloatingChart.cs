@@ -110,9 +110,9 @@ namespace LANDETRO.WebMonitor.GUI
                {
                   // A hit lasting several slots has its bytes spread evenly over consecutive
                   // slots, each share rounded. For example, 1000 bytes over 3 slots adds 333 to
-                  // each, 999 in total. A lifetime of 0 or less adds nothing. If timeslot +
-                  // lifetime passes 288, the index throws and the whole chart is abandoned.
-                  for (int j = 0; j < accessLifeTime; j++)
+                  // each, 999 in total. A lifetime of 0 or less adds nothing. Shares that would
+                  // fall past the last slot of the day are left out.
+                  for (int j = 0; j < accessLifeTime && accessTimeSlot + j < 288; j++)
                   {
                      arrOutgoingByteCount[accessTimeSlot + j] = arrOutgoingByteCount[accessTimeSlot + j] + (uint)Math.Round((double)accessBytesOut / (double)accessLifeTime, 0);
                      arrIncomingByteCount[accessTimeSlot + j] = arrIncomingByteCount[accessTimeSlot + j] + (uint)Math.Round((double)accesssBytesIn / (double)accessLifeTime, 0);
@@ -121,6 +121,7 @@ namespace LANDETRO.WebMonitor.GUI
             }
             sqldrReportAccess.Close();
             sqlcReportAccess.Dispose();
+            sqlcnDB.Dispose();
             #endregion
             //Load up the dataset with incoming data on the even slots and outgoing data on the odd slots
             int j1 = 0;
@@ -335,6 +336,7 @@ namespace LANDETRO.WebMonitor.GUI
                            myColumn2.SetPixel(1, k, ColorTranslator.FromHtml("#00CC00"));
                         }
                         p_Graphics.DrawImage(myColumn2, i, 0);
+                        myColumn2.Dispose();
                      }
                      iBarvalue = arrOutgoing[j];
                      if (iBarvalue != 0)
@@ -357,6 +359,7 @@ namespace LANDETRO.WebMonitor.GUI
                            myColumn2.SetPixel(1, k, ColorTranslator.FromHtml("#0000FF"));
                         }
                         p_Graphics.DrawImage(myColumn2, i, 0);
+                        myColumn2.Dispose();
                      }
                   }
                   else //Same routine as above- however, we are just reversing the color scheme.
@@ -382,6 +385,7 @@ namespace LANDETRO.WebMonitor.GUI
                            myColumn2.SetPixel(1, k, ColorTranslator.FromHtml("#0000FF"));
                         }
                         p_Graphics.DrawImage(myColumn2, i, 0);
+                        myColumn2.Dispose();
                      }
                      iBarvalue = arrIncoming[j];
                      if (iBarvalue != 0)
@@ -404,6 +408,7 @@ namespace LANDETRO.WebMonitor.GUI
                            myColumn2.SetPixel(1, k, ColorTranslator.FromHtml("#00CC00"));
                         }
                         p_Graphics.DrawImage(myColumn2, i, 0);
+                        myColumn2.Dispose();
                      }
                   }
                   // The inner catch is per column. A failure on one slot is logged and the rest
