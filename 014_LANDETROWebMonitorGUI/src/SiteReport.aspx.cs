@@ -362,6 +362,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 ReportsRange.StartDate = dtDateFrom.SelectedDate.Value;
                 ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
+                pageNumber = 1;
                 PopulateGrid(SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
             }
             else
@@ -699,6 +700,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         protected void chkbxNonRef_CheckedChanged(object sender, EventArgs e)
         {
+            pageNumber = 1;
             PopulateGrid(SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
         }
 
