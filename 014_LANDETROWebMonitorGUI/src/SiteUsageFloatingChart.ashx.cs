@@ -70,10 +70,12 @@ namespace LANDETRO.WebMonitor.GUI
                                  + "where a.siterowid = @RowId and u.rowid = a.userrowid and u.name = @User "
                                  + "order by a.timeslot";
 
-                SQLiteConnection sqlConnection = new SQLiteConnection("Data Source=" + sDBPath + ";Version=3");
+                using (SQLiteConnection sqlConnection = new SQLiteConnection("Data Source=" + sDBPath + ";Version=3"))
+                {
                 sqlConnection.Open();
 
-                SQLiteCommand sqlCommand = new SQLiteCommand(sSqlQuery, sqlConnection);
+                using (SQLiteCommand sqlCommand = new SQLiteCommand(sSqlQuery, sqlConnection))
+                {
 
                 SQLiteParameter rowIdParameter = new SQLiteParameter("RowId");
                 rowIdParameter.Value = Convert.ToInt64(sRowId);
@@ -83,7 +85,8 @@ namespace LANDETRO.WebMonitor.GUI
                 userParameter.Value = sUser;
                 sqlCommand.Parameters.Add(userParameter);
 
-                SQLiteDataReader sqlReader = sqlCommand.ExecuteReader();
+                using (SQLiteDataReader sqlReader = sqlCommand.ExecuteReader())
+                {
 
                 #region ProcessResults
 
@@ -103,10 +106,9 @@ namespace LANDETRO.WebMonitor.GUI
                     else
                     {
                         // A record spanning several slots is spread evenly over them, each share
-                        // rounded, e.g. 1000 bytes over 3 slots adds 333 to each. The spread needs
-                        // timeslot + lifetime to stay within 288, or the index runs past the array
-                        // and the whole chart is lost to the catch.
-                        for (int i = 0; i < iLifetime; i++)
+                        // rounded, e.g. 1000 bytes over 3 slots adds 333 to each. Shares that would
+                        // fall past the last slot of the day are left out.
+                        for (int i = 0; i < iLifetime && iTimeslot + i < 288; i++)
                         {
 
                             // Sums are uint, so a slot total beyond about 4 GB wraps around
@@ -120,6 +122,9 @@ namespace LANDETRO.WebMonitor.GUI
                 sqlReader.Close();
                 sqlCommand.Dispose();
                 sqlConnection.Close();
+                }
+                }
+                }
                 #endregion
 
                 #region PrepareDataArray
@@ -339,6 +344,7 @@ namespace LANDETRO.WebMonitor.GUI
 
                                 //Need to start from beginning of chart in a loop according to resolution of chart
                                 p_Graphics.DrawImage(objChartBarBytes, i, 0);
+                                objChartBarBytes.Dispose();
                             }
 
                             //Plotting inbyte imageon top of outbyte image always(bluish)
@@ -363,6 +369,7 @@ namespace LANDETRO.WebMonitor.GUI
 
                                 //Need to start from beginning of chart in a loop according to resolution of chart
                                 p_Graphics.DrawImage(objChartBarBytes, i, 0);
+                                objChartBarBytes.Dispose();
                             }
                         }
                         else
@@ -391,6 +398,7 @@ namespace LANDETRO.WebMonitor.GUI
 
                                 //Need to start from beginning of chart in a loop according to resolution of chart
                                 p_Graphics.DrawImage(objChartBarBytes, i, 0);
+                                objChartBarBytes.Dispose();
                             }
 
                             iBytes = arrOutBytes[t];
@@ -414,6 +422,7 @@ namespace LANDETRO.WebMonitor.GUI
 
                                 //Need to start from beginning of chart in a loop according to resolution of chart
                                 p_Graphics.DrawImage(objChartBarBytes, i, 0);
+                                objChartBarBytes.Dispose();
                             }
                         }
                         // Because t advances only after the bars are drawn, an exception for one
