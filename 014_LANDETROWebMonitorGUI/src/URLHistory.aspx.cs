@@ -148,6 +148,7 @@ namespace LANDETRO.WebMonitor.GUI
         
         private void PopulateGrid(int p_iPageID, DateTime p_Date, URLHistorySort.SortOn p_SortField, string p_SnapshotDBPath, int p_iPageNumber)
         {
+            bool isCounted = false;
             try
             {
                 // Controls are reset to visible on every call, so an earlier "not found" state
@@ -216,6 +217,7 @@ namespace LANDETRO.WebMonitor.GUI
                     // Counts requests currently reading a snapshot. The count goes to
                     // GetSnapshotDBPath and is decremented in the finally block.
                     DBCounter.DbHandleCount++;
+                    isCounted = true;
                     DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
 
                     Thread op = null;
@@ -292,7 +294,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 // The guard stops the count going below zero. CreateDBSnapshot may have reset it
                 // to 0 while this request was still counted.
-                if (DBCounter.DbHandleCount > 0)
+                if (isCounted && DBCounter.DbHandleCount > 0)
                 {
                     DBCounter.DbHandleCount--;   
                 }
