@@ -950,12 +950,19 @@ namespace LANDETRO.WebMonitor.GUI
 
                 if (dtDate.SelectedDate.Value.Date == DateTime.Now.Date)
                 {
-                    // Only Refresh passes true, asking for a newer snapshot for today. The Refresh
-                    // path always calls PopulatePage, even in URL-search mode.
+                    // Only Refresh passes true, asking for a newer snapshot for today.
                     SnapshotDBPath = CreateDBSnapshot(dtDate.SelectedDate.Value, true);
                 }
 
-                PopulatePage(userSelected, SnapshotDBPath, dtDate.SelectedDate.Value, (UserDetailsSort.SortOn)Session["GridSortOn"]);
+                //If it's for URL
+                if ((Request.Params["SearchURL"] != "") && (Request.Params["SearchURL"] != null))
+                {
+                    PopulatePageWithURLS(userSelected, SnapshotDBPath, dtDate.SelectedDate.Value, (UserDetailsSort.SortOn)Session["GridSortOn"], Request.Params["SearchURL"]);
+                }
+                else
+                {
+                    PopulatePage(userSelected, SnapshotDBPath, dtDate.SelectedDate.Value, (UserDetailsSort.SortOn)Session["GridSortOn"]);
+                }
             }
             catch (Exception ex)
             {
