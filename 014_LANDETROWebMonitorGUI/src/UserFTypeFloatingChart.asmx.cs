@@ -42,6 +42,9 @@ namespace LANDETRO.WebMonitor.GUI
         /// </summary>
         private void DrawChart(HttpContext context)
         {
+            SQLiteConnection myConnection = null;
+            SQLiteCommand myCommand = null;
+            SQLiteDataReader myReader = null;
             try
             {
                 string sDBPath;
@@ -51,8 +54,6 @@ namespace LANDETRO.WebMonitor.GUI
                 string siteName = Convert.ToString(context.Request.Params["site"]);
                 int payloadTypeIn = Convert.ToInt32(context.Request.Params["type"]);
 
-                SQLiteConnection myConnection;
-                SQLiteCommand myCommand;
                 SQLiteParameter myParam;
 
                 // The database file depends on the requested date, so each day's traffic is read
@@ -83,7 +84,7 @@ namespace LANDETRO.WebMonitor.GUI
                 myParam = new SQLiteParameter("Site");
                 myParam.Value = siteName;
                 myCommand.Parameters.Add(myParam);
-                SQLiteDataReader myReader = myCommand.ExecuteReader();
+                myReader = myCommand.ExecuteReader();
                 while (myReader.Read())
                 {
                     uint bytesin = Convert.ToUInt32(myReader["accessbytesin"]);
@@ -101,8 +102,9 @@ namespace LANDETRO.WebMonitor.GUI
                     {
                         // A longer-lived row is spread evenly over the slots from its start
                         // onward, and each share is rounded. For example, 1000 bytes over 3 slots
-                        // adds 333 to each slot, 999 in total.
-                        for (int i = 0; i < lifetime; i++)
+                        // adds 333 to each slot, 999 in total. Shares that would fall past the
+                        // last slot of the day are left out.
+                        for (int i = 0; i < lifetime && timeslot + i < 288; i++)
                         {
                             bytesoutArray[timeslot + i] += (uint)Math.Round((double)bytesout / lifetime, 0);
                             bytesinArray[timeslot + i] += (uint)Math.Round((double)bytesin / lifetime, 0);
@@ -111,6 +113,7 @@ namespace LANDETRO.WebMonitor.GUI
                 }
                 myReader.Close();
                 myCommand.Dispose();
+                myConnection.Close();
 
                 int j = 0;
                 // Download values go to the even indexes: slot j lands at index 2j.
@@ -215,6 +218,12 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 DebugHelper.LogError(err, "LANDETRO.WebMonitor.GUI");
             }
+            finally
+            {
+                if (myReader != null) myReader.Dispose();
+                if (myCommand != null) myCommand.Dispose();
+                if (myConnection != null) myConnection.Dispose();
+            }
         }
 
         /// <summary>
@@ -314,6 +323,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     chartBar.SetPixel(1, j1, ColorTranslator.FromHtml("#00CC00"));
                                 }
                                 p_Graphics.DrawImage(chartBar, k1, 0);
+                                chartBar.Dispose();
                             }
                             
                             data = dataOut[i];
@@ -335,6 +345,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     chartBar.SetPixel(1, j1, ColorTranslator.FromHtml("#0000FF"));
                                 }
                                 p_Graphics.DrawImage(chartBar, k1, 0);
+                                chartBar.Dispose();
                             }
                         }
                         else
@@ -358,6 +369,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     chartBar.SetPixel(1, j1, ColorTranslator.FromHtml("#0000FF"));
                                 }
                                 p_Graphics.DrawImage(chartBar, k1, 0);
+                                chartBar.Dispose();
                             }
 
                             data = dataIn[i];
@@ -379,6 +391,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     chartBar.SetPixel(1, j1, ColorTranslator.FromHtml("#00CC00"));
                                 }
                                 p_Graphics.DrawImage(chartBar, k1, 0);
+                                chartBar.Dispose();
                             }
                         }
                         i++;
