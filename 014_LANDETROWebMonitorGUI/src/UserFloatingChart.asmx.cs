@@ -75,7 +75,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     if (iLifetime == 1)
                                         aulTotalHits[iTimeslot] += ulHits;
                                     else if (iLifetime > 1)
-                                        for (int iRunner = 0; iRunner < iLifetime; iRunner++)
+                                        for (int iRunner = 0; iRunner < iLifetime && iTimeslot + iRunner < aulTotalHits.Length; iRunner++)
                                             aulTotalHits[iTimeslot + iRunner] += ulHits;
                                 }
                                 srdr.Close();
@@ -235,6 +235,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
                             }
                             p_Graphics.DrawImage(column, i, 0);
+                            column.Dispose();
                         }
                         k++;
                     }
