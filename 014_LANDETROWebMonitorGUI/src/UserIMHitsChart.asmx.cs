@@ -190,7 +190,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     roundedBarHeight = roundedBarHeight + 1;
 
                                 if (p_DataInArray[k] == p_DataOutArray[k])
-                                    roundedBarHeight += 4;
+                                    roundedBarHeight = Math.Min(roundedBarHeight + 4, p_iChartMaxBarHeight);
 
                                 Bitmap column = new Bitmap(2, p_iChartMaxBarHeight);
 
@@ -200,6 +200,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     column.SetPixel(1, j, ColorTranslator.FromHtml("#00CC00"));
                                 }
                                 p_Graphics.DrawImage(column, i, 0);
+                                column.Dispose();
                             }
 
                             iValue = p_DataOutArray[k];
@@ -222,6 +223,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     column.SetPixel(1, j, ColorTranslator.FromHtml("#0000FF"));
                                 }
                                 p_Graphics.DrawImage(column, i, 0);
+                                column.Dispose();
                             }
                         }
                         else
@@ -246,6 +248,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     column.SetPixel(1, j, ColorTranslator.FromHtml("#0000FF"));
                                 }
                                 p_Graphics.DrawImage(column, i, 0);
+                                column.Dispose();
                             }
 
                             iValue = p_DataInArray[k];
@@ -268,6 +271,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     column.SetPixel(1, j, ColorTranslator.FromHtml("#00CC00"));
                                 }
                                 p_Graphics.DrawImage(column, i, 0);
+                                column.Dispose();
                             }
                         }
                         k++;
