@@ -357,6 +357,7 @@ namespace LANDETRO.WebMonitor.GUI
                 //set reference value
                 this.ReportsRange.StartDate = dtDateFrom.SelectedDate.Value;
                 this.ReportsRange.EndDate = dtDateTo.SelectedDate.Value;
+                pageNumber = 1;
 
                 //Populate grid
                 PopulateGrid(SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
@@ -745,6 +746,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         protected void chkbxNonRef_CheckedChanged(object sender, EventArgs e)
         {
+            pageNumber = 1;
             PopulateGrid(SortField, dtDateFrom.SelectedDate.Value, dtDateTo.SelectedDate.Value);
         }
 
