@@ -66,44 +66,49 @@ namespace LANDETRO.WebMonitor.GUI
                 string sSql = "select a.bytesin as accessbytesin, a.bytesout as accessbytesout, a.timeslot as accesstimeslot, a.lifetime as accesslifetime from " +
                     "access a, sites s where a.userrowid = @UserRowID and s.rowid = a.siterowid and s.name = @Site order by a.timeslot";
 
-                SQLiteConnection conn = new SQLiteConnection("Data Source=" + sDBPath + ";Version=3");
-                conn.Open();
-
-                SQLiteCommand comm = new SQLiteCommand(sSql, conn);
-                SQLiteParameter param = new SQLiteParameter("Site");
-                param.Value = sSite;
-                comm.Parameters.Add(param);
-                SQLiteParameter paramUser = new SQLiteParameter("UserRowID");
-                paramUser.Value = sUserRowID;
-                comm.Parameters.Add(paramUser);
-
-                SQLiteDataReader dr = comm.ExecuteReader();
-
-                while (dr.Read())
+                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + sDBPath + ";Version=3"))
                 {
-                    uint uiBytesIn = Convert.ToUInt32(dr["accessbytesin"]);
-                    uint uiBytesOut = Convert.ToUInt32(dr["accessbytesout"]);
-                    int iTimeSlot = Convert.ToInt32(dr["accesstimeslot"]);
-                    int iLifetime = Convert.ToInt32(dr["accesslifetime"]);
+                    conn.Open();
 
-                    // A row whose lifetime is one slot puts all its bytes in its own slot.
-                    if (iLifetime == 1)
+                    using (SQLiteCommand comm = new SQLiteCommand(sSql, conn))
                     {
-                        uiUlArray[iTimeSlot] += uiBytesOut;
-                        uiDlArray[iTimeSlot] += uiBytesIn;
-                    }
-                    else
-                    {
-                        for (int i = 0; i < iLifetime; i++)
+                        SQLiteParameter param = new SQLiteParameter("Site");
+                        param.Value = sSite;
+                        comm.Parameters.Add(param);
+                        SQLiteParameter paramUser = new SQLiteParameter("UserRowID");
+                        paramUser.Value = sUserRowID;
+                        comm.Parameters.Add(paramUser);
+
+                        using (SQLiteDataReader dr = comm.ExecuteReader())
                         {
-                            uiUlArray[iTimeSlot + i] += (uint)Math.Round((double)uiBytesOut / iLifetime, 0);
-                            uiDlArray[iTimeSlot + i] += (uint)Math.Round((double)uiBytesIn / iLifetime, 0);
+                            while (dr.Read())
+                            {
+                                uint uiBytesIn = Convert.ToUInt32(dr["accessbytesin"]);
+                                uint uiBytesOut = Convert.ToUInt32(dr["accessbytesout"]);
+                                int iTimeSlot = Convert.ToInt32(dr["accesstimeslot"]);
+                                int iLifetime = Convert.ToInt32(dr["accesslifetime"]);
+
+                                // A row whose lifetime is one slot puts all its bytes in its own slot.
+                                if (iLifetime == 1)
+                                {
+                                    uiUlArray[iTimeSlot] += uiBytesOut;
+                                    uiDlArray[iTimeSlot] += uiBytesIn;
+                                }
+                                else
+                                {
+                                    for (int i = 0; i < iLifetime && iTimeSlot + i < iSpotsInDay; i++)
+                                    {
+                                        uiUlArray[iTimeSlot + i] += (uint)Math.Round((double)uiBytesOut / iLifetime, 0);
+                                        uiDlArray[iTimeSlot + i] += (uint)Math.Round((double)uiBytesIn / iLifetime, 0);
+                                    }
+                                }
+                            }
+
+                            dr.Close();
                         }
+                        comm.Dispose();
                     }
                 }
-
-                dr.Close();
-                comm.Dispose();
 
                 // Interleaves the two series as download, upload, download, upload, one pair per
                 // slot. BuildBars splits them back apart by this order, so both places must change
@@ -297,6 +302,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(canvasMap, i, 0);
+                                canvasMap.Dispose();
                             }
 
                             uiColorRectHeight = arrUl[iCounter];
@@ -320,6 +326,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(canvasMap, i, 0);
+                                canvasMap.Dispose();
                             }
                         }
                         else
@@ -345,6 +352,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(canvasMap, i, 0);
+                                canvasMap.Dispose();
                             }
 
                             uiColorRectHeight = arrDl[iCounter];
@@ -368,6 +376,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(canvasMap, i, 0);
+                                canvasMap.Dispose();
                             }
                         }
 
