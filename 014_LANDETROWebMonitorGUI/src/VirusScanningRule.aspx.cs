@@ -844,8 +844,18 @@ namespace LANDETRO.WebMonitor.GUI
                         {
                             // When editing, each default file type is looked up in the rule's
                             // saved rows. FindRuleFileType returns null when there is no saved row
-                            // for that type, and the null is added to the list as it is.
+                            // for that type, and a default entry is added in its place.
                             VirusScanningRuleFileType ruleFT = FindRuleFileType(FileTypeList, ft.File_Type);
+                            if (ruleFT == null)
+                            {
+                                ruleFT = new VirusScanningRuleFileType();
+                                ruleFT.FileTypeID = ft.File_Type;
+                                ruleFT.Action = VirusScanningRuleFileType.FileTypeAction.WarnAndAllow;
+                                ruleFT.AV_BitDefender = false;
+                                ruleFT.AV_Kaspersky = false;
+                                ruleFT.AV_Norman = false;
+                                ruleFT.DCWindow = false;
+                            }
                             ruleFileTypesList.Add(ruleFT);
                         }
                         else //New rule
@@ -2226,9 +2236,9 @@ namespace LANDETRO.WebMonitor.GUI
                 valid = false;
 
             DataTable usersTable = Session["UsersList"] as DataTable;
-            // A missing list (null) is not treated as empty here. Only a list that exists and has
-            // zero rows fails validation.
-            if (usersTable != null && usersTable.Rows.Count == 0)
+            // A missing list (null), which means the users failed to load, fails the same as a
+            // list with zero rows.
+            if (usersTable == null || usersTable.Rows.Count == 0)
             {
                 lblUsersError.Text = "List cannot be empty!";
                 valid = false;
