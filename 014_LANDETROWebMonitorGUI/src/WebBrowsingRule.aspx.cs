@@ -1029,8 +1029,8 @@ namespace LANDETRO.WebMonitor.GUI
             }
 
             DataTable users = Session["UsersList"] as DataTable;
-            // A null users table is not reported here. Only an existing, empty table fails.
-            if (users != null && users.Rows.Count == 0)
+            // A missing or empty users table fails.
+            if (users == null || users.Rows.Count == 0)
             {
                 lblUsersError.Text = "List cannot be empty!";
                 OK = false;
