@@ -506,6 +506,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 ShowErrorNote("Error updating configuration! " + ex.Message);
                 DebugHelper.LogError(ex, "LANDETRO.WebMonitor.GUI");
+                throw;
             }
         }
 
