@@ -188,6 +188,7 @@ namespace LANDETRO.WebMonitor.GUI
                             // Draws each bar two pixels wide at column i, from the top edge,
                             // before the canvas is flipped.
                             p_Graphics.DrawImage(oRectangle, i, 0);
+                            oRectangle.Dispose();
                         }
                         iDataArrayIndexPos++;
                     }
