@@ -333,7 +333,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         /// <summary>
         /// Converts database rows into the grid table. Value plus ItemType is the primary key, so
-        /// two stored rows with the same pair throw, and the rows read before that are returned.
+        /// two stored rows with the same pair throw, and the error is passed on to the caller.
         /// </summary>
         private DataTable LoadWhiteListPerm(DataTable p_WhiteListPerm)
         {
@@ -390,6 +390,7 @@ namespace LANDETRO.WebMonitor.GUI
             catch (Exception ex)
             {
                 DebugHelper.LogError(ex, "LANDETRO.WebMonitor.GUI");
+                throw;
             }
 
             return l_WhiteListPerm;
