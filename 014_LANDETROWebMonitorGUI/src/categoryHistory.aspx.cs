@@ -50,9 +50,9 @@ namespace LANDETRO.WebMonitor.GUI
 
                     if (Convert.ToBoolean(Request.Params["Search"]))
                     {
-                        // A search keeps the date last viewed. The cast throws if that session
-                        // entry is missing, and the outer catch only logs it.
-                        dtDate.SelectedDate = (DateTime)Session["CategoryHistorySelectedDate"];
+                        // A search keeps the date last viewed, or uses today when that session
+                        // entry is missing.
+                        dtDate.SelectedDate = (Session["CategoryHistorySelectedDate"] as DateTime?) ?? DateTime.Today;
                         lblTitle.Text = "Search results for All Categories";
                     }
                     else
