@@ -607,9 +607,9 @@ namespace LANDETRO.WebMonitor.GUI
                 isValid = false;
 
             DataTable users = Session["UsersList"] as DataTable;
-            // A null list does not count as empty, so only a list that exists and has zero rows
-            // fails.
-            if (users != null && users.Rows.Count == 0)
+            // A missing list, which means the users failed to load, fails the same as a list
+            // with zero rows.
+            if (users == null || users.Rows.Count == 0)
             {
                 lblUsersError.Text = "List cannot be empty!";
                 isValid = false;
@@ -988,9 +988,15 @@ namespace LANDETRO.WebMonitor.GUI
                     {
                         if (helper != null)
                         {
-                            // If the policy has no row for this type, null is added, and later
-                            // loops over the list fail on it.
+                            // If the policy has no row for this type, it starts as Allow, the
+                            // same as for a new rule.
                             DownloadControlRuleFileType ruleFileType = FindRuleFileType(_RuleFileTypes, ft.File_Type);
+                            if (ruleFileType == null)
+                            {
+                                ruleFileType = new DownloadControlRuleFileType();
+                                ruleFileType.FileTypeID = ft.File_Type;
+                                ruleFileType.Action = DownloadControlRuleFileType.FileTypeAction.Allow;
+                            }
                             list.Add(ruleFileType);
                         }
                         else
