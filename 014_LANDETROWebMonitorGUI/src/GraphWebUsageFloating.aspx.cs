@@ -85,7 +85,7 @@ namespace LANDETRO.WebMonitor.GUI
 					if (lifetime == 1)
 						uiPerTimeSlot[timeslot] = uiPerTimeSlot[timeslot] + uiAccessCount;
 					else
-						for (int i = 0; i < lifetime; ++i)
+						for (int i = 0; i < lifetime && timeslot + i < 288; ++i)
 							uiPerTimeSlot[timeslot + i] = uiPerTimeSlot[timeslot + i] + uiAccessCount;
 				}
 				
@@ -240,6 +240,7 @@ namespace LANDETRO.WebMonitor.GUI
 								}
 							}
 							p_Graphics.DrawImage(oBar, i, 0);
+							oBar.Dispose();
 						}
 						count = count + 1;
 					}
