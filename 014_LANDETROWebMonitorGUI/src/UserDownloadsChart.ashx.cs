@@ -267,6 +267,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(bmBar, i, 0);
+                                bmBar.Dispose();
                             }
 
                             // FOR KB
@@ -291,6 +292,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(bmBar, i, 0);
+                                bmBar.Dispose();
                             }
                         }
                         // MB < KB
@@ -319,6 +321,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(bmBar, i, 0);
+                                bmBar.Dispose();
                             }
 
                             // FOR MB
@@ -343,6 +346,7 @@ namespace LANDETRO.WebMonitor.GUI
                                 }
 
                                 p_Graphics.DrawImage(bmBar, i, 0);
+                                bmBar.Dispose();
                             }
                         }
 
