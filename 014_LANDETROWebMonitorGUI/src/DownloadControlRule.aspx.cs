@@ -1705,9 +1705,9 @@ namespace LANDETRO.WebMonitor.GUI
 
             // users list must not be empty
             DataTable dtUsers = (Session["UsersList"] as DataTable);
-            // An empty users list fails validation. A null session table (for example after
-            // session loss) passes this check.
-            if ((dtUsers != null) && (dtUsers.Rows.Count == 0))
+            // An empty users list fails validation, and so does a null session table (users
+            // that failed to load, or session loss).
+            if ((dtUsers == null) || (dtUsers.Rows.Count == 0))
             {
                 lblUsersError.Text = "List cannot be empty!";
                 pageValid = false;

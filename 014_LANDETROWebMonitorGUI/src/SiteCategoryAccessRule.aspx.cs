@@ -2133,7 +2133,7 @@ namespace LANDETRO.WebMonitor.GUI
             }
 
             DataTable dtUsersList = Session["UsersList"] as DataTable;
-            if ((dtUsersList != null) && (dtUsersList.Rows.Count == 0))
+            if ((dtUsersList == null) || (dtUsersList.Rows.Count == 0))
             {
                 this.lblUsersError.Text = "List cannot be empty!";
                 bValid = false;
