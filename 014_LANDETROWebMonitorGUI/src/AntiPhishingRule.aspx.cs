@@ -360,9 +360,8 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            // The text is inserted inside a single-quoted JavaScript string. A message that
-            // contains a quote, such as ex.Message from LoadConfiguration, breaks the script.
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            // The text is encoded for the single-quoted JavaScript string it is inserted in.
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + System.Web.HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()

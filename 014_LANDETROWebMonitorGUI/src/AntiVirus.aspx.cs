@@ -71,7 +71,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + System.Web.HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()

@@ -67,9 +67,8 @@ namespace LANDETRO.WebMonitor.GUI
         #region --- Control Fx ---
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            // The message is spliced into a quoted script call, so it must not contain a single
-            // quote; exception text passed in can break the script.
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            // The message is encoded for the quoted script call it is spliced into.
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()

@@ -89,7 +89,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void ShowErrorNote(String p_sErrorMessage)
         {
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "')");
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + System.Web.HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "')");
         }
 
         private void HideErrorNote()

@@ -103,7 +103,7 @@ namespace LANDETRO.WebMonitor.GUI
         #region Utility methods
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
         private void HideErrorNote()
         {

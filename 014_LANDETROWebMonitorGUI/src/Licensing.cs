@@ -281,10 +281,8 @@ namespace LANDETRO.WebMonitor.GUI
         /// </summary>
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            // The message is placed inside a single-quoted JavaScript string without escaping, so
-            // an apostrophe in it, such as from ex.Message, breaks the script. The same applies to
-            // the other Show*Note methods.
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            // The message is encoded for the single-quoted JavaScript string it is placed in.
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         /// <summary>

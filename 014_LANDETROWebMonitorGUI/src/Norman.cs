@@ -128,7 +128,7 @@ namespace LANDETRO.WebMonitor.GUI
         /// </summary>
         private void ShowErrorNote(string p_sErrorMessage)
 		{
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
 		/// <summary>

@@ -1982,12 +1982,11 @@ namespace LANDETRO.WebMonitor.GUI
         }
 
         /// <summary>
-        /// The message is placed inside a single-quoted script string, so a message containing a
-        /// quote breaks the call.
+        /// The message is encoded for the single-quoted script string it is placed in.
         /// </summary>
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + System.Web.HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()

@@ -2109,9 +2109,8 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            // The message is placed inside single quotes in a script string. The texts passed in
-            // here contain no quote characters; an apostrophe would end the string early.
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            // The message is encoded for the single-quoted script string it is placed in.
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()

@@ -638,12 +638,11 @@ namespace LANDETRO.WebMonitor.GUI
         }
 
         /// <summary>
-        /// The message is placed inside a single-quoted JavaScript string. Text that contains a
-        /// quote ends the string early and the script fails in the browser.
+        /// The message is encoded for the single-quoted JavaScript string it is placed in.
         /// </summary>
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + System.Web.HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()

@@ -115,7 +115,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            this.RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            this.RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()

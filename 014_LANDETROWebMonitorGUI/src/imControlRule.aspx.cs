@@ -508,9 +508,8 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void ShowErrorNote(string p_sErrorMessage)
         {
-            // The message is put inside a single-quoted JS string without escaping, so a quote in
-            // the text, such as in ex.Message, breaks the script.
-            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + p_sErrorMessage + "');");
+            // The message is encoded for the single-quoted JS string it is put in.
+            RadAjaxManager.ResponseScripts.Add("DisplayWB('" + HttpUtility.JavaScriptStringEncode(p_sErrorMessage) + "');");
         }
 
         private void HideErrorNote()
