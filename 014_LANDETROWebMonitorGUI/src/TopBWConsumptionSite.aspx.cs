@@ -170,6 +170,7 @@ namespace LANDETRO.WebMonitor.GUI
         /// <param name="p_SortField">The sort field.</param>
         private void PopulateGrid(int p_iPageID, DateTime p_Date, URLHistorySort.SortOn p_SortField, string p_SnapshotDBPath, int p_iPageNumber,bool nonReferralsOnly,bool groupByDomain)
         {
+            bool isCounted = false;
             try
             {
                 ShowControls();
@@ -226,6 +227,7 @@ namespace LANDETRO.WebMonitor.GUI
                         Session["DataHandler.URLHistory"] = urlHistoryDataSet;
                         //increment DB snapshot count
                         DBCounter.DbHandleCount++;
+                        isCounted = true;
                         DebugHelper.LogInfo("Number of users using snapshot: "+DBCounter.DbHandleCount,"LANDETRO.WebMonitor.GUI");
 
                         ShowNewControls();
@@ -296,10 +298,10 @@ namespace LANDETRO.WebMonitor.GUI
             }
             finally
             {
-                // Balances the increment made after the URLHistory is built. The count is only
-                // decremented while positive, so a request that failed before incrementing, or a
-                // count already reset by CreateDBSnapshot, never drives it below zero.
-                if(DBCounter.DbHandleCount>0)
+                // Balances the increment made after the URLHistory is built. Only a request that
+                // incremented decrements, and only while the count is positive, so a count
+                // already reset by CreateDBSnapshot never drives it below zero.
+                if(isCounted && DBCounter.DbHandleCount>0)
                 {
                     DBCounter.DbHandleCount--;
                 }
@@ -802,6 +804,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         protected void btnExportCSV_Click(object sender, EventArgs e)
         {
+            bool isCounted = false;
             try
             {
                 ShowControls();
@@ -862,6 +865,7 @@ namespace LANDETRO.WebMonitor.GUI
                     Session["DataHandler.URLHistory"] = urlHistoryDataSet;
                     //increment DB snapshot count
                     DBCounter.DbHandleCount++;
+                    isCounted = true;
                     DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
 
                     ShowNewControls();
@@ -903,7 +907,7 @@ namespace LANDETRO.WebMonitor.GUI
             }
             finally
             {
-                if (DBCounter.DbHandleCount > 0)
+                if (isCounted && DBCounter.DbHandleCount > 0)
                 {
                     DBCounter.DbHandleCount--;
                 }

@@ -378,6 +378,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void PopulateGrid(string p_sSite, string p_sDBPath, DateTime p_Date, URLDetailsSort.SortOn p_SortField, URLHistorySort.SortOn siteSortField)
         {
+            bool isCounted = false;
             try
             {
                 //User Access History
@@ -422,6 +423,7 @@ namespace LANDETRO.WebMonitor.GUI
                         // This counter is shared across requests and counts readers of the
                         // snapshot. Every increment here is matched by the decrement in finally.
                         DBCounter.DbHandleCount++;
+                        isCounted = true;
                         DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
                         
                         RadGridGrouped.DataSource = urlHistory.PopulateURLBWHistoryDetailsTable(p_sSite);
@@ -440,6 +442,7 @@ namespace LANDETRO.WebMonitor.GUI
                         urlDetails.SortField = p_SortField;
 
                         DBCounter.DbHandleCount++;
+                        isCounted = true;
                         DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
                         
                         urlDetails.PopulateURLDetails();
@@ -464,7 +467,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 // The guard keeps the shared count from going below zero, for example after
                 // CreateDBSnapshot has reset it while this page was still reading.
-                if (DBCounter.DbHandleCount > 0)
+                if (isCounted && DBCounter.DbHandleCount > 0)
                 {
                     --DBCounter.DbHandleCount;
                 }

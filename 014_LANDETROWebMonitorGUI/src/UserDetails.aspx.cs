@@ -368,6 +368,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void PopulateGridWithURLS(string p_sName, string p_sDBPath, DateTime p_Date, UserDetailsSort.SortOn p_SortField,string sites)
         {
+            bool isCounted = false;
             try
             {
                 Session["UsersHistorySelectedDate"] = p_Date;
@@ -410,6 +411,7 @@ namespace LANDETRO.WebMonitor.GUI
                     // snapshot file. It must be decremented in finally, or the snapshot would be
                     // treated as in use forever.
                     DBCounter.DbHandleCount++;
+                    isCounted = true;
                     LANDETRO.WebMonitor.Common.DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
 
                     Thread t;
@@ -468,7 +470,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 // Guarded so the shared count cannot go below zero when CreateDBSnapshot has
                 // already forced it to 0 while this request was running.
-                if (DBCounter.DbHandleCount > 0)
+                if (isCounted && DBCounter.DbHandleCount > 0)
                 {
                     DBCounter.DbHandleCount--;
                 }
@@ -635,6 +637,7 @@ namespace LANDETRO.WebMonitor.GUI
         /// </summary>
         private void PopulateGrid(string p_sName, string p_sDBPath, DateTime p_Date, UserDetailsSort.SortOn p_SortField)
         {
+            bool isCounted = false;
             try
             {
                 Session["UsersHistorySelectedDate"] = p_Date;
@@ -672,6 +675,7 @@ namespace LANDETRO.WebMonitor.GUI
                     Response.Flush();
 
                     DBCounter.DbHandleCount++;
+                    isCounted = true;
                     LANDETRO.WebMonitor.Common.DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
 
                     // Runs the query on a worker thread so this request thread can keep writing
@@ -717,8 +721,8 @@ namespace LANDETRO.WebMonitor.GUI
             }
             finally
             {
-                // Balances the increment above on every path, including exceptions.
-                if (DBCounter.DbHandleCount > 0)
+                // Balances the increment above, also after an exception.
+                if (isCounted && DBCounter.DbHandleCount > 0)
                 {
                     DBCounter.DbHandleCount--;
                 }

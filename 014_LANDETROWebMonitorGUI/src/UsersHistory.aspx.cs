@@ -156,6 +156,7 @@ public class UsersHistory : ParentPage
     /// </summary>
     private void PopulateGrid( int p_iPageID, DateTime p_Date, UsersHistorySort.SortOn p_SortField, string p_SnapshotDBPath, int p_iPageNumber)
     {
+        bool isCounted = false;
         try
         {
             ShowControls();
@@ -221,6 +222,7 @@ public class UsersHistory : ParentPage
                 // Counts requests reading a snapshot; GetSnapshotDBPath is given this count, and
                 // the finally block lowers it again.
                 DBCounter.DbHandleCount++;
+                isCounted = true;
                 DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
 
                 // The query runs on its own thread while this request polls it every 500 ms.
@@ -292,7 +294,7 @@ public class UsersHistory : ParentPage
         {
             // Never lowered below zero, because clearHandles in CreateDBSnapshot can reset the
             // count while this request still holds one.
-            if (DBCounter.DbHandleCount > 0)
+            if (isCounted && DBCounter.DbHandleCount > 0)
                 DBCounter.DbHandleCount--;
         }
     }

@@ -157,6 +157,7 @@ namespace LANDETRO.WebMonitor.GUI
         /// </summary>
         private void PopulateGrid(string p_category, string p_sDBPath, DateTime p_Date, CatDetailsSort.SortOn p_SortField)
         {
+            bool isCounted = false;
             try
             {
                 ShowControls();
@@ -212,6 +213,7 @@ namespace LANDETRO.WebMonitor.GUI
                     // This increment is paired with the decrement in finally, and the floor of
                     // zero there stops an early exception from driving the count negative.
                     DBCounter.DbHandleCount += 1;
+                    isCounted = true;
                     DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");                    
 
                     Thread thrdCategoryDetails = new Thread(new ThreadStart(CategoryDetailsObject.PopulateCategoryDetails));
@@ -257,7 +259,7 @@ namespace LANDETRO.WebMonitor.GUI
             finally
             {
                 //Maintain Count of Users using DB
-                if (DBCounter.DbHandleCount > 0)
+                if (isCounted && DBCounter.DbHandleCount > 0)
                 {
                     DBCounter.DbHandleCount -= 1;
                 }

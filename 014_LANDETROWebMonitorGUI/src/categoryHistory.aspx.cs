@@ -110,6 +110,7 @@ namespace LANDETRO.WebMonitor.GUI
 
         private void PopulateGrid(DateTime p_Date, string p_SnapshotDBPath, CategorySort.SortOn p_SortField)
         {
+            bool isCounted = false;
             try
             {
                 ShowControls();
@@ -146,6 +147,7 @@ namespace LANDETRO.WebMonitor.GUI
                     Response.Flush();
 
                     DBCounter.DbHandleCount += 1;
+                    isCounted = true;
                     DebugHelper.LogInfo("Number of users using snapshot: " + DBCounter.DbHandleCount, "LANDETRO.WebMonitor.GUI");
 
                     Thread thrdCategoryHistory = new Thread(new ThreadStart(CategoryHistoryObject.PopulateCategoryHistory));
@@ -189,7 +191,7 @@ namespace LANDETRO.WebMonitor.GUI
             finally
             {
                 //Maintain Count of Users using DB
-                if (DBCounter.DbHandleCount > 0)
+                if (isCounted && DBCounter.DbHandleCount > 0)
                 {
                     DBCounter.DbHandleCount -= 1;
                 }
