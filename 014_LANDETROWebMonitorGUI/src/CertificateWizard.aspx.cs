@@ -108,10 +108,9 @@ namespace LANDETRO.WebMonitor.GUI
                             System.Web.UI.WebControls.TextBox txtCertPassword = (System.Web.UI.WebControls.TextBox)Step3Ctrl.FindControl("txtCertPassword");
 
                             //save the uploaded file first somewhere on the hdd
-                            string certPath = System.IO.Path.GetFileName(radUploadCert.UploadedFiles[0].FileName);
-                            // The file is saved under the client's file name only, with any client
-                            // path removed, so two uploads with the same name write to the same
-                            // file.
+                            string certPath = Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(radUploadCert.UploadedFiles[0].FileName);
+                            // A unique name keeps only the client file's extension, so the upload
+                            // replaces no stored file in the data root.
                             certPath = DBHelper.GetDBRootPath(Request) + certPath;
 
                             // ImportCACertificate takes a file path, so the upload has to be on
