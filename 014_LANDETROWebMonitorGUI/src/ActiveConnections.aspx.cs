@@ -453,10 +453,7 @@ namespace LANDETRO.WebMonitor.GUI
             {
                 contentPanel.Visible = true;
                 // Paging controls are hidden when everything fits on one page.
-                if (this.TotalPages < 2)
-                {
-                    this.pnlPaging.Visible = false;
-                }
+                this.pnlPaging.Visible = !(this.TotalPages < 2);
                 this.lblCurrentPage.Text = this.txtCurrentPage.Text = this.PageNumber.ToString();
                 this.lblTotalPages.Text = this.TotalPages.ToString();
             }
