@@ -246,7 +246,7 @@ namespace DBCore
                     {
                         SQLDbHandler sqldbh = new SQLDbHandler();
                         settings.SqlServerTimeout = false;
-                        //2012.10.1 bug#2423 - used to be single SP only, found this case where table missing SP not missing.
+                        //used to be single SP only, found this case where table missing SP not missing.
                         bDbSchemaFound = sqldbh.CheckSQLDatabaseForSP();
                         oldDBSchemaExists = sqldbh.CheckSQLDatabaseForTable();
                         

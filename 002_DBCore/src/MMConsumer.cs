@@ -177,7 +177,6 @@ namespace DBCore
         // Synchronizing with the main thread: the worker holds the reader lock while it
         // accesses the database, so Stop can wait for it by acquiring the writer lock.
         //
-        // Mantis#332 - Performance Enhancement
         // Added in calls to recieve message transBegin, transAbort(if neccessary) and transCommit.
 
         private void ProcessMessage(Object msgToProcess)
@@ -219,7 +218,7 @@ namespace DBCore
 
                     try
                     {
-                        // Mantis#332 - Added in calls to recieve Message Begin, Abort and Commit
+                        // Added in calls to recieve Message Begin, Abort and Commit
 
                         pMessage.ReceiveTransBegin();
 
@@ -355,7 +354,6 @@ namespace DBCore
 
                     try
                     {
-                        // Mantis#330
                         // Catch exception and abort processing, allowing MMConsumer to terminate
                         // on controlled manner.
                         pMessage = m_pMiddleMan.StartWaitOnQueue();

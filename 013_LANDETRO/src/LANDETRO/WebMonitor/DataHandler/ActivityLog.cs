@@ -20,7 +20,6 @@ namespace LANDETRO.WebMonitor.DataHandler
         
         private int pageNumber = 1;
 
-        //Bug Tracker #239
         private int errorCount = 0;
         private int errorCount2 = 0;
         private int errorCount3 = 0;
@@ -118,7 +117,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount3 < 10)
                 {
 
@@ -196,7 +194,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount < 10)
                 {
                     DebugHelper.LogError(SqlEx, "LANDETRO.WebMonitor.DataHandler");

@@ -17,7 +17,6 @@ namespace LANDETRO.WebMonitor.DataHandler
         private string dbPath = String.Empty;
         private string tableName = String.Empty;
 
-        //Bug Tracker #239
         int errorCount = 0;
  
         public string DatabasePath
@@ -100,7 +99,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount < 10)
                 {
                     //Retry saving list items every 100ms for 10 times
@@ -179,7 +177,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount < 10)
                 {
                     //Retry saving list items every 100ms for 10 times
@@ -279,7 +276,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount < 10)
                 {
                     //Retry deleting list items every 100ms for 10 times
@@ -340,7 +336,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount < 10)
                 {
                     //Retry deleting list items every 100ms for 10 times

@@ -19,7 +19,6 @@ namespace LANDETRO.WebMonitor.DataHandler
         private string category;
         private bool isSearch;
 
-        //Bug Tracker #239
         int errorCount = 0;
 
         public bool IsSearch
@@ -177,7 +176,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount < 10)
                 {
                     DebugHelper.LogError(SqlEx, "LANDETRO.WebMonitor.DataHandler");

@@ -18,7 +18,6 @@ namespace LANDETRO.WebMonitor.DataHandler
         private DataSet ds;
         private int pageNumber = 1;
 
-        //Bug Tracker #239
         int errorCount = 0;
 
         /// <summary>
@@ -156,7 +155,6 @@ namespace LANDETRO.WebMonitor.DataHandler
             }
             catch (SQLiteException SqlEx)
             {
-                //Bug Tracker #239
                 if (errorCount < 10)
                 {
                     DebugHelper.LogError(SqlEx, "LANDETRO.WebMonitor.DataHandler");
@@ -171,7 +169,6 @@ namespace LANDETRO.WebMonitor.DataHandler
                 }
                 else
                 {
-                    //Bug Tracker #229
                     ds.Clear();
                     return;
                 }
