@@ -53,11 +53,11 @@ namespace LANDETRO.WebMonitor.GUI
 
             // A day holds 288 five-minute slots (24 × 12). The timeslot column is used directly as
             // the index, so it must run from 0 to 287.
-            uint[] arrIncomingByteCount = new uint[uint.Parse("288")];
-            uint[] arrOutgoingByteCount = new uint[uint.Parse("288")];
+            uint[] arrIncomingByteCount = new uint[288];
+            uint[] arrOutgoingByteCount = new uint[288];
             // Incoming and outgoing values are interleaved here: 288 × 2 = 576 entries, one 2 px
             // column per entry across the 576 px chart.
-            uint[] arrDataset = new uint[uint.Parse("576")];
+            uint[] arrDataset = new uint[576];
 
             //Zero out the array
             for (uint i = 0; i < arrDataset.Length; i++)
