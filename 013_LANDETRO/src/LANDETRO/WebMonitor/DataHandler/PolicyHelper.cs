@@ -142,14 +142,14 @@ namespace LANDETRO.WebMonitor.DataHandler
                     insert = "UPDATE [" + tableName + "] SET [enabled]='" + enabled + "', [order]=" +
                         order + " WHERE [id]=@Id";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(insert, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Id");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -204,14 +204,14 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     delete = "DELETE FROM [" + tableName + "] WHERE [id]=@Id";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(delete, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Id");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -497,7 +497,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     sqlConn.Open();
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(insert, sqlConn);
 
                     // The three flags are stored as quoted text from bool.ToString, so true is
@@ -509,33 +509,33 @@ namespace LANDETRO.WebMonitor.DataHandler
                         "@Name, @Description, '" + enabled.ToString() + "', " + order + ", '" +
                         notify_users.ToString() + "', '" + notify_admins.ToString() + "', @AdminMsg, @UserMsg, @Schedule)";
 
-                    customerCmd = new SQLiteCommand(insert, sqlConn);
+                    sqlCmd = new SQLiteCommand(insert, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Id");
                     p.Value = id;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Name");
                     p.Value = name;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Description");
                     p.Value = description;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("AdminMsg");
                     p.Value = admin_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("UserMsg");
                     p.Value = user_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Schedule");
                     p.Value = rule_schedule;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -593,7 +593,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                 {
                     sqlConn.Open();
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(insert, sqlConn);
 
                     // The parameters are bound by name, so @Bw fills bw_threshold and @Hours fills
@@ -605,41 +605,41 @@ namespace LANDETRO.WebMonitor.DataHandler
                         "@Name, @Description, '" + enabled.ToString() + "', " + order + ", '" +
                         notify_users.ToString() + "', '" + notify_admins.ToString() + "', @AdminMsg, @UserMsg, @Bw, @Hours, @Period)";
 
-                    customerCmd = new SQLiteCommand(insert, sqlConn);
+                    sqlCmd = new SQLiteCommand(insert, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Id");
                     p.Value = id;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Name");
                     p.Value = name;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Description");
                     p.Value = description;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("AdminMsg");
                     p.Value = admin_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("UserMsg");
                     p.Value = user_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Bw");
                     p.Value = bw;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Hours");
                     p.Value = hours;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Period");
                     p.Value = period;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -695,34 +695,34 @@ namespace LANDETRO.WebMonitor.DataHandler
                         "[admin_notification_message]=@AdminMsg, [user_notification_message]=@UserMsg, " +
                         "[rule_schedule]=@Schedule WHERE [id]=@Id";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(update, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Name");
                     p.Value = name;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Description");
                     p.Value = description;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("AdminMsg");
                     p.Value = admin_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("UserMsg");
                     p.Value = user_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Schedule");
                     p.Value = rule_schedule;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Id");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -781,42 +781,42 @@ namespace LANDETRO.WebMonitor.DataHandler
                         "[admin_notification_message]=@AdminMsg, [user_notification_message]=@UserMsg, [bw_threshold]=@Bw" +
                         ", [time_threshold]=@Hours, [period]=@Period   WHERE [id]=@Id";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(update, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Name");
                     p.Value = name;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Description");
                     p.Value = description;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("AdminMsg");
                     p.Value = admin_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("UserMsg");
                     p.Value = user_notification_message;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Bw");
                     p.Value = bw;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Hours");
                     p.Value = hours;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Period");
                     p.Value = period;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
                     p = new SQLiteParameter("Id");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -866,14 +866,14 @@ namespace LANDETRO.WebMonitor.DataHandler
                     delete = "DELETE FROM [" + tableName +
                         "] WHERE [parent_id]=@Pid";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(delete, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Pid");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -922,14 +922,14 @@ namespace LANDETRO.WebMonitor.DataHandler
                     delete = "DELETE FROM [" + tableName +
                         "] WHERE [parent_id]=@Pid";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(delete, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Pid");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -978,14 +978,14 @@ namespace LANDETRO.WebMonitor.DataHandler
                     delete = "DELETE FROM [" + tableName +
                         "] WHERE [parent_id]=@Pid";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(delete, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Pid");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -1038,16 +1038,16 @@ namespace LANDETRO.WebMonitor.DataHandler
                     // DataTable with no rows commits an empty transaction and returns true.
                     using (SQLiteTransaction myTransaction = sqlConn.BeginTransaction())
                     {
-                        SQLiteCommand customerCmd;
+                        SQLiteCommand sqlCmd;
                         SQLiteParameter param;
 
                         foreach (DataRow item in dtCats.Rows)
                         {
-                            customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
+                            sqlCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                             param = new SQLiteParameter("Pid");
                             param.Value = policyID;
-                            customerCmd.Parameters.Add(param);
+                            sqlCmd.Parameters.Add(param);
 
                             param = new SQLiteParameter("CatUrl");
                             // Display labels are mapped to stored keys, ignoring case. For example
@@ -1065,13 +1065,13 @@ namespace LANDETRO.WebMonitor.DataHandler
                             {
                                 param.Value = item["Value"].ToString();
                             }
-                            customerCmd.Parameters.Add(param);
+                            sqlCmd.Parameters.Add(param);
 
                             param = new SQLiteParameter("Type");
                             param.Value = item["ItemType"].ToString();
-                            customerCmd.Parameters.Add(param);
+                            sqlCmd.Parameters.Add(param);
 
-                            customerCmd.ExecuteNonQuery();
+                            sqlCmd.ExecuteNonQuery();
                         }
 
                         myTransaction.Commit();
@@ -1125,7 +1125,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     using (SQLiteTransaction myTransaction = sqlConn.BeginTransaction())
                     {
-                        SQLiteCommand customerCmd;
+                        SQLiteCommand sqlCmd;
                         SQLiteParameter param;
 
                         foreach (DataRow item in dtCats.Rows)
@@ -1133,25 +1133,25 @@ namespace LANDETRO.WebMonitor.DataHandler
                             // A new command is built for each row, bound to the shared
                             // transaction. Category is stored as text, while action and priority
                             // are passed through as is.
-                            customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
+                            sqlCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                             param = new SQLiteParameter("Pid");
                             param.Value = policyID;
-                            customerCmd.Parameters.Add(param);
+                            sqlCmd.Parameters.Add(param);
 
                             param = new SQLiteParameter("Category");
                             param.Value = item["category"].ToString();
-                            customerCmd.Parameters.Add(param);
+                            sqlCmd.Parameters.Add(param);
 
                             param = new SQLiteParameter("Action");
                             param.Value = item["action"];
-                            customerCmd.Parameters.Add(param);
+                            sqlCmd.Parameters.Add(param);
 
                             param = new SQLiteParameter("Priority");
                             param.Value = item["priority"];
-                            customerCmd.Parameters.Add(param);
+                            sqlCmd.Parameters.Add(param);
 
-                            customerCmd.ExecuteNonQuery();
+                            sqlCmd.ExecuteNonQuery();
                         }
 
                         // Nothing is kept unless every category row is inserted, because the
@@ -1205,7 +1205,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     using (SQLiteTransaction myTransaction = sqlConn.BeginTransaction())
                     {
-                        SQLiteCommand customerCmd;
+                        SQLiteCommand sqlCmd;
                         SQLiteParameter param;
                         // Both branches insert one row per DataRow, inside a single transaction.
                         // When isAv is true, the four extra columns are read from the row as well:
@@ -1217,43 +1217,43 @@ namespace LANDETRO.WebMonitor.DataHandler
                             sql += "INSERT INTO [" + TableName + "] ([parent_id], [contenttype], [description], [action], [use_bitdefender], [use_kaspersky], [use_norman], [show_downloadcontrolwindow] ) " +
                                "VALUES (@Pid, @Contenttype, @Description, @Action, @BitD,@Kasp,@Norman,@DownWin);";
 
-                            customerCmd = new SQLiteCommand(sql, sqlConn, myTransaction);
+                            sqlCmd = new SQLiteCommand(sql, sqlConn, myTransaction);
 
                             foreach (DataRow item in dtContentTypes.Rows)
                             {
                                 param = new SQLiteParameter("Contenttype");
                                 param.Value = item["contenttype"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("DownWin");
                                 param.Value = item["show_downloadcontrolwindow"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Norman");
                                 param.Value = item["use_norman"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Kasp");
                                 param.Value = item["use_kaspersky"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("BitD");
                                 param.Value = item["use_bitdefender"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Action");
                                 param.Value = item["action"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Pid");
                                 param.Value = policyID;
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Description");
                                 param.Value = item["description"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
-                                customerCmd.ExecuteNonQuery();
+                                sqlCmd.ExecuteNonQuery();
                             }
                         }
                         else
@@ -1261,27 +1261,27 @@ namespace LANDETRO.WebMonitor.DataHandler
                             sql += "INSERT INTO [" + TableName + "] ([parent_id], [contenttype], [description], [action]) " +
                                "VALUES (@Pid, @Contenttype, @Description, @Action);";
 
-                            customerCmd = new SQLiteCommand(sql, sqlConn, myTransaction);
+                            sqlCmd = new SQLiteCommand(sql, sqlConn, myTransaction);
 
                             foreach (DataRow item in dtContentTypes.Rows)
                             {
                                 param = new SQLiteParameter("Contenttype");
                                 param.Value = item["contenttype"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Pid");
                                 param.Value = policyID;
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Action");
                                 param.Value = item["action"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Description");
                                 param.Value = item["description"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
-                                customerCmd.ExecuteNonQuery();
+                                sqlCmd.ExecuteNonQuery();
                             }
                         }
                         // The transaction covers every content type row, so a failure rolls back
@@ -1336,7 +1336,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     using (SQLiteTransaction myTransaction = sqlConn.BeginTransaction())
                     {
-                        SQLiteCommand customerCmd;
+                        SQLiteCommand sqlCmd;
                         SQLiteParameter param;
 
                         // Each row gets its own command inside the one transaction. The file type
@@ -1349,37 +1349,37 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                             foreach (DataRow item in dtFileTypes.Rows)
                             {
-                                customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
+                                sqlCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                                 param = new SQLiteParameter("Pid");
                                 param.Value = policyID;
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("FileType");
                                 param.Value = item["filetype_id"].ToString();
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Action");
                                 param.Value = item["action"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("BitD");
                                 param.Value = item["use_bitdefender"].ToString();
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Kasp");
                                 param.Value = item["use_kaspersky"].ToString();
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Norman");
                                 param.Value = item["use_norman"].ToString();
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("DownWin");
                                 param.Value = item["show_downloadcontrolwindow"].ToString();
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
-                                customerCmd.ExecuteNonQuery();
+                                sqlCmd.ExecuteNonQuery();
                             }
                         }
                         else
@@ -1389,21 +1389,21 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                             foreach (DataRow item in dtFileTypes.Rows)
                             {
-                                customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
+                                sqlCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                                 param = new SQLiteParameter("Pid");
                                 param.Value = policyID;
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("FileType");
                                 param.Value = item["filetype_id"].ToString();
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
                                 param = new SQLiteParameter("Action");
                                 param.Value = item["action"];
-                                customerCmd.Parameters.Add(param);
+                                sqlCmd.Parameters.Add(param);
 
-                                customerCmd.ExecuteNonQuery();
+                                sqlCmd.ExecuteNonQuery();
                             }
                         }
 
@@ -1462,14 +1462,14 @@ namespace LANDETRO.WebMonitor.DataHandler
                     delete = "DELETE FROM [" + tableName +
                         "] WHERE [parent_id]=@Pid";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(delete, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Pid");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -1520,7 +1520,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     sqlConn.Open();
 
-                    SQLiteCommand customerCmd;
+                    SQLiteCommand sqlCmd;
                     SQLiteParameter param;
                     // All rows are inserted in one transaction. If a row fails, none of the rows
                     // are kept. An empty DataTable
@@ -1531,21 +1531,21 @@ namespace LANDETRO.WebMonitor.DataHandler
                         insert = "INSERT INTO [" + TableName + "] ([parent_id], [name], [item_type]) VALUES (" +
                             "@Pid, @Name, @ItemType)";
 
-                        customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
+                        sqlCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                         param = new SQLiteParameter("Pid");
                         param.Value = policyID;
-                        customerCmd.Parameters.Add(param);
+                        sqlCmd.Parameters.Add(param);
 
                         param = new SQLiteParameter("Name");
                         param.Value = item["item_value"];
-                        customerCmd.Parameters.Add(param);
+                        sqlCmd.Parameters.Add(param);
 
                         param = new SQLiteParameter("ItemType");
                         param.Value = item["item_type"].ToString();
-                        customerCmd.Parameters.Add(param);
+                        sqlCmd.Parameters.Add(param);
 
-                        customerCmd.ExecuteNonQuery();
+                        sqlCmd.ExecuteNonQuery();
                     }
                     myTransaction.Commit();
 
@@ -1598,7 +1598,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     sqlConn.Open();
 
-                    SQLiteCommand customerCmd;
+                    SQLiteCommand sqlCmd;
                     SQLiteParameter param;
                     // All sites are inserted in one transaction, so a failure keeps none of
                     // them. The value comes from the "site" column of the
@@ -1609,17 +1609,17 @@ namespace LANDETRO.WebMonitor.DataHandler
                         insert = "INSERT INTO [" + TableName + "] ([parent_id], [url]) VALUES (" +
                             "@Pid, @Name)";
 
-                        customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
+                        sqlCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                         param = new SQLiteParameter("Pid");
                         param.Value = policyID;
-                        customerCmd.Parameters.Add(param);
+                        sqlCmd.Parameters.Add(param);
 
                         param = new SQLiteParameter("Name");
                         param.Value = item["site"];
-                        customerCmd.Parameters.Add(param);
+                        sqlCmd.Parameters.Add(param);
 
-                        customerCmd.ExecuteNonQuery();
+                        sqlCmd.ExecuteNonQuery();
                     }
                     myTransaction.Commit();
 
@@ -1671,14 +1671,14 @@ namespace LANDETRO.WebMonitor.DataHandler
                     delete = "DELETE FROM [" + tableName +
                         "] WHERE [parent_id]=@Pid";
 
-                    SQLiteCommand customerCmd =
+                    SQLiteCommand sqlCmd =
                         new SQLiteCommand(delete, sqlConn);
 
                     SQLiteParameter p = new SQLiteParameter("Pid");
                     p.Value = policyID;
-                    customerCmd.Parameters.Add(p);
+                    sqlCmd.Parameters.Add(p);
 
-                    customerCmd.ExecuteNonQuery();
+                    sqlCmd.ExecuteNonQuery();
 
                     sqlConn.Close();
                 }
@@ -1727,7 +1727,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
                     sqlConn.Open();
 
-                    SQLiteCommand customerCmd;
+                    SQLiteCommand sqlCmd;
                     SQLiteParameter param;
                     // One row is inserted per address, all in one transaction. An
                     // empty list writes nothing and returns true.
@@ -1737,17 +1737,17 @@ namespace LANDETRO.WebMonitor.DataHandler
                         insert = "INSERT INTO [" + TableName + "] ([parent_id], [email_address]) VALUES (" +
                             "@Pid, @Email)";
 
-                        customerCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
+                        sqlCmd = new SQLiteCommand(insert, sqlConn, myTransaction);
 
                         param = new SQLiteParameter("Pid");
                         param.Value = policyID;
-                        customerCmd.Parameters.Add(param);
+                        sqlCmd.Parameters.Add(param);
 
                         param = new SQLiteParameter("Email");
                         param.Value = item;
-                        customerCmd.Parameters.Add(param);
+                        sqlCmd.Parameters.Add(param);
 
-                        customerCmd.ExecuteNonQuery();
+                        sqlCmd.ExecuteNonQuery();
                     }
                     myTransaction.Commit();
 
