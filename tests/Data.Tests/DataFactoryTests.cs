@@ -16,12 +16,14 @@ namespace Data.Tests
     [Collection("Install")]
     public class DataFactoryTests
     {
-        static readonly DateTime D1 = new DateTime(2026, 3, 1), D2 = new DateTime(2026, 3, 2), Outside = new DateTime(2026, 2, 1);
+        static readonly DateTime D1 = new DateTime(2026, 3, 1), D2 = new DateTime(2026, 3, 2), Outside = new DateTime(2026, 2, 1), D3 = new DateTime(2026, 3, 5);
+        readonly InstallFixture install;
         static readonly object fillLock = new object();
         static bool filled;
 
         public DataFactoryTests(InstallFixture install)
         {
+            this.install = install;
             lock (fillLock)
             {
                 if (!filled)
@@ -51,6 +53,7 @@ namespace Data.Tests
                 Access(conn, 3, 3, 3, 9000, 90, 1, D2, 60, 1);
                 Access(conn, 3, 3, 3, 7777, 0, 100, Outside, 60, 1);
                 Access(conn, 1, 1, 1, 4096, 0, 4, DateTime.Today, 3, 1);
+                Access(conn, 2, 2, 2, 300, 0, 7, DateTime.Today.AddDays(-29), 5, 1);
 
                 // site, user, category, policy, date, time, engine
                 Blocked(conn, 1, 1, 1, "AV Policy", D1, new TimeSpan(10, 0, 0), 1);
@@ -60,6 +63,9 @@ namespace Data.Tests
                 Blocked(conn, 3, 3, 3, "No Games", Outside, new TimeSpan(12, 0, 0), 3);
                 Blocked(conn, 1, 1, 1, "AV Policy", DateTime.Today, new TimeSpan(0, 0, 1), 1);
                 Blocked(conn, 2, 2, 2, "Sport", DateTime.Today, new TimeSpan(0, 0, 2), 3);
+                // one policy that two engine types blocked
+                Blocked(conn, 1, 1, 1, "AV Policy", D3, new TimeSpan(8, 0, 0), 1);
+                Blocked(conn, 1, 1, 1, "AV Policy", D3, new TimeSpan(8, 0, 1), 3);
             }
         }
 
@@ -171,6 +177,26 @@ namespace Data.Tests
             BlockedPolicyReport policies = new BlockedPolicyReport("", "", "", BlockedSortOn.NoOfPoliciesAsc, D1, D2, 1, 10);
             Assert.Equal(new[] { "AV Policy", "No Games" }, policies.BlockedPolicyList.Select(p => p.PolicyName).OrderBy(p => p));
             Assert.Equal("AntiVirus", policies.BlockedPolicyList.Single(p => p.PolicyName == "AV Policy").PolicyType);
+        }
+
+        [Fact]
+        public void BlockedPolicyReport_PagesEachPolicyAndType()
+        {
+            BlockedPolicyReport r = new BlockedPolicyReport("", "", "", BlockedSortOn.PolicyTypeAsc, D3, D3, 2, 1);
+            Assert.Equal(2, r.TotalPages);
+            Assert.Equal("WebFiltering", r.BlockedPolicyList.Single().PolicyType);
+        }
+
+        [Fact]
+        public void BandwidthHitsUsageTrendsChart_CountsTheOldestDay()
+        {
+            using (FbConnection conn = install.History())
+            {
+                BandwidthHitsChartObj oldest = new BandwidthHitsUsageTrendsChart(conn).ChartList.First();
+                Assert.Equal(DateTime.Today.AddDays(-29).ToShortDateString(), oldest.Date);
+                Assert.Equal(7, oldest.Hits);
+                Assert.Equal(300, oldest.BandWidth);
+            }
         }
 
         [Fact]

@@ -65,6 +65,8 @@ namespace History.Tests
 				Access(db, 2, 3, 1, 100, 20000, 0, 200);
 				Access(db, 2, 3, 27, 15, 0, 0, 210);
 				Access(db, 2, 3, 28, 5, 0, 0, 211);
+				// a late hit whose lifetime runs past the day's last slot
+				Access(db, 1, 1, 1, 0, 0, 0, 287, 3);
 			}
 			using (SQLiteConnection db = History(Yesterday))
 			{
@@ -132,10 +134,10 @@ namespace History.Tests
 				name, hits, bytesIn, bytesOut, surfTime, Slots(288, slot, (uint)hits), Slots(576, slot, (uint)bytesIn));
 		}
 
-		private static void Access(SQLiteConnection db, int user, int site, int payloadType, int count, long bytesIn, long bytesOut, int slot)
+		private static void Access(SQLiteConnection db, int user, int site, int payloadType, int count, long bytesIn, long bytesOut, int slot, int lifetime = 1)
 		{
-			TestSupport.Sqlite(db, "insert into access values (@p0, @p1, 0, 0, @p2, @p2, @p3, @p4, @p5, @p6, 1)",
-				user, site, payloadType, count, bytesIn, bytesOut, slot);
+			TestSupport.Sqlite(db, "insert into access values (@p0, @p1, 0, 0, @p2, @p2, @p3, @p4, @p5, @p6, @p7)",
+				user, site, payloadType, count, bytesIn, bytesOut, slot, lifetime);
 		}
 
 		private static void Event(SQLiteConnection db, string user, string url, string category, string description, int time,

@@ -83,6 +83,25 @@ namespace Settings.Tests
         }
 
         [Fact]
+        public void NotificationsSaveAfterTheSessionExpiredKeepsTheRecipients()
+        {
+            Dictionary<string, string> save = new Dictionary<string, string>
+            {
+                { "txtFrom", "webmonitor@example.com" }, { "txtSMTPServer", "mail.example.com" }, { "txtSMTPPort", "25" }, { "btnSave", "Save" },
+            };
+            Browser browser = new Browser(_web.Host);
+            browser.Open("Notifications.aspx");
+            browser.Post(new Dictionary<string, string> { { "cboEmail", "kept@example.com" }, { "btnAdd", "Add" } });
+            browser.Post(save);
+
+            browser.Cookie = null;
+            WebResult saved = browser.Post(save);
+
+            Assert.Contains("DisplayMB('Settings Saved');", saved.Body);
+            Assert.Contains(">kept@example.com<", new Browser(_web.Host).Open("Notifications.aspx").Body);
+        }
+
+        [Fact]
         public void SafeSearchSaveAndReload()
         {
             Browser browser = new Browser(_web.Host);
