@@ -52,40 +52,49 @@ namespace WBUsersPipe
                 thread.Join(2000);
         }
 
+        /// <summary>
+        /// The next instance is made before the answered one is disposed: the pipe's listening
+        /// socket then stays open, and a client that connects in between is answered, not dropped.
+        /// </summary>
         public void Run()
         {
+            var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2);
             while (!stopping)
             {
-                using (var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1))
+                server.WaitForConnection();
+                if (stopping)
+                    break;
+                var next = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2);
+                try
                 {
-                    server.WaitForConnection();
-                    if (stopping)
-                        break;
-                    try
+                    byte[] req = new byte[Marshal.SizeOf(typeof(WBUsersRequest))];
+                    int read = 0;
+                    while (read < req.Length)
                     {
-                        byte[] req = new byte[Marshal.SizeOf(typeof(WBUsersRequest))];
-                        int read = 0;
-                        while (read < req.Length)
-                        {
-                            int n = server.Read(req, read, req.Length - read);
-                            if (n <= 0)
-                                break;
-                            read += n;
-                        }
-                        if (read < req.Length)
-                            continue;
+                        int n = server.Read(req, read, req.Length - read);
+                        if (n <= 0)
+                            break;
+                        read += n;
+                    }
+                    if (read < req.Length)
+                        continue;
 
-                        WBUsersResponse resp = Answer(Client<WBUsersRequest, WBUsersResponse>.FromBytes<WBUsersRequest>(req));
-                        byte[] answer = Client<WBUsersRequest, WBUsersResponse>.ToBytes(resp);
-                        server.Write(answer, 0, answer.Length);
-                        server.Flush();
-                    }
-                    catch (IOException ex)
-                    {
-                        Console.Error.WriteLine("WBUsersPipe: " + ex.Message);
-                    }
+                    WBUsersResponse resp = Answer(Client<WBUsersRequest, WBUsersResponse>.FromBytes<WBUsersRequest>(req));
+                    byte[] answer = Client<WBUsersRequest, WBUsersResponse>.ToBytes(resp);
+                    server.Write(answer, 0, answer.Length);
+                    server.Flush();
+                }
+                catch (IOException ex)
+                {
+                    Console.Error.WriteLine("WBUsersPipe: " + ex.Message);
+                }
+                finally
+                {
+                    server.Dispose();
+                    server = next;
                 }
             }
+            server.Dispose();
         }
 
         public WBUsersResponse Answer(WBUsersRequest request)
