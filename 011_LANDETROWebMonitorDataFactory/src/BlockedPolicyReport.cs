@@ -56,18 +56,14 @@ namespace LANDETRO.WebMonitor.DataFactory
                     // The full report always joins the engine tables because its select list and
                     // grouping need the engine name.
                     string tables = " BLOCKED, ENGINES, ENGINEBLOCKED ";
-                    // tablesForPages starts with BLOCKED alone and adds the engine tables only
-                    // when a policy type filter needs them. The count query itself uses the full
-                    // table list, because it counts policy and type pairs.
-                    string tablesForPages = " BLOCKED ";
-                    string refineQuery = "";
+                    // The count query uses the same tables and engine join, because it counts
+                    // policy and type pairs.
 
                     // An empty or whitespace-only filter adds no join and no condition. A null
                     // filter throws here and surfaces as the report failure below.
                     if (categoryFilter.Trim() != "")
                     {
                         tables += ", CATEGORIES ";
-                        tablesForPages += ", CATEGORIES ";
                         blockedFilter += " AND CATEGORIES.CATEGORYID=BLOCKED.CATEGORYID AND CATEGORIES.CATEGORYNAME LIKE @CATNAME ";
                         // The category filter matches any part of the name. For example, "mail"
                         // becomes "%mail%" and also matches "Webmail".
@@ -76,29 +72,22 @@ namespace LANDETRO.WebMonitor.DataFactory
                     if (userFilter.Trim() != "")
                     {
                         tables += ", USERS ";
-                        tablesForPages += ", USERS ";
                         blockedFilter += " AND BLOCKED.USERID=USERS.USERID AND USERS.USERNAME=@USERNAME ";
                         myCommand.Parameters.Add("@USERNAME", FbDbType.VarChar).Value = userFilter;
                     }
                     if (policyTypeFilter.Trim() != "")
                     {
-                        // The engine tables are added to tablesForPages only. The report query
-                        // already holds them in its base table list.
-                        tablesForPages += ", ENGINEBLOCKED, ENGINES ";
+                        // Both queries already hold the engine tables in their base table list.
                         // "AntiVirus" is not a single engine name. It stands for the three engines
                         // that the report folds into one type.
                         if (policyTypeFilter != "AntiVirus")
                         {
                             blockedFilter += " AND ENGINES.ENGINENAME=@ENGNAME ";
-                            // refineQuery holds the engine join for the count query. The report
-                            // query writes the same join out itself.
-                            refineQuery = " AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ";
                             myCommand.Parameters.Add("@ENGNAME", FbDbType.VarChar).Value = policyTypeFilter;
                         }
                         else
                         {
                             blockedFilter += " AND (ENGINES.ENGINENAME='Kaspersky' OR ENGINES.ENGINENAME='Norman' OR ENGINES.ENGINENAME='BitDefender') ";
-                            refineQuery = " AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ";
                         }
                     }
 
@@ -113,7 +102,6 @@ namespace LANDETRO.WebMonitor.DataFactory
                         // Both dates are inclusive bounds.
                         sbPages.Append(string.Format("FROM {0} WHERE BLOCKED.DATEBLOCKED >= @ACCESSDATEFROM AND BLOCKED.DATEBLOCKED <= @ACCESSDATETO ", tables));
                         sbPages.Append(" AND ENGINES.ENGINEID=ENGINEBLOCKED.ENGINEID AND BLOCKED.BLOCKEDID=ENGINEBLOCKED.BLOCKEDID ");
-                        sbPages.Append(refineQuery);
                         sbPages.Append(blockedFilter);
 
                         myCommand.CommandText = sbPages.ToString();
