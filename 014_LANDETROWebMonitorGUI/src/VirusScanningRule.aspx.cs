@@ -848,13 +848,7 @@ namespace LANDETRO.WebMonitor.GUI
                             VirusScanningRuleFileType ruleFT = FindRuleFileType(FileTypeList, ft.File_Type);
                             if (ruleFT == null)
                             {
-                                ruleFT = new VirusScanningRuleFileType();
-                                ruleFT.FileTypeID = ft.File_Type;
-                                ruleFT.Action = VirusScanningRuleFileType.FileTypeAction.WarnAndAllow;
-                                ruleFT.AV_BitDefender = false;
-                                ruleFT.AV_Kaspersky = false;
-                                ruleFT.AV_Norman = false;
-                                ruleFT.DCWindow = false;
+                                ruleFT = new VirusScanningRuleFileType(ft.File_Type, VirusScanningRuleFileType.FileTypeAction.WarnAndAllow, false, false, false, false);
                             }
                             ruleFileTypesList.Add(ruleFT);
                         }

@@ -992,9 +992,7 @@ namespace LANDETRO.WebMonitor.GUI
                             DownloadControlRuleFileType ruleFileType = FindRuleFileType(_RuleFileTypes, ft.File_Type);
                             if (ruleFileType == null)
                             {
-                                ruleFileType = new DownloadControlRuleFileType();
-                                ruleFileType.FileTypeID = ft.File_Type;
-                                ruleFileType.Action = DownloadControlRuleFileType.FileTypeAction.Allow;
+                                ruleFileType = new DownloadControlRuleFileType(ft.File_Type, DownloadControlRuleFileType.FileTypeAction.Allow);
                             }
                             list.Add(ruleFileType);
                         }
