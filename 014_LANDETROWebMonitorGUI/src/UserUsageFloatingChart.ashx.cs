@@ -103,10 +103,7 @@ namespace LANDETRO.WebMonitor.GUI
                                     }
                                 }
                             }
-
-                            dr.Close();
                         }
-                        comm.Dispose();
                     }
                 }
 
