@@ -96,7 +96,6 @@ namespace DBCore
                      DebugHelper.LogInfo("Signal main thread to stop...", "DBCore");
                     // set the signal event
                     m_pEvent.Set();
-                    // mantis#333
                     // Ensure the ProcessItems thread is even out the calling thread
                     // can be either a COMException or ThreadAbortException.
                     m_pStopLock.AcquireWriterLock(m_pStopTimeout);
@@ -108,7 +107,6 @@ namespace DBCore
                         if (m_pMiddleMan != null)
                         {
                          
-                                // mantis#332
                                 // middlemanStopWait is only defined on reader interface.
                                 // Take care of COM exception that could be thrown due to 
                                 // unexpected queuing error.                           
@@ -118,7 +116,6 @@ namespace DBCore
 
                         if (m_pThread != null)
                         {
-                              // mantis#333
                              // signal the thread to exit the loop gracefully
                             // let thread gracefully exit allowing for reading during transaction to terminate gracefully
                             // wait for up to m_pStopTimeout + 1 (1 sec margin)
