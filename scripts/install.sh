@@ -24,15 +24,15 @@ source "$(dirname "${BASH_SOURCE[0]}")/env.sh"
 INSTALL="$(realpath -m "${1:-$ROOT/run/install}")"
 [ $# -gt 0 ] && shift
 
-TOOL_PROJECT="$ROOT/006_WMCfgUpgradeTool/WMCfgUpgradeTool.csproj"
-TOOL_OUT="$ROOT/006_WMCfgUpgradeTool/bin/Debug"
+TOOL_PROJECT="$ROOT/WMCfgUpgradeTool/WMCfgUpgradeTool.csproj"
+TOOL_OUT="$ROOT/WMCfgUpgradeTool/bin/Debug"
 [ -f "$TOOL_OUT/WMCfgUpgradeTool.exe" ] || dotnet build "$TOOL_PROJECT" -nologo -v q
 
 if [ -f "$INSTALL/interface/bin/WMCfgUpgradeTool.exe" ]; then rm -rf "$INSTALL"; fi
 mkdir -p "$INSTALL/interface/App_Data" "$INSTALL/interface/bin" "$INSTALL/Proc" "$INSTALL/MiddleQueue"
 cp -r "$TOOL_OUT/." "$INSTALL/interface/bin/"
 # The web console (014), when built: its web root's files (markup, web.config, script, style, images) and bin/.
-GUI_ROOT="$ROOT/014_LANDETROWebMonitorGUI/src"
+GUI_ROOT="$ROOT/LANDETRO.WebMonitor.GUI/src"
 if [ -f "$GUI_ROOT/bin/LANDETRO.WebMonitor.GUI.dll" ]; then
   tar -C "$GUI_ROOT" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$INSTALL/interface" -xf -
   # EncryptionModule.dll (stand-in), shared with the engine, stands in the install folder itself.

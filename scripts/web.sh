@@ -11,10 +11,10 @@
 set -e
 source "$(dirname "${BASH_SOURCE[0]}")/env.sh"
 INSTALL="$(realpath -m "${1:-$ROOT/run/install}")"
-GUI_ROOT="$ROOT/014_LANDETROWebMonitorGUI/src"
+GUI_ROOT="$ROOT/LANDETRO.WebMonitor.GUI/src"
 DBCORE_HOST="$ROOT/stubs/DBCoreHost/bin/Debug/DBCoreHost.exe"
 
-dotnet build "$ROOT/014_LANDETROWebMonitorGUI/LANDETRO.WebMonitor.GUI.csproj" -nologo -v q -clp:NoSummary
+dotnet build "$ROOT/LANDETRO.WebMonitor.GUI/LANDETRO.WebMonitor.GUI.csproj" -nologo -v q -clp:NoSummary
 [ -f "$ROOT/stubs/DBCoreHost/DBCoreHost.csproj" ] && dotnet build "$ROOT/stubs/DBCoreHost/DBCoreHost.csproj" -nologo -v q -clp:NoSummary
 if [ -f "$INSTALL/interface/App_Data/configuration.db" ]; then
   tar -C "$GUI_ROOT" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$INSTALL/interface" -xf -

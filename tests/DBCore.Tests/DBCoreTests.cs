@@ -146,13 +146,13 @@ namespace DBCore.Tests
                 url, category, downloadControl, bitdefender, kaspersky, antiphishing, webgrade, timeInDay);
         }
 
-        /// <summary>A day file from 013's schema (013_LANDETRO/schema) with the given rows.</summary>
+        /// <summary>A day file from 013's schema (LANDETRO.WebMonitor.DataHandler/schema) with the given rows.</summary>
         private void DayFile(string name, string schema, params string[] inserts)
         {
             string repo = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(repo, "013_LANDETRO", "schema")))
+            while (!Directory.Exists(Path.Combine(repo, "LANDETRO.WebMonitor.DataHandler", "schema")))
                 repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-            string sql = File.ReadAllText(Path.Combine(repo, "013_LANDETRO", "schema", schema));
+            string sql = File.ReadAllText(Path.Combine(repo, "LANDETRO.WebMonitor.DataHandler", "schema", schema));
             install.Sqlite(name, sql + ";" + string.Join(";", inserts));
         }
 

@@ -75,7 +75,7 @@ namespace Dashboard.Tests
 		private void DayFiles()
 		{
 			string repo = TestSupport.RepoRoot();
-			string schemas = Path.Combine(repo, "013_LANDETRO", "schema");
+			string schemas = Path.Combine(repo, "LANDETRO.WebMonitor.DataHandler", "schema");
 			string day = DateTime.Today.ToString("yyyyMMdd");
 			using (SQLiteConnection db = Open(Path.Combine(AppData, "WMHistory" + day + ".db"), Path.Combine(schemas, "WMHistory.sql")))
 			{

@@ -13,7 +13,7 @@ namespace Data.Tests
 {
     /// <summary>
     /// The DataHandler jobs the pages use: day files made from 013's shipped schema
-    /// (013_LANDETRO/schema) with rows written here, and copies of the configuration.db and
+    /// (LANDETRO.WebMonitor.DataHandler/schema) with rows written here, and copies of the configuration.db and
     /// quarantine.db the tool created for the install.
     /// </summary>
     [Collection("Install")]
@@ -68,7 +68,7 @@ namespace Data.Tests
 
         static string Schema(string name)
         {
-            return File.ReadAllText(Path.Combine(InstallFixture.Root, "013_LANDETRO", "schema", name));
+            return File.ReadAllText(Path.Combine(InstallFixture.Root, "LANDETRO.WebMonitor.DataHandler", "schema", name));
         }
 
         static byte[] Slots(int count, uint value)

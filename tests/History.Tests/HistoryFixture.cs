@@ -108,7 +108,7 @@ namespace History.Tests
 		{
 			SQLiteConnection db = new SQLiteConnection("Data Source=" + path + ";Version=3");
 			db.Open();
-			string sql = Regex.Replace(File.ReadAllText(Path.Combine(Root, "013_LANDETRO", "schema", schema)), "--[^\n]*", "");
+			string sql = Regex.Replace(File.ReadAllText(Path.Combine(Root, "LANDETRO.WebMonitor.DataHandler", "schema", schema)), "--[^\n]*", "");
 			TestSupport.Sqlite(db, sql);
 			return db;
 		}

@@ -28,7 +28,7 @@ namespace Policies.Tests
 				Directory.Delete(Install, true);
 			// named as DBUpgrader writes it ("<Path>Interface\App_Data\configuration.db")
 			WebRoot = Path.Combine(Install, "Interface");
-			CopyWebRoot(Path.Combine(root, "014_LANDETROWebMonitorGUI", "src"), WebRoot);
+			CopyWebRoot(Path.Combine(root, "LANDETRO.WebMonitor.GUI", "src"), WebRoot);
 			Directory.CreateDirectory(Path.Combine(WebRoot, "App_Data"));
 			new WMCfgUpgradeTool.DBUpgrader("", "", "", "", "", false, Install + "/", "", "", "", false);
 			WmlhState = Path.Combine(Install, "wmlh-state");
