@@ -17,8 +17,16 @@ namespace LandeTroCertificateManager
         /// </summary>
         public static byte[] CreateCACertificate(string subject, DateTime validFrom, DateTime validTo)
         {
-            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048);
-            RSAParameters key = rsa.ExportParameters(false);
+            RSACryptoServiceProvider rsa;
+            RSAParameters key;
+            do
+            {
+                rsa = new RSACryptoServiceProvider(2048);
+                key = rsa.ExportParameters(true);
+            }
+            // Mono pads the private values to full length and then leaves the key out of the
+            // PKCS#12 export when one of them starts with a zero byte, so such a key is replaced.
+            while (key.D[0] == 0 || key.P[0] == 0 || key.Q[0] == 0 || key.DP[0] == 0 || key.DQ[0] == 0 || key.InverseQ[0] == 0);
             byte[] name = new X500DistinguishedName(subject).RawData;
             byte[] sigAlg = Der(0x30, Der(0x06, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x0B), Der(0x05));
             byte[] serial = new byte[16];
