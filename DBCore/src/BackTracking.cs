@@ -333,16 +333,18 @@ namespace DBCore
             DateTime todayDate = new DateTime();
             using (FbConnection idFbConn = new FbConnection("User=SYSDBA; Password=<password>; Database=Interface\\App_Data\\WMONHISTORY.fdb; Dialect=3; Charset=NONE;Role=;Pooling=true; MinPoolSize=0;MaxPoolSize=50;ServerType=1;"))
             {
-                idFbConn.Open();
-                // Reloaded on every run: users and categories that appeared since an earlier run
-                // would otherwise have no name, and their rows would fail the whole batch.
-                lock (userTableLock) { userTable = null; }
-                lock (categoryTableLock) { categoryTable = null; }
-                FillUserHT(idFbConn);
-                FillCategoryHT(idFbConn);
-                
                 try
                 {
+                    // Opened inside the try, so that a history DB that cannot be opened still
+                    // reaches the finally below, which clears InProgress.
+                    idFbConn.Open();
+                    // Reloaded on every run: users and categories that appeared since an earlier run
+                    // would otherwise have no name, and their rows would fail the whole batch.
+                    lock (userTableLock) { userTable = null; }
+                    lock (categoryTableLock) { categoryTable = null; }
+                    FillUserHT(idFbConn);
+                    FillCategoryHT(idFbConn);
+
                     using (FbCommand fbCommand = new FbCommand(sQuery, idFbConn))
                     {
                         using (FbDataReader fbReader = fbCommand.ExecuteReader())

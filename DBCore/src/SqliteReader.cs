@@ -426,8 +426,9 @@ namespace DBCore
             htPropsForBlocked.Add("AccessFlag", accessFlag);
             htPropsForBlocked.Add("Username", username);
             htPropsForBlocked.Add("FromIP", ip);
-            htPropsForBlocked.Add("Site", url);
-            // Site and FullSite both take the full url of the event.
+            // Site takes the event's domain, as history rows take their site name; FullSite keeps
+            // the full url.
+            htPropsForBlocked.Add("Site", htProps["domain"]);
             htPropsForBlocked.Add("FullSite", url);
             htPropsForBlocked.Add("Category", category);
             htPropsForBlocked.Add("Action", action);

@@ -49,6 +49,25 @@ namespace DBCore.Tests
         }
 
         [Fact]
+        public void BackTrackEndsWhenTheHistoryDbCannotBeOpened()
+        {
+            // A working folder without the history DB, and no pooled attachment to reuse.
+            string empty = Path.Combine(install.Root, "no-history");
+            Directory.CreateDirectory(empty);
+            FirebirdSql.Data.FirebirdClient.FbConnection.ClearAllPools();
+            Directory.SetCurrentDirectory(empty);
+            try
+            {
+                new BackTracking().StartBackTrack();
+                InstallFixture.WaitFor(() => !BackTracking.InProgress, 60, "the backtrack to end");
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(install.Install);
+            }
+        }
+
+        [Fact]
         public void MissingHistoryDbIsCreatedByTheUpgradeTool()
         {
             // Attachments still open keep the moved file; the tool's new one takes the name.
@@ -128,10 +147,11 @@ namespace DBCore.Tests
                 "JOIN USERS ON USERS.USERID = ACCESS.USERID JOIN CATEGORIES ON CATEGORIES.CATEGORYID = ACCESS.CATEGORYID WHERE USERNAME = 'day-user'").Single();
             Assert.Equal(new object[] { day, new TimeSpan(8, 0, 0), new TimeSpan(8, 10, 0), 3, 4, 5000L, 6, 1, "Education" }, access);
 
-            List<object[]> blocked = install.Fb("SELECT FULLSITE, TIMEBLOCKED, CATEGORYNAME, (SELECT LIST(ENGINENAME) FROM ENGINEBLOCKED JOIN ENGINES ON ENGINES.ENGINEID = ENGINEBLOCKED.ENGINEID WHERE ENGINEBLOCKED.BLOCKEDID = BLOCKED.BLOCKEDID) " +
-                "FROM BLOCKED JOIN USERS ON USERS.USERID = BLOCKED.USERID JOIN CATEGORIES ON CATEGORIES.CATEGORYID = BLOCKED.CATEGORYID WHERE USERNAME = 'day-user' ORDER BY TIMEBLOCKED");
-            Assert.Equal(new[] { "virus.example.net|09:30:05|Malware|Kaspersky", "graded.example.net|10:15:00|Gambling|WebFiltering", "plain.example.net|11:15:00|Unknown|" },
-                blocked.Select(r => string.Join("|", r[0], ((TimeSpan)r[1]).ToString(), r[2], r[3])));
+            List<object[]> blocked = install.Fb("SELECT SITE, FULLSITE, TIMEBLOCKED, CATEGORYNAME, (SELECT LIST(ENGINENAME) FROM ENGINEBLOCKED JOIN ENGINES ON ENGINES.ENGINEID = ENGINEBLOCKED.ENGINEID WHERE ENGINEBLOCKED.BLOCKEDID = BLOCKED.BLOCKEDID) " +
+                "FROM BLOCKED JOIN USERS ON USERS.USERID = BLOCKED.USERID JOIN CATEGORIES ON CATEGORIES.CATEGORYID = BLOCKED.CATEGORYID JOIN SITES ON SITES.SITEID = BLOCKED.SITEID WHERE USERNAME = 'day-user' ORDER BY TIMEBLOCKED");
+            // The site is the event's domain, as for history rows; the full url is kept beside it.
+            Assert.Equal(new[] { "virus.example.net|http://virus.example.net/get|09:30:05|Malware|Kaspersky", "graded.example.net|http://graded.example.net/get|10:15:00|Gambling|WebFiltering", "plain.example.net|http://plain.example.net/get|11:15:00|Unknown|" },
+                blocked.Select(r => string.Join("|", r[0], r[1], ((TimeSpan)r[2]).ToString(), r[3], r[4])));
 
             Assert.True(File.Exists(Path.Combine(install.AppData, "Backup", history)));
             Assert.True(File.Exists(Path.Combine(install.AppData, "Backup", action)));
@@ -142,7 +162,7 @@ namespace DBCore.Tests
         private static string Event(string url, string category, int downloadControl, int bitdefender, int kaspersky, int antiphishing, int webgrade, int timeInDay)
         {
             return string.Format("INSERT INTO access_event (action, url, domain, category, user, ip, description, descriptionshort, mimetype, realtype, downloadControl, kaspersky, bitdefender, norman, webgrade, antiphishing, timeinday) " +
-                "VALUES (1, '{0}', '{0}', '{1}', 'day-user', '10.1.1.1', 'reason', 'r', 'text/html', 0, {2}, {4}, {3}, 0, {6}, {5}, {7})",
+                "VALUES (1, 'http://{0}/get', '{0}', '{1}', 'day-user', '10.1.1.1', 'reason', 'r', 'text/html', 0, {2}, {4}, {3}, 0, {6}, {5}, {7})",
                 url, category, downloadControl, bitdefender, kaspersky, antiphishing, webgrade, timeInDay);
         }
 
