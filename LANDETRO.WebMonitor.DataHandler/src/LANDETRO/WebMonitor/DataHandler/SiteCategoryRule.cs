@@ -145,8 +145,8 @@ namespace LANDETRO.WebMonitor.DataHandler
                     par.Value = URL;
                     cmd.Parameters.Add(par);
 
-                    // Errors are logged, not rethrown. A batch caller therefore carries on with
-                    // its next row after a failed insert.
+                    // Errors are logged and rethrown, so that the batch caller rolls back its
+                    // save instead of carrying on without this row.
                     cmd.ExecuteNonQuery();
                 }
                 else
@@ -157,6 +157,7 @@ namespace LANDETRO.WebMonitor.DataHandler
             catch (Exception exc)
             {
                 DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
+                throw;
             }
         }
 
@@ -243,15 +244,19 @@ namespace LANDETRO.WebMonitor.DataHandler
                     conn.Open();
 
                     // The delete must come before the inserts, or rows that are kept would be
-                    // stored twice. The steps are not wrapped in a transaction. If an insert fails
-                    // it is logged and skipped, and the rows already deleted stay deleted.
-                    DeleteBlacklistItems(conn);
-
-                    // Every row is read through its "url" column. A row whose url is DBNull
-                    // becomes an empty string via ToString and is inserted as such.
-                    foreach (DataRow dr in dtBlacklist.Rows)
+                    // stored twice. Both run in one transaction: if an insert fails, the delete is
+                    // rolled back with it and the error goes on to the caller.
+                    using (SQLiteTransaction tx = conn.BeginTransaction())
                     {
-                        AddBlacklistItem(dr["url"].ToString(), conn);
+                        DeleteBlacklistItems(conn);
+
+                        // Every row is read through its "url" column. A row whose url is DBNull
+                        // becomes an empty string via ToString and is inserted as such.
+                        foreach (DataRow dr in dtBlacklist.Rows)
+                        {
+                            AddBlacklistItem(dr["url"].ToString(), conn);
+                        }
+                        tx.Commit();
                     }
 
                     // If any step above throws before this line, the connection is left open.
@@ -265,6 +270,7 @@ namespace LANDETRO.WebMonitor.DataHandler
             catch (Exception exc)
             {
                 DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
+                throw;
             }
         }
 
@@ -377,7 +383,7 @@ namespace LANDETRO.WebMonitor.DataHandler
 
         /// <summary>
         /// Mirrors SaveAllBlacklistItems(DataTable): it deletes everything for the rule and then
-        /// reinserts each url on one shared connection. No transaction is used.
+        /// reinserts each url on one shared connection, in one transaction.
         /// </summary>
         public void SaveAllWhitelistItems(DataTable dtWhitelist)
         {
@@ -388,11 +394,15 @@ namespace LANDETRO.WebMonitor.DataHandler
                     SQLiteConnection conn = new SQLiteConnection("Data Source=" + this.dbPath + ";Version=3");
                     conn.Open();
 
-                    DeleteWhitelistItems(conn);
-
-                    foreach (DataRow dr in dtWhitelist.Rows)
+                    using (SQLiteTransaction tx = conn.BeginTransaction())
                     {
-                        AddWhitelistItem(dr["url"].ToString(), conn);
+                        DeleteWhitelistItems(conn);
+
+                        foreach (DataRow dr in dtWhitelist.Rows)
+                        {
+                            AddWhitelistItem(dr["url"].ToString(), conn);
+                        }
+                        tx.Commit();
                     }
 
                     conn.Close();
@@ -405,12 +415,13 @@ namespace LANDETRO.WebMonitor.DataHandler
             catch (Exception exc)
             {
                 DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
+                throw;
             }
         }
 
         /// <summary>
         /// Inserts into scrule_denied on a connection the caller opened. Errors are logged and
-        /// swallowed, so the caller's loop continues.
+        /// rethrown, so that the caller's save is rolled back.
         /// </summary>
         public void AddWhitelistItem(string URL, SQLiteConnection conn)
         {
@@ -437,6 +448,7 @@ namespace LANDETRO.WebMonitor.DataHandler
             catch (Exception exc)
             {
                 DebugHelper.LogError(exc, "LANDETRO.WebMonitor.DataHandler");
+                throw;
             }
         }
         

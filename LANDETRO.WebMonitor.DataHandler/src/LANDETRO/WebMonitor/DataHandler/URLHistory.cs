@@ -1034,7 +1034,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     this.errorCount++;
                     Thread.Sleep(100);
 
-                    this.PopulateURLBWHistoryDetailsTable(siteName);
+                    dt = this.PopulateURLBWHistoryDetailsTable(siteName);
                 }
                 else
                 {
@@ -1364,7 +1364,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     this.errorCount2++;
                     Thread.Sleep(100);
 
-                    this.GetTypes(p_iSiteRowID, p_Conn);
+                    types = this.GetTypes(p_iSiteRowID, p_Conn);
                 }
                 else
                 {
@@ -1426,7 +1426,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     this.errorCount3++;
                     Thread.Sleep(100);
 
-                    this.GetUsers(p_iSiteRowID, p_Conn);
+                    users = this.GetUsers(p_iSiteRowID, p_Conn);
                 }
                 else
                 {
@@ -1505,7 +1505,7 @@ namespace LANDETRO.WebMonitor.DataHandler
                     this.errorCount4++;
                     Thread.Sleep(100);
 
-                    this.GetRecordCount();
+                    recordCount = this.GetRecordCount();
                 }
                 else
                 {
