@@ -118,6 +118,8 @@ namespace LANDETRO.WebMonitor.GUI
             catch (Exception ex)
             {
 				DebugHelper.LogError(ex, "LANDETRO.WebMonitor.GUI");
+                // LoadConfiguration's catch then locks the form.
+                throw;
             }
         }
 
@@ -262,6 +264,8 @@ namespace LANDETRO.WebMonitor.GUI
             catch (Exception ex)
             {
 				DebugHelper.LogError(ex, "LANDETRO.WebMonitor.GUI");
+                // LoadConfiguration's catch then locks the form.
+                throw;
             }
         }
 
@@ -608,25 +612,24 @@ namespace LANDETRO.WebMonitor.GUI
 
                     PolicyHelper pHelper = new PolicyHelper(sPathToConfigDB, "tb_AntiphishingNotifications");
                     
-                    // Existing recipients are deleted first and then the whole session list is
-                    // written again. If the save below throws, the recipient list is left empty.
-                    pHelper.DeletePolicyNotifications("antiphishing");
-
                     DataTable dt = Session["NotificationsList"] as DataTable;
                     List<string> Notifications = new List<string>();
 
-                    // A missing session list saves zero recipients, which clears the list in the
-                    // database.
+                    // A missing session list (the session has ended) leaves the stored recipients
+                    // as they are. Otherwise they are deleted first and the whole session list is
+                    // written again. If the save below throws, the recipient list is left empty.
                     if (dt != null)
                     {
+                        pHelper.DeletePolicyNotifications("antiphishing");
+
                         foreach (DataRow dr in dt.Rows)
                         {
                             string sAddress = dr["Value"].ToString();
                             Notifications.Add(sAddress);
                         }
-                    }
 
-                    pHelper.SavePolicyNotifications("antiphishing", Notifications);
+                        pHelper.SavePolicyNotifications("antiphishing", Notifications);
+                    }
 
                     cHelper.OptionName = "Antiphishing_Admin_Notification_Message";
                     cHelper.UpdateOptionValue(txtAdminNotificationMessage.Text.Trim());

@@ -879,10 +879,11 @@ namespace LANDETRO.WebMonitor.GUI
                         if (helper != null)
                         {
                             // FindRuleFileType gives null when the policy's table has no row for
-                            // this ID. The result is added as returned.
+                            // this ID. Such a type is left out, as it is not in the policy.
                             _RuleFType = FindRuleFileType(FileTypeList, _FType.File_Type);
                             // Add element to list
-                            _FTypes.Add(_RuleFType);
+                            if (_RuleFType != null)
+                                _FTypes.Add(_RuleFType);
                         }
                         else
                         {
@@ -901,7 +902,8 @@ namespace LANDETRO.WebMonitor.GUI
                     // The custom type "0" is looked up separately so it sits after all ordinary
                     // file types, whether the rule is new or existing.
                     _RuleFileCustomType = FindRuleFileType(FileTypeList, "0");
-                    _FTypes.Add(_RuleFileCustomType);
+                    if (_RuleFileCustomType != null)
+                        _FTypes.Add(_RuleFileCustomType);
                 }
                 else
                 {

@@ -66,5 +66,21 @@ namespace Policies.Tests
 			WebResult opened = new Browser(_web.Host).Open(page + "?ID=" + saved["id"] + "&Edit=true");
 			Assert.Contains("value=\"" + name + "\"", opened.Body);
 		}
+
+		// The default download control policy has no rows for the file types that only the IM policy holds:
+		// saving it keeps its stored file types.
+		[Fact]
+		public void PolicyWithoutRowsForSomeFileTypesIsSavedWithItsFileTypes()
+		{
+			const string id = "0235DA35-DA17-4c48-A441-680FF7DFE5F6";
+			string count = "select count(*) from tb_DownloadControlPoliciesFileTypes where parent_id = @p0";
+			Browser browser = new Browser(_web.Host);
+			Assert.Equal(200, browser.Open("DownloadControlRule.aspx?ID=" + id + "&Edit=true").Status);
+
+			WebResult saved = browser.Post(new Dictionary<string, string> { { "btnSave", "Save" } });
+
+			Assert.DoesNotContain("Error updating configuration", saved.Body);
+			Assert.True(System.Convert.ToInt32(_web.Query(count, id).Rows[0][0]) > 0);
+		}
 	}
 }
